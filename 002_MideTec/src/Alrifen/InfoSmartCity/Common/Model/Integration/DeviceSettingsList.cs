@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+
+using Alrifen.Binding;
+using Alrifen.Binding.Client.Response;
+
+using Alrifen.InfoSmartCity.Common.Exceptions;
+
+namespace Alrifen.InfoSmartCity.Common.Model.Integration
+{
+	/// <summary>
+	/// Device settings list plus the credits text shown by the app.
+	/// </summary>
+	public class DeviceSettingsList
+	{
+		public DeviceSettingsList()
+		{
+		}
+
+		public virtual List<DeviceSettings> DeviceSettingsResultList { get; set; }
+
+		public virtual string MideTecCredits { get; set; }
+	}
+}

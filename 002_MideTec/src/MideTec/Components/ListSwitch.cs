@@ -1,0 +1,56 @@
+using Xamarin.Forms;
+using MideTec.Models;
+
+namespace MideTec.Components
+{
+	public class ListSwitch : Switch
+	{
+		/// <summary>
+		/// These are instance fields rather than static fields, unlike SetDeviceItemProperty, so
+		/// each switch creates its own property. The defaults are "ON" and "OFF".
+		/// </summary>
+		public readonly BindableProperty TextOnProperty = BindableProperty.Create(
+			"TextOn",
+			typeof(string),
+			typeof(ListSwitch),
+			"ON");
+		
+		public string TextOn
+		{
+			get { return (string)GetValue(TextOnProperty); }
+			set { SetValue(TextOnProperty, value); }
+		}
+
+		public readonly BindableProperty TextOffProperty = BindableProperty.Create(
+			"TextOff",
+			typeof(string),
+			typeof(ListSwitch),
+			"OFF");
+		
+		public string TextOff
+		{
+			get { return (string)GetValue(TextOffProperty); }
+			set { SetValue(TextOffProperty, value); }
+		}
+
+		/// <summary>
+		/// This is registered under the name "SetDeviceItem", while the CLR wrapper is called
+		/// GetSetDeviceItem. Bindings must use the registered name.
+		/// </summary>
+		public static readonly BindableProperty SetDeviceItemProperty = BindableProperty.Create(
+			"SetDeviceItem",
+			typeof(SetDeviceItem),
+			typeof(ListSwitch),
+			null);
+
+		public SetDeviceItem GetSetDeviceItem
+		{
+			get { return (SetDeviceItem)GetValue(SetDeviceItemProperty); }
+			set { SetValue(SetDeviceItemProperty, value); }
+		}
+
+		public ListSwitch()
+		{
+		}
+	}
+}

@@ -1,0 +1,171 @@
+using DorteTia.Mobile;
+using MideTec.Models;
+using MideTec.Resources.Colors;
+using MideTec.Services.Business;
+using Alrifen.Mobile.Utilities.Constants;
+using Alrifen.Mobile.Utilities.Extensions;
+using Alrifen.Mobile.SignalR;
+using System;
+using Xamarin.Forms;
+using MideTec.Views;
+using Alrifen.InfoSmartCity.Common.Model.Integration;
+using MideTec.Resources.Tooltips;
+using Alrifen.Mobile.Utilities.Attributes;
+
+namespace MideTec.Components
+{
+    /// <summary>
+    /// Row shown by SetDeviceListView: an icon, the id and licence plate, and a switch for the
+    /// device setting selected on SetDevicePage.
+    /// </summary>
+    public class SetDeviceCell
+        : ViewCell
+    {
+        /// <summary>
+        /// These fields are static, so every row created by this class shares the same user, page
+        /// and last switch.
+        /// </summary>
+        static MideTec.Models.SetDeviceItem _switchedItem = new MideTec.Models.SetDeviceItem();
+        /// <summary>
+        /// Read once when the type is first used, so a later change of user profile is not seen by
+        /// any row.
+        /// </summary>
+        static Alrifen.InfoSmartCity.Common.Model.Integration.UserProfile _user = Services.Business.MideTec.GetUserProfile();
+        static Views.SetDevicePage _setDevicePage = NavigationController.GetDevicePage();
+        private static ListSwitch _switcher;
+        private static int _listCount;
+
+        public SetDeviceCell()
+        {
+            // Static initialisation may run before the page exists, so the lookup is retried on
+            // each new row until it succeeds.
+            if (_setDevicePage == null)
+                _setDevicePage = NavigationController.GetDevicePage();
+
+            var img = new Image()
+            {
+                HeightRequest = 50,
+                WidthRequest = 50,
+                Aspect = Aspect.AspectFit,
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                VerticalOptions = LayoutOptions.CenterAndExpand
+            };
+                
+            img.SetBinding(Image.SourceProperty, "ImageSource");
+
+            var id = new Label()
+            {
+                FontAttributes = FontAttributes.Bold,
+                FontSize = 12,
+                TextColor = Color.FromHex(Colors.LabelTextColor)
+            };
+
+            id.SetBinding(Label.TextProperty, new Binding("IconText", stringFormat: global::Resources.MideTecResources.IdListItemLabel + ": {0}"));           
+
+            var licensePlate = new Label()
+            {
+                FontAttributes = FontAttributes.Bold,
+                FontSize = 12,
+                TextColor = Color.FromHex(Colors.LabelTextColor)
+            };
+
+            licensePlate.SetBinding(Label.TextProperty, new Binding("LicensePlate", stringFormat: global::Resources.MideTecResources.LicensePlateListItemLabel + ": {0}"));
+
+            // Each new row overwrites this shared field; the handler uses the sender, not this
+            // field, to find which row was toggled.
+            _switcher = new ListSwitch
+            {
+                HorizontalOptions = LayoutOptions.End,
+                VerticalOptions = LayoutOptions.EndAndExpand,
+                Opacity = 1,
+
+            };
+
+            _switcher.SetBinding(Switch.IsToggledProperty, new Binding("SettingStatus"));
+            _switcher.SetBinding(Switch.IsEnabledProperty, new Binding("Enabled"));
+            // Binding to "." hands the whole row item to the switch, so the toggle handler can
+            // read its ID and status.
+            _switcher.SetBinding(ListSwitch.SetDeviceItemProperty, ".");
+
+            var stack1 = DorteTia.Mobile.App.GetStackContainer(new View[] { img });
+            stack1.Orientation = StackOrientation.Vertical;
+            stack1.HorizontalOptions = LayoutOptions.Start;
+            stack1.WidthRequest = 50;
+            stack1.Padding = new Thickness(10, 10, 10, 10);
+
+            var stack2 = DorteTia.Mobile.App.GetStackContainer(new View[] { id, licensePlate });
+            stack2.Orientation = StackOrientation.Vertical;
+            stack2.VerticalOptions = LayoutOptions.CenterAndExpand;
+            stack2.HorizontalOptions = LayoutOptions.FillAndExpand;
+            stack2.Padding = new Thickness(10, 10, 10, 10);
+
+            var stack3 = DorteTia.Mobile.App.GetStackContainer(new View[] { _switcher });
+            stack3.Orientation = StackOrientation.Vertical;
+            stack3.VerticalOptions = LayoutOptions.CenterAndExpand;
+            stack3.HorizontalOptions = LayoutOptions.End;
+            stack3.Padding = new Thickness(10, 10, 10, 10);
+                        
+            var parentStack = DorteTia.Mobile.App.GetStackContainer(new View[] { stack1, stack2, stack3 });
+            parentStack.Orientation = StackOrientation.Horizontal;
+            parentStack.HorizontalOptions = LayoutOptions.FillAndExpand;
+            parentStack.Padding = new Thickness(10, 10, 0, 10);
+
+            // Hooked after the bindings, but the initial IsToggled binding can still raise Toggled
+            // once the row's data arrives.
+            _switcher.Toggled += Switch_Toggled;
+
+            View = parentStack;
+        }
+
+
+        /// <summary>
+        /// async void because it is an event handler; an exception thrown after the await is not
+        /// returned to any caller.
+        /// </summary>
+        async  void Switch_Toggled(object sender, ToggledEventArgs e)
+        {
+            // CommandId picks the setting being changed for every row; 6 is handled here as
+            // private tracking.
+            var id = _setDevicePage.CommandId;
+            var proxy =Alrifen.Mobile.SignalR.SignalRClient.GetHubProxy; 
+
+            _listCount = MideTec.Views.SetDevicePage.DeviceListCount();
+            var selectedListSwitch = (ListSwitch)sender;
+            var selectedItem = selectedListSwitch.GetSetDeviceItem;
+            // Toggles are ignored while the list is empty or a search is running, since filtering
+            // rebinds rows and fires Toggled without a user action.
+            if (selectedItem != null && _listCount > 0 && !_setDevicePage.IsSearching)
+            {
+                // Called before and after the request, with IsBusy switched between the calls.
+                _setDevicePage.SetListVisibility();
+                _setDevicePage.IsBusy = true;
+                switch (id)
+                {
+                    case 6: /*private tracking*/
+                        // Disabled so a second tap cannot send another privacy request; this code
+                        // never enables it again, and only the Enabled binding can.
+                        selectedListSwitch.IsEnabled = false;
+                        var setPrivacyModel = new SetPrivacyRequestModel
+                        {
+                            CommandId = id,
+                            VehicleId = selectedItem.ID,
+                            Enabled = selectedItem.SettingStatus
+                        };
+
+                        var result = await Services.Business.MideTec.SetPrivacy(setPrivacyModel);
+
+                        break;
+                    default:
+                        // Other settings go through the credits check, which is given the switch
+                        // so it can act on it.
+                        MideTec.Views.AlertHelper.GetCreditsAlert(_setDevicePage, _user.CustomerId, selectedItem, (int)id, selectedListSwitch);
+                        break;
+                }
+                // Runs once SetPrivacy finishes in case 6, but right after the alert call in other
+                // cases.
+                _setDevicePage.IsBusy = false;
+                _setDevicePage.SetListVisibility();
+            }
+        }
+    }
+}

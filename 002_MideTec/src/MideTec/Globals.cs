@@ -1,0 +1,37 @@
+using DorteTia.Mobile.DataAccess;
+using DorteTia.Mobile.Threading;
+using RemoteAngelFleet;
+using Xamarin.Forms;
+using DorteTia.Mobile;
+using Alrifen.InfoSmartCity.Common.Infrastructure.ScheduledEvent.Helper;
+using MideTec.Services.Business;
+
+namespace MideTec
+{
+    public static class Globals
+	{
+        public static string BaseAddress
+        {
+            get;
+            private set;
+        } = "http://webapi.fleetservice.example/";
+
+        public static string RemoteAngelAPI
+        {
+            get;
+            private set;
+        } = "api/v1/RemoteAngel/";
+
+        public static string MaintenancesAPI
+        {
+            get;
+            private set;
+        } = "api/Maintenance/v1/";
+
+        public static string ScheduledEventAPI
+        {
+            get;
+            private set;
+        } = "api/ScheduledEvent/v1/";
+    }
+}
