@@ -171,7 +171,9 @@ namespace DorteTia.Mobile
             BottomCenter,
             TopCenter,
             CenterLeft,
-            CenterRight
+            CenterRight,
+            Full,
+            Both
         }
 
         /// <summary>
@@ -210,6 +212,11 @@ namespace DorteTia.Mobile
                 case AbsoluteLayoutPosition.CenterRight:
                     rectangle = new Rectangle(1, 0.5, -1, -1);
                     break;
+                case AbsoluteLayoutPosition.Full:
+                case AbsoluteLayoutPosition.Both:
+                    // Fills the layout: position and size are both proportional.
+                    layout.Children.Add(view, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+                    return layout;
             }
 
             layout.Children.Add(view, rectangle, AbsoluteLayoutFlags.PositionProportional);

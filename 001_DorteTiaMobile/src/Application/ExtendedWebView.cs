@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Net;
-using XLabs.Platform.Services.IO;
 using Xamarin.Forms;
 using XLabs.Serialization;
 using System.Reflection;
 using System.Diagnostics;
-using XLabs.Platform.Services;
 using Newtonsoft.Json;
 using XLabs.Forms.Controls;
 

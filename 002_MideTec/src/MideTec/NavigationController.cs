@@ -577,7 +577,7 @@ namespace MideTec
                     // Skip the push when the target is already the visible page, so picking the
                     // current menu entry again stacks nothing.
                     if (!ReferenceEquals(toPage, GetCurrentPage()))
-                        NavigationView.NavigateAsync(toPage, animated: animated, reversed: reversed);
+                        NavigationView.NavigateAsync(toPage);
                     // Set the main page even when no push happened, so the navigation view comes
                     // back after login or splash replaced the whole main page.
                     App.SetMainPage(NavigationView);

@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+
+namespace DorteTia.Mobile.Model
+{
+    /// <summary>
+    /// An ObservableCollection whose change notifications can be held off: while suspended nothing
+    /// is raised, and resuming raises one Reset.
+    /// </summary>
+    public class SmartObservableCollection<T> : ObservableCollection<T>
+    {
+        private bool _suspendCollectionChangeNotification;
+
+        public void AddRange(IEnumerable<T> items)
+        {
+            _SuspendCollectionChangeNotification();
+            foreach (var item in items)
+                Add(item);
+            _ResumeCollectionChangeNotification();
+        }
+
+        public void _SuspendCollectionChangeNotification()
+        {
+            _suspendCollectionChangeNotification = true;
+        }
+
+        public void _ResumeCollectionChangeNotification()
+        {
+            _suspendCollectionChangeNotification = false;
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            if (!_suspendCollectionChangeNotification)
+                base.OnCollectionChanged(e);
+        }
+
+        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            if (!_suspendCollectionChangeNotification)
+                base.OnPropertyChanged(e);
+        }
+    }
+}
