@@ -110,7 +110,7 @@ namespace Xamarin.Forms
 
             public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
 
-            public void OpenUriAction(Uri uri) => Console.WriteLine("[device] open " + uri);
+            public void OpenUriAction(Uri uri) => StandIn.Device.OpenUri(uri);
 
             /// <summary>The callback runs on the main looper at each interval until it returns false.</summary>
             public void StartTimer(TimeSpan interval, Func<bool> callback)

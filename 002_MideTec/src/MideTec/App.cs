@@ -6,12 +6,8 @@ using Alrifen.InfoSmartCity.Common.Model;
 using DorteTia.Mobile.DataAccess;
 using System.Reflection;
 using DorteTia.Mobile;
-using DorteTia.Mobile.DataAccess.Model;
-using Alrifen.InfoSmartCity.Common.Model.ScheduledEvent;
 using RemoteAngelFleet;
-using System.Threading;
 using DorteTia.Mobile.Threading;
-using Alrifen.InfoSmartCity.Common.Infrastructure.ScheduledEvent.Helper;
 using MideTec.Services.Business;
 
 namespace MideTec

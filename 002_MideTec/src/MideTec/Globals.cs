@@ -3,7 +3,6 @@ using DorteTia.Mobile.Threading;
 using RemoteAngelFleet;
 using Xamarin.Forms;
 using DorteTia.Mobile;
-using Alrifen.InfoSmartCity.Common.Infrastructure.ScheduledEvent.Helper;
 using MideTec.Services.Business;
 
 namespace MideTec

@@ -2,15 +2,11 @@ using DorteTia.Mobile;
 using MideTec.Models;
 using MideTec.Resources.Colors;
 using MideTec.Services.Business;
-using Alrifen.Mobile.Utilities.Constants;
-using Alrifen.Mobile.Utilities.Extensions;
 using Alrifen.Mobile.SignalR;
 using System;
 using Xamarin.Forms;
 using MideTec.Views;
 using Alrifen.InfoSmartCity.Common.Model.Integration;
-using MideTec.Resources.Tooltips;
-using Alrifen.Mobile.Utilities.Attributes;
 
 namespace MideTec.Components
 {

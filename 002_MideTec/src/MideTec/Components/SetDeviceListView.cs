@@ -1,6 +1,5 @@
 using MideTec.Resources.Colors;
 using Xamarin.Forms;
-using Alrifen.Mobile.Extensions;
 
 namespace MideTec.Components
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Alrifen.Mobile.Components;
-using Alrifen.Mobile.Mvvm;
 
 using DorteTia.Mobile;
 

@@ -1,6 +1,5 @@
 using System;
 
-using Alrifen.Mobile.Mvvm;
 
 using DorteTia.Mobile;
 

@@ -12,19 +12,19 @@ namespace MideTec.Views
 	{
 		public static void ConnectionErrorAlert (Page page)
 		{
-		    page.DisplayAlert (Resources.MideTecResources.ComunicationErrorTitle,Resources.MideTecResources.ComunicationErrorMsg,Resources.MideTecResources.OkString);
+		    page.DisplayAlert (global::Resources.MideTecResources.ComunicationErrorTitle,global::Resources.MideTecResources.ComunicationErrorMsg,global::Resources.MideTecResources.OkString);
 		}
 
 		public static void FailedLoginAlert (Page page){
-		    page.DisplayAlert (Resources.MideTecResources.WrongLoginAlert,Resources.MideTecResources.WrongLoginInstruction,Resources.MideTecResources.OkString);
+		    page.DisplayAlert (global::Resources.MideTecResources.WrongLoginAlert,global::Resources.MideTecResources.WrongLoginInstruction,global::Resources.MideTecResources.OkString);
 		}
 			
 		public static void WrongIntervalAlert (Page page){
-		    page.DisplayAlert (Resources.MideTecResources.WarningTitle,Resources.MideTecResources.WarningIntervalMsg,Resources.MideTecResources.OkString);
+		    page.DisplayAlert (global::Resources.MideTecResources.WarningTitle,global::Resources.MideTecResources.WarningIntervalMsg,global::Resources.MideTecResources.OkString);
 		}
 
 		public static void DelayAlert (Page page){
-			page.DisplayAlert (Resources.MideTecResources.WarningTitle,Resources.MideTecResources.SignalRConnectionErrorStr,Resources.MideTecResources.OkString);
+			page.DisplayAlert (global::Resources.MideTecResources.WarningTitle,global::Resources.MideTecResources.SignalRConnectionErrorStr,global::Resources.MideTecResources.OkString);
 		}
 
 		public static void TestAlert (Page page, String result)
@@ -44,15 +44,15 @@ namespace MideTec.Views
 			switch (commandId) {
 				case 1:
 					if (switcher.IsToggled)
-						command = await page.DisplayAlert (Resources.MideTecResources.WarningTitle, Resources.MideTecResources.EngineLockConfirmationStr, Resources.MideTecResources.OkString, Resources.MideTecResources.CancelString);
+						command = await page.DisplayAlert (global::Resources.MideTecResources.WarningTitle, global::Resources.MideTecResources.EngineLockConfirmationStr, global::Resources.MideTecResources.OkString, global::Resources.MideTecResources.CancelString);
 					else
-				        command =  await page.DisplayAlert (Resources.MideTecResources.WarningTitle,Resources.MideTecResources.EngineUnlockConfirmationStr, Resources.MideTecResources.OkString, Resources.MideTecResources.CancelString);
+				        command =  await page.DisplayAlert (global::Resources.MideTecResources.WarningTitle,global::Resources.MideTecResources.EngineUnlockConfirmationStr, global::Resources.MideTecResources.OkString, global::Resources.MideTecResources.CancelString);
 				    break;
 				case 2:
 					if (switcher.IsToggled)
-						command =  await page.DisplayAlert (Resources.MideTecResources.WarningTitle,Resources.MideTecResources.EnableMaintenanceConfirmationStr.Replace("{0}", item.LicensePlate), Resources.MideTecResources.OkString, Resources.MideTecResources.CancelString);
+						command =  await page.DisplayAlert (global::Resources.MideTecResources.WarningTitle,global::Resources.MideTecResources.EnableMaintenanceConfirmationStr.Replace("{0}", item.LicensePlate), global::Resources.MideTecResources.OkString, global::Resources.MideTecResources.CancelString);
 					else
-						command = await page.DisplayAlert (Resources.MideTecResources.WarningTitle,Resources.MideTecResources.DisableMaintenanceConfirmationStr.Replace("{0}", item.LicensePlate), Resources.MideTecResources.OkString, Resources.MideTecResources.CancelString);
+						command = await page.DisplayAlert (global::Resources.MideTecResources.WarningTitle,global::Resources.MideTecResources.DisableMaintenanceConfirmationStr.Replace("{0}", item.LicensePlate), global::Resources.MideTecResources.OkString, global::Resources.MideTecResources.CancelString);
 					break;
 			}
 
@@ -83,7 +83,7 @@ namespace MideTec.Views
 		}
 
 		public static void NoDatasAlert(Page page){
-			page.DisplayAlert (Resources.MideTecResources.WarningTitle, Resources.MideTecResources.NoDataInInterval, Resources.MideTecResources.OkString);
+			page.DisplayAlert (global::Resources.MideTecResources.WarningTitle, global::Resources.MideTecResources.NoDataInInterval, global::Resources.MideTecResources.OkString);
 		}
 
 		/// <summary>
@@ -91,7 +91,7 @@ namespace MideTec.Views
 		/// </summary>
 		public async static Task<Boolean> NoDataAlert(Page page){
 			var changeInterval = false;
-			changeInterval = await page.DisplayAlert (Resources.MideTecResources.WarningTitle, Resources.MideTecResources.NoDataInInterval, Resources.MideTecResources.ChangeInterval, Resources.MideTecResources.BackToList);
+			changeInterval = await page.DisplayAlert (global::Resources.MideTecResources.WarningTitle, global::Resources.MideTecResources.NoDataInInterval, global::Resources.MideTecResources.ChangeInterval, global::Resources.MideTecResources.BackToList);
 			return changeInterval;
 		}
 

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using DorteTia.Mobile;
-using Alrifen.Mobile.Extensions;
 using SkiaSharp;
 
 namespace MideTec.Views

@@ -4,13 +4,9 @@ using RemoteAngelFleet;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using Alrifen.InfoSmartCity.Common.Model.Integration;
-using MideTec.Resources.Language;
-using DorteTia.Mobile.Controls;
 using MideTec.Resources.Colors;
 using DorteTia.Mobile.Model;
 using System.Linq;
-using MideTec.Resources.Images;
-using MideTec.Views.Components;
 
 namespace MideTec.Views
 {
@@ -28,7 +24,7 @@ namespace MideTec.Views
         /// <summary>
         /// Defaults to Modify, which is the state passed along when an existing entry is tapped.
         /// </summary>
-        private RemoteAngelFleet.NavigationController.DeadlineState _deadlineState = NavigationController.DeadlineState.Modify;
+        private NavigationController.DeadlineState _deadlineState = NavigationController.DeadlineState.Modify;
         #endregion
 
         #region PRIVATE_METHODS
@@ -44,7 +40,7 @@ namespace MideTec.Views
         #endregion
 
         #region PROPERTIES
-        public RemoteAngelFleet.NavigationController.DeadlineState DeadlineState
+        public NavigationController.DeadlineState DeadlineState
         {
             get { return _deadlineState; }
             set { _deadlineState = value; }

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using MideTec.ViewModels;
 
 namespace MideTec.Views
 {

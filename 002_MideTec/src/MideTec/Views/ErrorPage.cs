@@ -3,7 +3,6 @@ using Xamarin.Forms.Maps;
 using DorteTia.Mobile.Application;
 using Alrifen.Mobile.SignalR;
 using Microsoft.AspNet.SignalR.Client;
-using Alrifen.Mobile.Rest;
 using Plugin.Connectivity;
 
 namespace MideTec.Views
@@ -12,7 +11,7 @@ namespace MideTec.Views
     {
         public ErrorPage()
         {
-            Title = Resources.MideTecResources.AppTitle;
+            Title = global::Resources.MideTecResources.AppTitle;
         }
 
 

@@ -1,14 +1,11 @@
 using System;
 using DorteTia.Mobile.Application;
-using DorteTia.Mobile.CommandControllers;
-using DorteTia.Mobile.CommandServices;
 using DorteTia.Mobile.Model;
 using Plugin.Connectivity;
 using Xamarin.Forms;
 using MideTec.Resources;
 using System.Globalization;
 using System.Dynamic;
-using static RemoteAngelFleet.Common;
 using RemoteAngelFleet;
 
 namespace MideTec.Views

@@ -21,7 +21,7 @@ namespace MideTec.Views
 
 		public LoginPage()
 		{
-            Title = Resources.MideTecResources.LoginBarTitle;
+            Title = global::Resources.MideTecResources.LoginBarTitle;
 		}
 
 	    private async void Login_Clicked(InputUser user)

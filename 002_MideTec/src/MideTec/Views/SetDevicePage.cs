@@ -3,7 +3,6 @@ using System.Linq;
 using Xamarin.Forms;
 using MideTec.Models;
 using MideTec.Resources.Colors;
-using Alrifen.Helpers;
 using Resources;
 using DorteTia.Mobile.Model;
 using Alrifen.Mobile.SignalR;
@@ -13,7 +12,6 @@ using Alrifen.InfoSmartCity.Common.Model.Integration;
 using MideTec.Components;
 using MideTec.Services.Business;
 using System.Threading.Tasks;
-using Alrifen.InfoSmartCity.Common.Exceptions.Integration;
 
 namespace MideTec.Views
 {

@@ -1,15 +1,10 @@
 using System;
 using System.Linq;
 using DorteTia.Mobile;
-using DorteTia.Mobile.Annotations;
 using DorteTia.Mobile.Application;
-using DorteTia.Mobile.Application.HybridWebView;
 using DorteTia.Mobile.DataAccess;
-using DorteTia.Mobile.Extensions;
 using DorteTia.Mobile.Threading;
-using MideTec.Business;
 using MideTec.Services.Business;
-using MideTec.Services.NETwork;
 using Alrifen.InfoSmartCity.Common.Model;
 using Alrifen.InfoSmartCity.Common.Model.Integration;
 using Microsoft.AspNet.SignalR.Client;
@@ -19,7 +14,6 @@ using Resources;
 using XLabs;
 using Xamarin.Forms;
 using Command = Xamarin.Forms.Command;
-using Image = DorteTia.Mobile.Extensions.Image;
 using Timer = DorteTia.Mobile.Threading.Timer;
 
 namespace MideTec.Views

@@ -1,7 +1,6 @@
 using System;
 using DorteTia.Mobile;
 using Xamarin.Forms;
-using Alrifen.Mobile.Extensions;
 
 namespace MideTec.Views
 {

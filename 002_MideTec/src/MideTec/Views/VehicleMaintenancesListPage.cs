@@ -6,9 +6,7 @@ using XLabs.Ioc;
 using DorteTia.Mobile.Model;
 using System.Collections.Generic;
 using MideTec.Services.Business;
-using DorteTia.Mobile.ViewModel;
 using System.Linq;
-using MideTec.Services.Exceptions;
 using MideTecBusiness = MideTec.Services.Business.MideTec;
 
 namespace MideTec.Views

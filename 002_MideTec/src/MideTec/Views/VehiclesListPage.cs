@@ -1,5 +1,3 @@
-using DorteTia.Mobile.Extensions;
-using MideTec.Business;
 using MideTec.Resources.Colors;
 using MideTec.Services.Business;
 using Alrifen.InfoSmartCity.Common.Model;
@@ -12,9 +10,7 @@ using System.Threading.Tasks;
 using Resources;
 using Xamarin.Forms;
 using XLabs.Forms.Controls;
-using BaseView = DorteTia.Mobile.App.BaseView;
 using static RemoteAngelFleet.BaseNavigationController;
-using DorteTia.Mobile.Services;
 
 namespace MideTec.Views
 {

@@ -5,21 +5,14 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 
-using Alrifen.InfoSmartCity.Common.Model.Core;
-using Alrifen.InfoSmartCity.Common.Model.InfoCities;
 
 using DorteTia.Mobile.Model;
-using DorteTia.Mobile.Security;
 
 using Resources;
 using RemoteAngelFleet;
 using MideTec.Resources.Colors;
-using MideTec.Model.Integration;
-using MideTec.Messages;
-using Alrifen.InfoSmartCity.Common.Model.Security;
 using Alrifen.InfoSmartCity.Common.Model.Integration;
 using MideTec.Services.Business;
-using MideTec.Views.MessagePopupViews;
 
 namespace MideTec.Views
 {

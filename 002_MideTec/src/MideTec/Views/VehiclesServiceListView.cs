@@ -5,7 +5,6 @@ using MideTec.Resources.Colors;
 using Alrifen.Mobile.Utilities;
 using Alrifen.Mobile.Converters;
 using DorteTia.Mobile;
-using Alrifen.InfoSmartCity.Models.Vehicle;
 using Alrifen.InfoSmartCity.Common.Model.Integration;
 using System.Runtime.CompilerServices;
 

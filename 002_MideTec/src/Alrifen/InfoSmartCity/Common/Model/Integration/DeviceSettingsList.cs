@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 
-using Alrifen.Binding;
-using Alrifen.Binding.Client.Response;
 
-using Alrifen.InfoSmartCity.Common.Exceptions;
 
 namespace Alrifen.InfoSmartCity.Common.Model.Integration
 {

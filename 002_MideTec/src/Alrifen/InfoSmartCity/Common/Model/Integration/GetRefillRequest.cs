@@ -1,6 +1,5 @@
 using System;
 
-using Alrifen.InfoSmartCity.Common.Exceptions;
 
 namespace Alrifen.InfoSmartCity.Common.Model.Integration
 {

@@ -1,4 +1,3 @@
-using Alrifen.InfoSmartCity.Common.Exceptions;
 
 namespace Alrifen.InfoSmartCity.Common.Model.Integration
 {

@@ -1,6 +1,3 @@
-using Alrifen.Binding;
-using Alrifen.Binding.Client.Request;
-using Alrifen.InfoSmartCity.Common.Exceptions;
 
 namespace Alrifen.InfoSmartCity.Common.Model.Integration
 {

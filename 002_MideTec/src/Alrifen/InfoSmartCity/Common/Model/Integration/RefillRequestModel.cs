@@ -1,9 +1,6 @@
 using System;
 
-using Alrifen.InfoSmartCity.Common.Exceptions;
 
-using Alrifen.Binding;
-using Alrifen.Binding.Client.Request;
 
 namespace Alrifen.InfoSmartCity.Common.Model.Integration
 {

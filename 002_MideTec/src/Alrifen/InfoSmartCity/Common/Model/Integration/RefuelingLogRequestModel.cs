@@ -1,7 +1,4 @@
-using Alrifen.Binding;
-using Alrifen.Binding.Client.Request;
 
-using Alrifen.InfoSmartCity.Common.Exceptions;
 
 namespace Alrifen.InfoSmartCity.Common.Model.Integration
 {

@@ -1,7 +1,4 @@
-using Alrifen.InfoSmartCity.Common.Exceptions;
 
-using Alrifen.Binding;
-using Alrifen.Binding.Client.Request;
 
 namespace Alrifen.InfoSmartCity.Common.Model.Integration
 {

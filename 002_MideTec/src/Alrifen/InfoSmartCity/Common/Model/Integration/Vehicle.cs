@@ -1,7 +1,4 @@
-using Alrifen.Binding;
-using Alrifen.Binding.Client.Response;
 
-using Alrifen.InfoSmartCity.Common.Exceptions;
 
 namespace Alrifen.InfoSmartCity.Common.Model.Integration
 {

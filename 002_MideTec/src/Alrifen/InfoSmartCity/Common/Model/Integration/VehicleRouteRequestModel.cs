@@ -1,9 +1,6 @@
 using System;
 
-using Alrifen.Binding;
-using Alrifen.Binding.Client.Request;
 
-using Alrifen.InfoSmartCity.Common.Exceptions;
 
 namespace Alrifen.InfoSmartCity.Common.Model.Integration
 {
