@@ -1,5 +1,4 @@
 using Android.App;
-using Android.Content.PM;
 using Android.OS;
 using Alrifen.Mobile;
 using Xamarin.Forms;

@@ -6,6 +6,10 @@ namespace StandIn
 {
     public static class Device
     {
+        /// <summary>Where the app's private files are kept; MIDETEC_DEVICE_DIR sets it.</summary>
+        public static string FilesDir { get; set; } = Environment.GetEnvironmentVariable("MIDETEC_DEVICE_DIR")
+            ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "midetec-device");
+
         /// <summary>With airplane mode on, the device reports no network.</summary>
         public static bool AirplaneMode { get; set; }
 

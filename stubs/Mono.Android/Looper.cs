@@ -70,33 +70,4 @@ namespace Android.OS
         }
     }
 
-    public sealed class Bundle : Java.Lang.Object
-    {
-    }
-}
-
-namespace Java.Lang
-{
-    public class Object : IDisposable
-    {
-        public void Dispose()
-        {
-            Dispose(true);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
-        }
-    }
-}
-
-namespace Android.Content
-{
-    public abstract class Context : Java.Lang.Object
-    {
-    }
-
-    public class ContextWrapper : Context
-    {
-    }
 }

@@ -20,10 +20,10 @@ namespace MideTec.Tests.Framework
         [Fact]
         public void The_app_constructor_boots_the_scripts()
         {
-            Ui.Run(() => new App());
+            Ui.Run(() => new DorteTia.Mobile.App());
 
-            Assert.Equal(true, App.ApplicationManager.Get("boot_started"));
-            Assert.Equal(true, App.ApplicationManager.Get("boot_finished"));
+            Assert.Equal(true, DorteTia.Mobile.App.ApplicationManager.Get("boot_started"));
+            Assert.Equal(true, DorteTia.Mobile.App.ApplicationManager.Get("boot_finished"));
         }
 
         public class Row

@@ -38,7 +38,7 @@ namespace MideTec.Droid.Adapters
 
                     switch (state)
                     {
-                        case VehiclePinPointState.Moving:
+                        case VehiclePinPointState.Running:
                             icon = Resource.Drawable.truck_moving;
                             break;
                         case VehiclePinPointState.Stopped:

@@ -64,9 +64,9 @@ namespace MideTec.Droid.Adapters
                 if (annotation is DroidAnnotationCluster)
                 {
                     // Every cluster member must carry a VehiclePinPoint, or the cast throws. Any
-                    // state other than Moving counts as stopped.
-                    var movingCount = ((DroidAnnotationCluster)annotation).Annotations.Count(a => ((VehiclePinPoint)a.PinPoint).State == VehiclePinPointState.Moving);
-                    var stoppedCount = ((DroidAnnotationCluster)annotation).Annotations.Count(a => ((VehiclePinPoint)a.PinPoint).State != VehiclePinPointState.Moving);
+                    // state other than Running counts as stopped.
+                    var movingCount = ((DroidAnnotationCluster)annotation).Annotations.Count(a => ((VehiclePinPoint)a.PinPoint).State == VehiclePinPointState.Running);
+                    var stoppedCount = ((DroidAnnotationCluster)annotation).Annotations.Count(a => ((VehiclePinPoint)a.PinPoint).State != VehiclePinPointState.Running);
 
                     view = inflater.Inflate(Resource.Layout.info_window_cluster, null);
 
@@ -74,13 +74,13 @@ namespace MideTec.Droid.Adapters
 					var txtFechaHora = view.FindViewById<android.Widget.TextView>(Resource.Id.txtFechaHora);
 
 					if (txtClusterTitle != null) {
-						txtClusterTitle.Text = Resources.MideTecResources.ClusteriOSTitle;
+						txtClusterTitle.Text = global::Resources.MideTecResources.ClusteriOSTitle;
 					}
 					if (txtFechaHora != null) {
 						// Two lines, for example "<moving label> 3" and "<stopped label> 2".
 						txtFechaHora.Text = string.Format("{0} {1}\n{2} {3}",
-                                                          Resources.MideTecResources.ClusteriOSMovingLbl, movingCount,
-                                                          Resources.MideTecResources.ClusteriOSStoppedLbl, stoppedCount);
+                                                          global::Resources.MideTecResources.ClusteriOSMovingLbl, movingCount,
+                                                          global::Resources.MideTecResources.ClusteriOSStoppedLbl, stoppedCount);
                     }
                 }
                 else
