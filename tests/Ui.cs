@@ -16,6 +16,7 @@ namespace MideTec.Tests
     {
         static Ui()
         {
+            Fleet.Start();
             new Thread(() => Looper.MainLooper.Loop()) { IsBackground = true, Name = "main" }.Start();
             while (Looper.MainLooper.Thread == null) Thread.Sleep(1);
             Run(() => Forms.Init(null, null));

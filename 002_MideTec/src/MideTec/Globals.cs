@@ -13,7 +13,7 @@ namespace MideTec
         {
             get;
             private set;
-        } = "http://webapi.fleetservice.example/";
+        } = System.Environment.GetEnvironmentVariable("MIDETEC_BASE_ADDRESS") ?? "http://webapi.fleetservice.example/";
 
         public static string RemoteAngelAPI
         {

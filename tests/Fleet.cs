@@ -1,0 +1,30 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+
+namespace MideTec.Tests
+{
+    /// <summary>
+    /// The fleet server for the tests, on a free loopback port; the app's base-address setting
+    /// points at it before the app first reads it.
+    /// </summary>
+    public static class Fleet
+    {
+        static Fleet()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Url = "http://127.0.0.1:" + port + "/";
+            FleetServer.FleetApp.Build(Url.TrimEnd('/')).StartAsync().GetAwaiter().GetResult();
+            Environment.SetEnvironmentVariable("MIDETEC_BASE_ADDRESS", Url);
+        }
+
+        public static string Url { get; }
+
+        public static void Start()
+        {
+        }
+    }
+}
