@@ -59,7 +59,7 @@ namespace FleetServer
 
     public class AlertOffset
     {
-        public int Id { get; set; }
+        public Guid Id { get; set; }
         public string Type { get; set; }
         public float Value { get; set; }
     }

@@ -136,6 +136,7 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (var page in shown.Where(p => !_shown.Contains(p)))
             {
+                page.IsPlatformEnabled = true;
                 page.DescendantAdded += OnDescendantAdded;
                 Render(page);
                 page.SendAppearing();
