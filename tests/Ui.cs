@@ -24,6 +24,8 @@ namespace MideTec.Tests
 
         public static T Run<T>(Func<T> func)
         {
+            if (Looper.MainLooper.IsCurrentThread)
+                return func();
             var result = new TaskCompletionSource<T>();
             Looper.MainLooper.Post(() =>
             {

@@ -207,6 +207,7 @@ namespace MideTec
                     if (c.Roles == null || c.Roles.Contains(r.ServiceCode))
                     {
                         objNavigationCommands.Add(c);
+                        break;
                     }
                 }
             }
@@ -229,6 +230,7 @@ namespace MideTec
                     if (c.Roles == null || (c.Roles.Contains(r.ServiceCode) && !c.Roles.Contains("AUTH")))
                     {
                         objHomePageCommands.Add(new Models.Feature(c.Key, c.HomePageIcon, c.Key));
+                        break;
                     }
                 }
             }
@@ -577,7 +579,7 @@ namespace MideTec
                     // Skip the push when the target is already the visible page, so picking the
                     // current menu entry again stacks nothing.
                     if (!ReferenceEquals(toPage, GetCurrentPage()))
-                        NavigationView.NavigateAsync(toPage);
+                        NavigationView.NavigateAsync(toPage, animated, reversed);
                     // Set the main page even when no push happened, so the navigation view comes
                     // back after login or splash replaced the whole main page.
                     App.SetMainPage(NavigationView);
