@@ -332,7 +332,7 @@ namespace DorteTia.Mobile
         public void AddShape(Shape shape)
         {
             App.Map.Shapes.Add(shape);
-            ApplicationManager.MapShapeAddedObservers.Notify();
+            ApplicationManager.MapShapeAddedObservers.Notify(shape);
         }
 
         public void OnMapClicked(double latitude, double longitude)

@@ -169,12 +169,12 @@ namespace Android.Gms.Maps
             InfoWindow = marker == null ? null : _infoWindowAdapter?.GetInfoWindow(marker) ?? _infoWindowAdapter?.GetInfoContents(marker);
         }
 
-        /// <summary>The user taps a marker: the click listeners run, and unless one handled it the info window opens.</summary>
+        /// <summary>The user taps a marker: the click listeners run, and unless one handled it the info window of the marker, if still on the map, opens.</summary>
         public void TapMarker(Marker marker)
         {
             var args = new MarkerClickEventArgs(marker) { Handled = false };
             MarkerClick?.Invoke(this, args);
-            if (!args.Handled) marker.ShowInfoWindow();
+            if (!args.Handled && Markers.Contains(marker)) marker.ShowInfoWindow();
         }
 
         /// <summary>The user taps the info window shown.</summary>

@@ -458,7 +458,7 @@ namespace MideTec.Views
                         LicensePlate = _vehicle.LicensePlate,
                         Driver = _vehicle.Driver,
                         Model = _vehicle.Model,
-						State = _vehicle.IconType == "19" ? VehiclePinPointState.Immediate : _vehicle.Status == "R" ? VehiclePinPointState.Running : _vehicle.Status == "V" ? VehiclePinPointState.Stopped : VehiclePinPointState.Parked,
+						State = _vehicle.IconType == "19" ? VehiclePinPointState.Immediate : _vehicle.Status == "V" ? VehiclePinPointState.Running : _vehicle.Status == "R" ? VehiclePinPointState.Stopped : VehiclePinPointState.Parked,
                         VehicleId = _vehicle.VehicleId,
                         Address = "...",
                         Id = _vehicle.VehicleId.ToString()
