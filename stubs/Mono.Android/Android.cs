@@ -223,6 +223,11 @@ namespace Android.App
         public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
         {
         }
+
+        /// <summary>The user presses the back key.</summary>
+        public virtual void OnBackPressed()
+        {
+        }
     }
 
     public class Application : Android.Content.ContextWrapper

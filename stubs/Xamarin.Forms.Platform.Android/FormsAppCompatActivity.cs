@@ -89,6 +89,13 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnConfigurationChanged(newConfig);
         }
+
+        /// <summary>The back key goes to the main page first.</summary>
+        public override void OnBackPressed()
+        {
+            if (_application?.MainPage == null || !_application.MainPage.SendBackButtonPressed())
+                base.OnBackPressed();
+        }
     }
 
     /// <summary>The device's screen: the page shown, its renderers and the alerts on it.</summary>
@@ -121,7 +128,7 @@ namespace Xamarin.Forms.Platform.Android
         public static void Answer(bool accept)
         {
             var alert = Alert ?? throw new InvalidOperationException("No alert is on screen.");
-            Console.WriteLine("[screen] alert answered " + (accept ? alert.Accept : alert.Cancel ?? alert.Accept));
+            Console.WriteLine("[screen] alert answered " + (accept ? alert.Accept ?? alert.Cancel : alert.Cancel));
             alert.SetResult(accept);
         }
 

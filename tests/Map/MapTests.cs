@@ -6,6 +6,9 @@ using DorteTia.Mobile.Droid;
 using MideTec.Tests.Home;
 using MideTec.Views;
 using Xamarin.Forms.Maps;
+using Distance = Xamarin.Forms.Maps.Distance;
+using Position = Xamarin.Forms.Maps.Position;
+using Xamarin.Forms;
 using Xunit;
 using App = DorteTia.Mobile.App;
 using Screen = Xamarin.Forms.Platform.Android.Screen;
@@ -66,6 +69,86 @@ namespace MideTec.Tests.Map
             Assert.Equal(new[] { MideTec.Droid.Resource.Drawable.icon_start, MideTec.Droid.Resource.Drawable.truck_moving, MideTec.Droid.Resource.Drawable.icon_end },
                 new[] { typeof(StartRoutePinPoint), typeof(EndRoutePinPoint), typeof(StopoverPinPoint) }.Select(t => Markers.Single(m => m.Annotation.PinPoint.GetType() == t).Marker.Icon.ResourceId));
             Assert.True(Ui.Run(() => MideTec.Droid.MainActivity.Activity.Window.Flags.HasFlag(Android.Views.WindowManagerFlags.KeepScreenOn)));
+        }
+    
+        private static string InfoWindowText => Ui.Run(() => GoogleMap.InfoWindow?.FindViewById<Android.Widget.TextView>(MideTec.Droid.Resource.Id.txtFechaHora)?.Text);
+
+        [Fact]
+        public void Info_windows_count_a_clusters_vehicles_and_give_a_pins_address_and_the_map_type_switches()
+        {
+            var page = FleetMap();
+            var mapType = Phone.Descendants(page).OfType<Button>().Single(b => b.Text.Trim() == global::Resources.MideTecResources.SatString);
+            Ui.Run(() => ((IButtonController)mapType).SendClicked());
+            Assert.Equal(GoogleMap.MapTypeHybrid, GoogleMap.MapType);
+            Ui.Run(() => ((IButtonController)mapType).SendClicked());
+            Assert.Equal(GoogleMap.MapTypeNormal, GoogleMap.MapType);
+
+            Ui.Run(() => GoogleMap.TapMarker(Markers.Single(m => m.Annotation is DroidAnnotationCluster).Marker));
+            Assert.Equal("Moving 1\nStopped 2", InfoWindowText);
+
+            Ui.Run(() => Markers.Single(m => !(m.Annotation is DroidAnnotationCluster)).Marker.ShowInfoWindow());
+            Assert.Equal("Loading...", InfoWindowText);
+            Ui.WaitUntil(() => InfoWindowText != "Loading...", what: "the address");
+            Assert.StartsWith("Paolo Gialli\nBeverly 300\n", InfoWindowText);
+            Assert.EndsWith("45.47000, 9.19500", InfoWindowText);
+        }
+
+        /// <summary>The user opens the interval dialog from the toolbar, picks the interval and presses SET.</summary>
+        private static void PickInterval(Page page, System.DateTime start, System.DateTime end)
+        {
+            Ui.Run(() => ((IMenuItemController)page.ToolbarItems.Single(t => t.Text == global::Resources.MideTecResources.SelectIntervalStr)).Activate());
+            var dialog = Phone.Find<CustomIntervalDialog>(page);
+            Ui.Run(() =>
+            {
+                var dates = Phone.Descendants(dialog).OfType<DatePicker>().ToList();
+                var times = Phone.Descendants(dialog).OfType<TimePicker>().ToList();
+                dates[0].Date = start.Date;
+                times[0].Time = start.TimeOfDay;
+                dates[1].Date = end.Date;
+                times[1].Time = end.TimeOfDay;
+                ((IButtonController)Phone.Descendants(dialog).OfType<Button>().Single(b => b.Text == "SET")).SendClicked();
+            });
+        }
+
+        [Fact]
+        public void History_tracking_takes_intervals_of_up_to_a_day_and_tells_when_one_has_no_data()
+        {
+            var page = FleetMap();
+            ZoomTo(41.8950, 12.5250, 1);
+            Ui.Run(() => GoogleMap.TapMarker(Markers.Single().Marker));
+            Ui.WaitUntil(() => page.FleetMode == FleetMode.HistoryTracking && !page.IsBusy, what: "history tracking");
+
+            var now = System.DateTime.Now;
+            PickInterval(page, now.AddHours(-23), now.AddHours(-1));
+            Ui.WaitUntil(() => Markers.Any(m => m.Annotation.PinPoint is EndRoutePinPoint), what: "the route");
+            Assert.Equal(MideTec.Droid.Resource.Drawable.truck_stopped, Markers.Single(m => m.Annotation.PinPoint is EndRoutePinPoint).Marker.Icon.ResourceId);
+
+            PickInterval(page, now.AddHours(-30), now);
+            Assert.Equal(global::Resources.MideTecResources.WarningIntervalMsg, Phone.WaitForAlert().Message);
+            Ui.Run(() => Screen.Answer(true));
+
+            PickInterval(page, now.AddDays(-3), now.AddDays(-3).AddHours(2));
+            var alert = Phone.WaitForAlert();
+            Assert.Equal(global::Resources.MideTecResources.NoDataInInterval, alert.Message);
+            Ui.Run(() => Screen.Answer(false));
+        }
+
+        [Fact]
+        public void Realtime_tracking_refetches_when_the_countdown_ends_and_back_returns_to_the_fleet()
+        {
+            var page = FleetMap();
+            ZoomTo(41.9320, 12.5080, 1);
+            Ui.Run(() => GoogleMap.TapMarker(Markers.Single().Marker));
+            Ui.WaitUntil(() => page.FleetMode == FleetMode.RealtimeTracking && GoogleMap.Polylines.Count == 1 && !page.IsBusy, what: "the route");
+
+            Ui.Run(() => { page.CountdownValue = 1; App.Map.Clear(); });
+            Ui.WaitUntil(() => page.CountdownValue == 60 && GoogleMap.Polylines.Count == 1, what: "the refetch");
+            Ui.WaitUntil(() => page.CountdownValue < 60, what: "the countdown");
+
+            Ui.Run(() => Screen.Activity.OnBackPressed());
+            Ui.WaitUntil(() => page.FleetMode == FleetMode.Default && Markers.Any(m => m.Annotation is DroidAnnotationCluster), what: "the fleet overview");
+            Assert.Same(page, Phone.Page);
+            Assert.False(Ui.Run(() => MideTec.Droid.MainActivity.Activity.Window.Flags.HasFlag(Android.Views.WindowManagerFlags.KeepScreenOn)));
         }
     }
 }

@@ -209,6 +209,11 @@ namespace MideTec.Views
         public FleetManagementPage(FleetMode mode = FleetMode.Default) : this() {
         }        
 
+		protected override bool OnBackButtonPressed()
+		{
+			return NavigationController.NavigateBack(this) || base.OnBackButtonPressed();
+		}
+
 		void FleetManagementPage_Appearing(object sender, EventArgs e)
 		{
 
