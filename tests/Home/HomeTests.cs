@@ -63,7 +63,7 @@ namespace MideTec.Tests.Home
         }
     
         [Theory]
-        [InlineData("luca.bianchi", "LOCALIZE,VEHICLE LIST,Services,HOME,LOG OUT,CREDITS", "FLEETMANAGEMENT,VEHICLESLISTTRACKING,VEHICLESMAINTENANCE")]
+        [InlineData("luca.bianchi", "LOCALIZE,VEHICLE LIST,REPORTING,Services,HOME,LOG OUT,CREDITS", "FLEETMANAGEMENT,VEHICLESLISTTRACKING,VEHICLESLISTREPORT,VEHICLESMAINTENANCE")]
         [InlineData("anna.ferri", "HOME,LOG OUT,CREDITS", "")]
         public void A_user_sees_the_commands_of_the_codes_held_and_the_home_page_leaves_off_AUTH(string username, string menu, string features)
         {
