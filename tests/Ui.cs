@@ -40,8 +40,14 @@ namespace MideTec.Tests
         /// <summary>Checks the condition on the main thread until it holds; fails after the timeout.</summary>
         public static void WaitUntil(Func<bool> condition, int timeoutMs = 15000, string what = null)
         {
+            Poll(() => Run(condition), timeoutMs, what);
+        }
+
+        /// <summary>Checks the condition off the main thread until it holds; fails after the timeout.</summary>
+        public static void Poll(Func<bool> condition, int timeoutMs = 15000, string what = null)
+        {
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            while (!Run(condition))
+            while (!condition())
             {
                 if (DateTime.UtcNow > end) throw new TimeoutException("Timed out waiting for " + (what ?? "the condition"));
                 Thread.Sleep(20);

@@ -91,7 +91,8 @@ namespace FleetServer
                     await Reply(context, reply);
                     return;
                 }
-                await Task.WhenAny(published, Task.Delay(until - DateTime.UtcNow, context.RequestAborted));
+                var left = until - DateTime.UtcNow;
+                await Task.WhenAny(published, Task.Delay(left > TimeSpan.Zero ? left : TimeSpan.Zero, context.RequestAborted));
                 if (context.RequestAborted.IsCancellationRequested) return;
             }
         }

@@ -102,6 +102,7 @@ namespace Xamarin.Forms.Platform.Android
     public static class Screen
     {
         private static readonly ConditionalWeakTable<Element, IVisualElementRenderer> Renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
+        private static readonly ConditionalWeakTable<ListView, List<Cell>> ListCells = new ConditionalWeakTable<ListView, List<Cell>>();
         private static List<Page> _shown = new List<Page>();
         private static Dictionary<Type, Type> _handlers;
 
@@ -173,7 +174,28 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                 Render(child);
+            if (element is ListView list && !ListCells.TryGetValue(list, out _))
+            {
+                var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                ListCells.Add(list, new List<Cell>());
+                cells.CollectionChanged += (sender, e) => RenderCells(list);
+                RenderCells(list);
+            }
         }
+
+        /// <summary>A list view shows a row for each of its items: their cells are made and rendered.</summary>
+        private static void RenderCells(ListView list)
+        {
+            var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            var shown = ListCells.GetOrCreateValue(list);
+            shown.Clear();
+            shown.AddRange(Enumerable.Range(0, cells.Count).Select(i => cells[i]));
+            foreach (var cell in shown.OfType<ViewCell>().Where(c => c.View != null))
+                Render(cell.View);
+        }
+
+        /// <summary>The rows a list view shows.</summary>
+        public static IReadOnlyList<Cell> CellsOf(ListView list) => ListCells.TryGetValue(list, out var cells) ? cells : new List<Cell>();
 
         private static Type HandlerFor(Type type)
         {

@@ -33,10 +33,8 @@ namespace MideTec.Components
 
         public SetDeviceCell()
         {
-            // Static initialisation may run before the page exists, so the lookup is retried on
-            // each new row until it succeeds.
-            if (_setDevicePage == null)
-                _setDevicePage = NavigationController.GetDevicePage();
+            // Each mode gets a page of its own, so every new row takes the page now shown.
+            _setDevicePage = NavigationController.GetDevicePage();
 
             var img = new Image()
             {
