@@ -26,7 +26,7 @@ namespace MideTec.Tests.Devices
                 .Select(c => Phone.Descendants(c.View).OfType<ListSwitch>().Single()).ToArray());
 
         /// <summary>The row of this plate. The rows come from one list that every device page refills, so a late refill may show a row twice.</summary>
-        private static ListSwitch SwitchOf(SetDevicePage page, string plate) => Switches(page).Last(s => Ui.Run(() => s.GetSetDeviceItem.LicensePlate) == plate);
+        private static ListSwitch SwitchOf(SetDevicePage page, string plate) => Switches(page).LastOrDefault(s => Ui.Run(() => s.GetSetDeviceItem?.LicensePlate) == plate);
 
         /// <summary>The user taps the native switch that shows this row's setting.</summary>
         private static void Tap(ListSwitch element)
@@ -52,7 +52,7 @@ namespace MideTec.Tests.Devices
             Ui.Run(() => Screen.Answer(true));
 
             Ui.Poll(() => StoredState(1, 1) != before, what: "the stored state");
-            Ui.WaitUntil(() => SwitchOf(page, "AB123CD") != row && SwitchOf(page, "AB123CD").IsToggled == (before != 1) && SwitchOf(page, "AB123CD").IsEnabled, what: "the pushed reload showing the new state");
+            Ui.WaitUntil(() => SwitchOf(page, "AB123CD") is ListSwitch shown && shown != row && shown.IsToggled == (before != 1) && shown.IsEnabled, what: "the pushed reload showing the new state");
         }
 
         [Fact]
@@ -88,7 +88,7 @@ namespace MideTec.Tests.Devices
             Tap(SwitchOf(page, "CD456EF"));
 
             Ui.Poll(() => StoredState(6, 2) == 1, what: "privacy stored");
-            Ui.WaitUntil(() => Switches(page).Length >= 4 && SwitchOf(page, "CD456EF").IsToggled && SwitchOf(page, "CD456EF").GetSetDeviceItem.ImageSource == "ic_privacy_list.png", what: "the pushed reload with the privacy icon");
+            Ui.WaitUntil(() => SwitchOf(page, "CD456EF") is ListSwitch shown && shown.IsToggled && shown.GetSetDeviceItem.ImageSource == "ic_privacy_list.png", what: "the pushed reload with the privacy icon");
             Tap(SwitchOf(page, "CD456EF"));
             Ui.Poll(() => StoredState(6, 2) == 0, what: "privacy off");
         }

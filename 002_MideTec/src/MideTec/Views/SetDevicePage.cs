@@ -214,13 +214,15 @@ namespace MideTec.Views
               return true;
               });
 
-              // Each server push reloads the whole list on the UI thread.
+              // Each server push reloads the whole list on the UI thread. Only the page of the mode
+              // now shown reloads, since every page fills the one shared list.
               _signalRClient.OnMessageReceived += () =>
                    {
 
                        Device.BeginInvokeOnMainThread(() =>
                        {
-                           RefreshList();
+                           if (NavigationController.SetDevicePage == this)
+                               RefreshList();
 
                        });
                    };
