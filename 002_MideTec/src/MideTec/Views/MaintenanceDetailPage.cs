@@ -866,7 +866,7 @@ namespace MideTec.Views
                 // The suggested next date is the current due date plus the type's default notice
                 // days. If there is no due date, it counts from now.
                 completeDialog.SelectedDate = Maintenance.DataScadenza.HasValue ? Maintenance.DataScadenza.Value.AddDays(defDays) : DateTime.Now.AddDays(defDays);
-                completeDialog.SelectedKm = (kmsEntry.Text == null || kmsEntry.Text == "") ? float.Parse(Maintenance.KilometriAttuali + defKm.ToString()) : float.Parse(kmsEntry.Text + defKm.ToString());
+                completeDialog.SelectedKm = (kmsEntry.Text == null || kmsEntry.Text == "") ? float.Parse(Maintenance.KilometriAttuali) + defKm : float.Parse(kmsEntry.Text) + defKm;
                 completeDialog.OnButtonClicked += CompleteDialog_OnButtonClicked;
 
                 AbsoluteLayout.SetLayoutBounds(completeDialog, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
@@ -908,7 +908,7 @@ namespace MideTec.Views
                         _gridLayout.Children.Remove(dialogAbsoluteLayout);
                     });
 
-                    deleteDialog = null;
+                    completeDialog = null;
                     // The list page reloads on return because of this flag.
                     VehicleMaintenancesListPage.ToRefresh = true;
                     Navigation.PopAsync();
@@ -926,7 +926,7 @@ namespace MideTec.Views
                         _gridLayout.Children.Remove(dialogAbsoluteLayout);
                     });
 
-                    deleteDialog = null;
+                    completeDialog = null;
                     VehicleMaintenancesListPage.ToRefresh = true;
                     Navigation.PopAsync();
                     break;

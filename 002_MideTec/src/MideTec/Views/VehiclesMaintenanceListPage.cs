@@ -120,8 +120,6 @@ namespace MideTec.Views
 				// The tapped row is read from SelectedItem, which is cleared at the end of this
 				// handler so the same row can be tapped again.
 				var item = ((ListView)s).SelectedItem as VehiclesMaintenanceItem;
-				// Navigation is notified before the selected fields are stored.
-				BaseNavigationController.Notify("VehicleMaintenancesSelected", item, _vehicleMode);
 				_selectedVehicleIconText = item.IconText;
 				_selectedLicensePlate = item.LicensePlate;
 				// float.Parse throws on an empty or non-numeric TotalKm and is culture dependent.
@@ -131,6 +129,9 @@ namespace MideTec.Views
 				_selectedModel = item.Model;
 				_selectedMatriculationDate = item.MatriculationDate;
 				_selectedFuelType = item.Fueltype;
+				// Navigation is notified once the selected fields are stored, since the next page
+				// reads them.
+				BaseNavigationController.Notify("VehicleMaintenancesSelected", item, _vehicleMode);
 				((ListView)s).SelectedItem = null;
 			};
 
