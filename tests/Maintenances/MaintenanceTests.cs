@@ -41,6 +41,23 @@ namespace MideTec.Tests.Maintenances
             return page;
         }
 
+        /// <summary>
+        /// Waits for the list to show a change. The app sends a change without waiting and reloads
+        /// the list at once, so the reload may come first; the user then pulls the list to refresh.
+        /// </summary>
+        public static void WaitForList(Page page, Func<bool> condition, string what)
+        {
+            try
+            {
+                Ui.WaitUntil(condition, 3000, what);
+            }
+            catch (TimeoutException)
+            {
+                Ui.Run(() => ((IListViewController)Phone.Descendants(page).OfType<ListView>().Single()).SendRefreshing());
+                Ui.WaitUntil(condition, what: what);
+            }
+        }
+
         private static VehicleMaintenanceItem Item(Page page, string description) => Rows<VehicleMaintenanceItem>(page).FirstOrDefault(m => m.Descrizione == description);
 
         [Fact]
@@ -63,7 +80,7 @@ namespace MideTec.Tests.Maintenances
             Press(detail, global::Resources.MideTecResources.SaveStr);
 
             Phone.WaitFor<VehicleMaintenancesListPage>();
-            Ui.WaitUntil(() => Item(list, "Winter tyres") != null, what: "the new maintenance");
+            WaitForList(list, () => Item(list, "Winter tyres") != null, "the new maintenance");
             var added = Item(list, "Winter tyres");
             Assert.Equal(8000, added.KilometriRestanti);
             Assert.Equal(128000, added.KilometriScadenza);
@@ -108,23 +125,23 @@ namespace MideTec.Tests.Maintenances
             var detail = OpenMaintenance(list, "Seats");
             Ui.Run(() => Phone.Descendants(detail).OfType<Entry>().Single(e => e.Placeholder == global::Resources.MideTecResources.DescriptionStr).Text = "Seat covers");
             Press(detail, global::Resources.MideTecResources.SaveStr);
-            Ui.WaitUntil(() => Item(list, "Seat covers") != null && Item(list, "Seats") == null, what: "the modified maintenance");
+            WaitForList(list, () => Item(list, "Seat covers") != null && Item(list, "Seats") == null, "the modified maintenance");
 
             detail = OpenMaintenance(list, "Wipers");
             Tap(Icon(detail, AppResource("SvgIcons.SvgIcons", "TrashBucketIcon")));
             Press(detail, global::Resources.MideTecResources.DeleteStr);
-            Ui.WaitUntil(() => Phone.Page == list && Item(list, "Wipers") == null && Item(list, "Lights") != null, what: "the deleted maintenance gone");
+            WaitForList(list, () => Phone.Page == list && Item(list, "Wipers") == null && Item(list, "Lights") != null, "the deleted maintenance gone");
 
             detail = OpenMaintenance(list, "Lights");
             Tap(Icon(detail, AppResource("SvgIcons.SvgIcons", "CompleteActionIcon")));
             Press(detail, global::Resources.MideTecResources.CompleteStr);
-            Ui.WaitUntil(() => Phone.Page == list && Item(list, "Lights") == null && Item(list, "Coolant") != null, what: "the completed maintenance gone");
+            WaitForList(list, () => Phone.Page == list && Item(list, "Lights") == null && Item(list, "Coolant") != null, "the completed maintenance gone");
 
             detail = OpenMaintenance(list, "Coolant");
             Tap(Icon(detail, AppResource("SvgIcons.SvgIcons", "CompleteActionIcon")));
             Press(detail, global::Resources.MideTecResources.RepeatStr);
             Press(detail, global::Resources.MideTecResources.RepeatStr);
-            Ui.WaitUntil(() => Phone.Page == list && Item(list, "Coolant")?.KilometriRestanti == 32000, what: "the repeated maintenance");
+            WaitForList(list, () => Phone.Page == list && Item(list, "Coolant")?.KilometriRestanti == 32000, "the repeated maintenance");
             Assert.Equal(342000, Item(list, "Coolant").KilometriScadenza);
         }
 
