@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -44,7 +45,44 @@ namespace MideTec.Tests
             return Ui.Run(() => Descendants(root ?? Screen.Page).OfType<T>().FirstOrDefault());
         }
 
-        public static System.Collections.Generic.IEnumerable<Element> Descendants(Element element)
+        /// <summary>The items the page's list shows.</summary>
+        public static List<T> Rows<T>(Page page) => Ui.Run(() => ((IEnumerable<T>)Descendants(page).OfType<ListView>().Single().ItemsSource).ToList());
+
+        /// <summary>The user taps the first row of the page's list that matches.</summary>
+        public static void TapRow<T>(Page page, Func<T, bool> which)
+        {
+            Ui.Run(() =>
+            {
+                var list = Descendants(page).OfType<ListView>().Single();
+                ((IListViewController)list).NotifyRowTapped(((IEnumerable<T>)list.ItemsSource).ToList().FindIndex(r => which(r)), null);
+            });
+        }
+
+        /// <summary>The user presses the button with this text.</summary>
+        public static void Press(Element root, string text) => Ui.Run(() => ((IButtonController)Descendants(root).OfType<Button>().Single(b => b.Text == text)).SendClicked());
+
+        /// <summary>
+        /// Waits for the page's list to show a change. The app sends a change without waiting and
+        /// reloads the list at once, so the reload may come first; the user then pulls the list to
+        /// refresh.
+        /// </summary>
+        public static void WaitForList(Page page, Func<bool> condition, string what)
+        {
+            try
+            {
+                Ui.WaitUntil(condition, 3000, what);
+            }
+            catch (TimeoutException)
+            {
+                Ui.Run(() => ((IListViewController)Descendants(page).OfType<ListView>().Single()).SendRefreshing());
+                Ui.WaitUntil(condition, what: what);
+            }
+        }
+
+        /// <summary>A string of the app's colour or icon tables.</summary>
+        public static string AppResource(string table, string key) => new System.Resources.ResourceManager("MideTec.Resources." + table, typeof(App).Assembly).GetString(key);
+
+        public static IEnumerable<Element> Descendants(Element element)
         {
             foreach (var child in ((IElementController)element).LogicalChildren)
             {

@@ -11,54 +11,21 @@ namespace MideTec.Tests.Maintenances
 {
     public class MaintenanceTests
     {
-        private static List<T> Rows<T>(Page page) => Ui.Run(() => ((IEnumerable<T>)Phone.Descendants(page).OfType<ListView>().Single().ItemsSource).ToList());
-
-        private static void TapRow<T>(Page page, Func<T, bool> which)
-        {
-            Ui.Run(() =>
-            {
-                var list = Phone.Descendants(page).OfType<ListView>().Single();
-                ((IListViewController)list).NotifyRowTapped(((IEnumerable<T>)list.ItemsSource).ToList().FindIndex(r => which(r)), null);
-            });
-        }
-
-        /// <summary>A string of the app's colour or icon tables.</summary>
-        private static string AppResource(string table, string key) => new System.Resources.ResourceManager("MideTec.Resources." + table, typeof(MideTec.App).Assembly).GetString(key);
-
-        private static void Press(Element root, string text) => Ui.Run(() => ((IButtonController)Phone.Descendants(root).OfType<Button>().Single(b => b.Text == text)).SendClicked());
-
         /// <summary>Signed in, the maintenances of the vehicle with this plate on screen.</summary>
         private static VehicleMaintenancesListPage OpenVehicle(string plate, Action<VehiclesMaintenanceListPage> atVehicles = null)
         {
             HomeTests.SignedIn();
             HomeTests.Select("VEHICLESMAINTENANCE");
             var vehicles = Phone.WaitFor<VehiclesMaintenanceListPage>();
-            Ui.WaitUntil(() => Rows<VehiclesMaintenanceItem>(vehicles).Count == 4, what: "the vehicles");
+            Ui.WaitUntil(() => Phone.Rows<VehiclesMaintenanceItem>(vehicles).Count == 4, what: "the vehicles");
             atVehicles?.Invoke(vehicles);
-            TapRow<VehiclesMaintenanceItem>(vehicles, v => v.LicensePlate == plate);
+            Phone.TapRow<VehiclesMaintenanceItem>(vehicles, v => v.LicensePlate == plate);
             var page = Phone.WaitFor<VehicleMaintenancesListPage>();
-            Ui.WaitUntil(() => Rows<VehicleMaintenanceItem>(page).Count > 0, what: "the maintenances");
+            Ui.WaitUntil(() => Phone.Rows<VehicleMaintenanceItem>(page).Count > 0, what: "the maintenances");
             return page;
         }
 
-        /// <summary>
-        /// Waits for the list to show a change. The app sends a change without waiting and reloads
-        /// the list at once, so the reload may come first; the user then pulls the list to refresh.
-        /// </summary>
-        public static void WaitForList(Page page, Func<bool> condition, string what)
-        {
-            try
-            {
-                Ui.WaitUntil(condition, 3000, what);
-            }
-            catch (TimeoutException)
-            {
-                Ui.Run(() => ((IListViewController)Phone.Descendants(page).OfType<ListView>().Single()).SendRefreshing());
-                Ui.WaitUntil(condition, what: what);
-            }
-        }
-
-        private static VehicleMaintenanceItem Item(Page page, string description) => Rows<VehicleMaintenanceItem>(page).FirstOrDefault(m => m.Descrizione == description);
+        private static VehicleMaintenanceItem Item(Page page, string description) => Phone.Rows<VehicleMaintenanceItem>(page).FirstOrDefault(m => m.Descrizione == description);
 
         [Fact]
         public void A_maintenance_added_to_a_vehicle_is_listed_with_its_km_and_days_left()
@@ -77,10 +44,10 @@ namespace MideTec.Tests.Maintenances
                 Phone.Descendants(detail).OfType<Entry>().First(e => e.Placeholder == global::Resources.MideTecResources.KmListItemSuffix).Text = "8000";
                 Phone.Descendants(detail).OfType<Alrifen.Mobile.Components.CustomDatePicker>().Single().NullableDate = expiry;
             });
-            Press(detail, global::Resources.MideTecResources.SaveStr);
+            Phone.Press(detail, global::Resources.MideTecResources.SaveStr);
 
             Phone.WaitFor<VehicleMaintenancesListPage>();
-            WaitForList(list, () => Item(list, "Winter tyres") != null, "the new maintenance");
+            Phone.WaitForList(list, () => Item(list, "Winter tyres") != null, "the new maintenance");
             var added = Item(list, "Winter tyres");
             Assert.Equal(8000, added.KilometriRestanti);
             Assert.Equal(128000, added.KilometriScadenza);
@@ -92,24 +59,24 @@ namespace MideTec.Tests.Maintenances
         {
             var list = OpenVehicle("AB123CD", vehicles =>
             {
-                var rows = Rows<VehiclesMaintenanceItem>(vehicles);
+                var rows = Phone.Rows<VehiclesMaintenanceItem>(vehicles);
                 Assert.Equal("AB123CD", rows[0].LicensePlate);
                 Assert.Equal(1, rows[0].NumberOfAlerts);
                 Assert.All(rows.Skip(1), v => Assert.Equal(0, v.NumberOfAlerts));
             });
 
-            var seeded = Rows<VehicleMaintenanceItem>(list).Where(m => new[] { "Oil change", "Revision", "Tyres", "Brakes check" }.Contains(m.Descrizione)).ToList();
+            var seeded = Phone.Rows<VehicleMaintenanceItem>(list).Where(m => new[] { "Oil change", "Revision", "Tyres", "Brakes check" }.Contains(m.Descrizione)).ToList();
             Assert.Equal(new[] { "Oil change", "Revision", "Tyres", "Brakes check" }, seeded.Select(m => m.Descrizione));
-            Assert.Equal(new[] { Color.Red, Color.Red, Color.FromHex(AppResource("Colors.Colors", "WarningColor")), Color.FromHex(AppResource("Colors.Colors", "PrimaryColor")) }, seeded.Select(m => m.Colore));
+            Assert.Equal(new[] { Color.Red, Color.Red, Color.FromHex(Phone.AppResource("Colors.Colors", "WarningColor")), Color.FromHex(Phone.AppResource("Colors.Colors", "PrimaryColor")) }, seeded.Select(m => m.Colore));
             Assert.Equal(-500, seeded[0].KilometriRestanti);
 
             Ui.Run(() => Phone.Find<SearchBar>(list).Text = "brak");
-            Assert.Equal(new[] { "Brakes check" }, Rows<VehicleMaintenanceItem>(list).Select(m => m.Descrizione));
+            Assert.Equal(new[] { "Brakes check" }, Phone.Rows<VehicleMaintenanceItem>(list).Select(m => m.Descrizione));
         }
 
         private static MaintenanceDetailPage OpenMaintenance(VehicleMaintenancesListPage list, string description)
         {
-            TapRow<VehicleMaintenanceItem>(list, m => m.Descrizione == description);
+            Phone.TapRow<VehicleMaintenanceItem>(list, m => m.Descrizione == description);
             return Phone.WaitFor<MaintenanceDetailPage>(page => Ui.Run(() => page.Title) == global::Resources.MideTecResources.ModifyStr);
         }
 
@@ -124,24 +91,24 @@ namespace MideTec.Tests.Maintenances
 
             var detail = OpenMaintenance(list, "Seats");
             Ui.Run(() => Phone.Descendants(detail).OfType<Entry>().Single(e => e.Placeholder == global::Resources.MideTecResources.DescriptionStr).Text = "Seat covers");
-            Press(detail, global::Resources.MideTecResources.SaveStr);
-            WaitForList(list, () => Item(list, "Seat covers") != null && Item(list, "Seats") == null, "the modified maintenance");
+            Phone.Press(detail, global::Resources.MideTecResources.SaveStr);
+            Phone.WaitForList(list, () => Item(list, "Seat covers") != null && Item(list, "Seats") == null, "the modified maintenance");
 
             detail = OpenMaintenance(list, "Wipers");
-            Tap(Icon(detail, AppResource("SvgIcons.SvgIcons", "TrashBucketIcon")));
-            Press(detail, global::Resources.MideTecResources.DeleteStr);
-            WaitForList(list, () => Phone.Page == list && Item(list, "Wipers") == null && Item(list, "Lights") != null, "the deleted maintenance gone");
+            Tap(Icon(detail, Phone.AppResource("SvgIcons.SvgIcons", "TrashBucketIcon")));
+            Phone.Press(detail, global::Resources.MideTecResources.DeleteStr);
+            Phone.WaitForList(list, () => Phone.Page == list && Item(list, "Wipers") == null && Item(list, "Lights") != null, "the deleted maintenance gone");
 
             detail = OpenMaintenance(list, "Lights");
-            Tap(Icon(detail, AppResource("SvgIcons.SvgIcons", "CompleteActionIcon")));
-            Press(detail, global::Resources.MideTecResources.CompleteStr);
-            WaitForList(list, () => Phone.Page == list && Item(list, "Lights") == null && Item(list, "Coolant") != null, "the completed maintenance gone");
+            Tap(Icon(detail, Phone.AppResource("SvgIcons.SvgIcons", "CompleteActionIcon")));
+            Phone.Press(detail, global::Resources.MideTecResources.CompleteStr);
+            Phone.WaitForList(list, () => Phone.Page == list && Item(list, "Lights") == null && Item(list, "Coolant") != null, "the completed maintenance gone");
 
             detail = OpenMaintenance(list, "Coolant");
-            Tap(Icon(detail, AppResource("SvgIcons.SvgIcons", "CompleteActionIcon")));
-            Press(detail, global::Resources.MideTecResources.RepeatStr);
-            Press(detail, global::Resources.MideTecResources.RepeatStr);
-            WaitForList(list, () => Phone.Page == list && Item(list, "Coolant")?.KilometriRestanti == 32000, "the repeated maintenance");
+            Tap(Icon(detail, Phone.AppResource("SvgIcons.SvgIcons", "CompleteActionIcon")));
+            Phone.Press(detail, global::Resources.MideTecResources.RepeatStr);
+            Phone.Press(detail, global::Resources.MideTecResources.RepeatStr);
+            Phone.WaitForList(list, () => Phone.Page == list && Item(list, "Coolant")?.KilometriRestanti == 32000, "the repeated maintenance");
             Assert.Equal(342000, Item(list, "Coolant").KilometriScadenza);
         }
 
@@ -149,17 +116,17 @@ namespace MideTec.Tests.Maintenances
         public void A_maintenance_without_description_is_not_saved()
         {
             var list = OpenVehicle("CD456EF");
-            var count = Rows<VehicleMaintenanceItem>(list).Count;
+            var count = Phone.Rows<VehicleMaintenanceItem>(list).Count;
 
             Ui.Run(() => ((IMenuItemController)list.ToolbarItems.Single()).Activate());
             var detail = Phone.WaitFor<MaintenanceDetailPage>();
             Ui.Run(() => Phone.Descendants(detail).OfType<Entry>().Single(e => e.Placeholder == global::Resources.MideTecResources.DescriptionStr).Text = "");
-            Press(detail, global::Resources.MideTecResources.SaveStr);
+            Phone.Press(detail, global::Resources.MideTecResources.SaveStr);
 
             Assert.Same(detail, Phone.Page);
             Ui.Run(() => detail.Navigation.PopAsync());
             Phone.WaitFor<VehicleMaintenancesListPage>();
-            Assert.Equal(count, Rows<VehicleMaintenanceItem>(list).Count);
+            Assert.Equal(count, Phone.Rows<VehicleMaintenanceItem>(list).Count);
         }
     }
 }

@@ -25,18 +25,9 @@ namespace MideTec.Tests.Vehicles
             return page;
         }
 
-        private static List<VehicleItem> Rows(VehiclesListPage page) => Ui.Run(() => ((IEnumerable<VehicleItem>)Phone.Descendants(page).OfType<ListView>().Single().ItemsSource).ToList());
+        private static List<VehicleItem> Rows(VehiclesListPage page) => Phone.Rows<VehicleItem>(page);
 
-        /// <summary>The user taps the row of the vehicle with this plate.</summary>
-        private static void Tap(VehiclesListPage page, string plate)
-        {
-            Ui.Run(() =>
-            {
-                var list = Phone.Descendants(page).OfType<ListView>().Single();
-                var index = ((IEnumerable<VehicleItem>)list.ItemsSource).ToList().FindIndex(v => v.LicensePlate == plate);
-                ((IListViewController)list).NotifyRowTapped(index, null);
-            });
-        }
+        private static void Tap(VehiclesListPage page, string plate) => Phone.TapRow<VehicleItem>(page, v => v.LicensePlate == plate);
 
         private static JObject ReportSent(ExtendedWebView webView, int count = 1)
         {
