@@ -90,5 +90,19 @@ namespace MideTec.Tests.Login
             Phone.Launch(freshData: false);
             Phone.WaitFor<LoginPage>();
         }
+    
+        [Fact]
+        public void The_splash_screen_signs_in_with_the_stored_profile()
+        {
+            Phone.Launch();
+            SignIn("mario.rossi", "fleet2024", rememberMe: true);
+            Phone.WaitFor<HomePage>();
+
+            Ui.Run(() => NavigationController.NavigateTo(NavigationController.SPLASHSCREEN));
+            var splash = Phone.WaitFor<SplashscreenPage>();
+            Assert.Equal("file:///android_asset/Content/SplashScreenView.html", Ui.Run(() => Phone.Find<ExtendedWebView>(splash).Uri.AbsoluteUri));
+
+            Phone.WaitFor<HomePage>();
+        }
     }
 }
