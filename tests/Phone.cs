@@ -21,6 +21,7 @@ namespace MideTec.Tests
             var before = Ui.Run(() => Application.Current);
             Ui.Run(() => Android.App.Application.Context.StartActivity(typeof(MideTec.Droid.StartActivity)));
             Ui.WaitUntil(() => Application.Current != before && Application.Current is MideTec.App, what: "the app to load");
+            Ui.WaitUntil(() => Screen.Page is MideTec.Views.LoginPage || Screen.Page is MideTec.Views.HomePage, what: "the app's first page");
         }
 
         public static Page Page => Ui.Run(() => Screen.Page);

@@ -31,6 +31,7 @@ namespace MideTec.Tests.Devices
         /// <summary>The user taps the native switch that shows this row's setting.</summary>
         private static void Tap(ListSwitch element)
         {
+            Assert.NotNull(element);
             Ui.Run(() => ((Android.Widget.Switch)Screen.RendererOf(element).GetType().GetProperty("Control").GetValue(Screen.RendererOf(element))).Toggle());
         }
 
@@ -83,7 +84,7 @@ namespace MideTec.Tests.Devices
         {
             HomeTests.SignedIn();
             var page = Open("PRIVACY");
-            Assert.False(Ui.Run(() => SwitchOf(page, "CD456EF").IsToggled));
+            Ui.WaitUntil(() => SwitchOf(page, "CD456EF") is ListSwitch shown && !shown.IsToggled, what: "privacy off");
 
             Tap(SwitchOf(page, "CD456EF"));
 
@@ -100,6 +101,7 @@ namespace MideTec.Tests.Devices
             var page = Open("VEHICLESLISTSERVICE");
             Ui.Run(() => ((Microsoft.AspNet.SignalR.Client.HubConnection)typeof(SignalRClient).GetField("_connection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Stop());
 
+            Ui.WaitUntil(() => SwitchOf(page, "GH012IL") != null, what: "the row");
             Tap(SwitchOf(page, "GH012IL"));
             Phone.WaitForAlert();
             Ui.Run(() => Screen.Answer(true));

@@ -17,10 +17,25 @@ namespace MideTec.Tests.Framework
 {
     public class FrameworkTests
     {
+        /// <summary>
+        /// Creates the framework's App as the program does, which boots the scripts once; the
+        /// application on the device stays the current one.
+        /// </summary>
+        public static void Boot()
+        {
+            Ui.Run(() =>
+            {
+                var current = Xamarin.Forms.Application.Current;
+                new DorteTia.Mobile.App();
+                if (current != null)
+                    Xamarin.Forms.Application.Current = current;
+            });
+        }
+
         [Fact]
         public void The_app_constructor_boots_the_scripts()
         {
-            Ui.Run(() => new DorteTia.Mobile.App());
+            Boot();
 
             Assert.Equal(true, DorteTia.Mobile.App.ApplicationManager.Get("boot_started"));
             Assert.Equal(true, DorteTia.Mobile.App.ApplicationManager.Get("boot_finished"));
