@@ -275,18 +275,11 @@ namespace MideTec.Tests.Framework
             Assert.Empty(Helpers.GetPositionsForAddressAsync("Milano").Result);
         }
 
-        private class Clustering : ClusteringManager<string, object, Point>
-        {
-            public override void DisplayAnnotations(IEnumerable<string> annotations, object mapView) { }
-            public override Point CreateCoordinate(double latitude, double longitude) => new Point(latitude, longitude);
-            public override double FBScaleFactorForZoomScale(double zoomScale) => zoomScale;
-        }
-
         [Fact]
         public void A_filter_leaves_annotations_out_of_the_clusters()
         {
             var pins = new[] { new PinPoint<string, Point>("a", new Point(41.1, 12.1)), new PinPoint<string, Point>("b", new Point(41.2, 12.2)) };
-            var clustering = new Clustering();
+            var clustering = new FrameworkTests.Clustering();
             clustering.SetAnnotations(pins);
 
             Assert.IsType<AnnotationCluster<string, Point>>(clustering.ClusteredAnnotationsWithinMapRect(new MapRect(40, 11, 43, 13), 1).Single());

@@ -95,7 +95,7 @@ namespace MideTec.Tests.Framework
             Assert.Equal(new[] { 3 }, collection);
         }
 
-        private class Clustering : ClusteringManager<string, object, Point>
+        internal class Clustering : ClusteringManager<string, object, Point>
         {
             public override void DisplayAnnotations(IEnumerable<string> annotations, object mapView) { }
             public override Point CreateCoordinate(double latitude, double longitude) => new Point(latitude, longitude);
