@@ -52,7 +52,6 @@ namespace FleetServer
                 return Reply(context, new JsonObject { ["C"] = cursor, ["S"] = 1, ["M"] = new JsonArray() });
             });
             app.MapGet("/signalr/start", context => Reply(context, new JsonObject { ["Response"] = "started" }));
-            app.MapGet("/signalr/ping", context => Reply(context, new JsonObject { ["Response"] = "pong" }));
             app.MapMethods("/signalr/poll", new[] { "GET", "POST" }, Poll);
             app.MapMethods("/signalr/reconnect", new[] { "GET", "POST" }, Poll);
             app.MapPost("/signalr/abort", context => Task.CompletedTask);

@@ -204,14 +204,10 @@ namespace Android.App
     {
         private readonly Android.Views.Window _window = new Android.Views.Window();
 
-        /// <summary>The activities created on the device, oldest first.</summary>
-        public static List<Activity> Started { get; } = new List<Activity>();
-
         public virtual Android.Views.Window Window => _window;
 
         internal void PerformCreate()
         {
-            Started.Add(this);
             Console.WriteLine("[device] activity " + GetType().FullName);
             OnCreate(new Android.OS.Bundle());
         }

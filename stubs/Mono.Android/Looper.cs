@@ -22,9 +22,6 @@ namespace Android.OS
 
         public Thread Thread => _thread;
 
-        /// <summary>An exception thrown by an action is written out and the loop goes on, as on a device's crash log.</summary>
-        public event Action<Exception> UnhandledException;
-
         public void Post(Action action) => _queue.Add(action);
 
         /// <summary>Runs the loop on the calling thread until Quit.</summary>
@@ -40,8 +37,8 @@ namespace Android.OS
                 }
                 catch (Exception e)
                 {
+                    // Written out and the loop goes on, as in a device's crash log.
                     Console.Error.WriteLine("Unhandled exception on the main thread: " + e);
-                    UnhandledException?.Invoke(e);
                 }
             }
         }

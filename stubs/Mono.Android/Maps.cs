@@ -176,11 +176,5 @@ namespace Android.Gms.Maps
             MarkerClick?.Invoke(this, args);
             if (!args.Handled && Markers.Contains(marker)) marker.ShowInfoWindow();
         }
-
-        /// <summary>The user taps the info window shown.</summary>
-        public void TapInfoWindow()
-        {
-            if (InfoWindowMarker != null) _infoWindowClickListener?.OnInfoWindowClick(InfoWindowMarker);
-        }
     }
 }

@@ -27,9 +27,6 @@ namespace Android.Webkit
         /// <summary>The page shown.</summary>
         public string Html { get; private set; }
 
-        /// <summary>The scripts run on the page, oldest first.</summary>
-        public List<string> Scripts { get; } = new List<string>();
-
         public void SetWebViewClient(WebViewClient client) => _client = client;
 
         /// <summary>Loads on the main looper, as a device does after the call returns; a missing asset fails there with FileNotFoundException.</summary>
@@ -50,7 +47,6 @@ namespace Android.Webkit
         {
             Url = url;
             Html = html;
-            Scripts.Clear();
             Console.WriteLine("[web view] " + url);
             _client.OnPageFinished(this, url);
         }
@@ -58,7 +54,6 @@ namespace Android.Webkit
         /// <summary>A call of a function the page does not define is an error in the page's console.</summary>
         public void EvaluateJavascript(string script, Java.Lang.Object resultCallback)
         {
-            Scripts.Add(script);
             var function = Regex.Match(script, @"^\s*([A-Za-z_$][\w$]*)\s*\(");
             if (function.Success && !Regex.IsMatch(Html ?? string.Empty, @"function\s+" + Regex.Escape(function.Groups[1].Value) + @"\s*\("))
                 Console.Error.WriteLine("[web view] Uncaught ReferenceError: " + function.Groups[1].Value + " is not defined");

@@ -19,8 +19,6 @@ namespace SkiaSharp.Views.Forms
 
     public class SKCanvasView : View
     {
-        public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
-
         /// <summary>The last drawing, for whoever shows it.</summary>
         public SKImage Snapshot { get; private set; }
 
@@ -37,7 +35,6 @@ namespace SkiaSharp.Views.Forms
 
         protected virtual void OnPaintSurface(SKPaintSurfaceEventArgs e)
         {
-            PaintSurface?.Invoke(this, e);
         }
     }
 }

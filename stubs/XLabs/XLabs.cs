@@ -149,8 +149,6 @@ namespace XLabs.Forms.Controls
 
         public void RegisterCallback(string name, Action<string> action) => _callbacks[name] = action;
 
-        public bool RemoveCallback(string name) => _callbacks.Remove(name);
-
         /// <summary>A message from the page: runs the callback registered under its name.</summary>
         public bool MessageReceived(string name, string data)
         {

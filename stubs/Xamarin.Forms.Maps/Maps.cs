@@ -33,7 +33,6 @@ namespace Xamarin.Forms.Maps
 
         public static Distance FromMiles(double miles) => new Distance(miles * MetersPerMile);
         public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000.0);
-        public static Distance FromMeters(double meters) => new Distance(meters);
     }
 
     public sealed class MapSpan
@@ -50,9 +49,6 @@ namespace Xamarin.Forms.Maps
         public Position Center { get; }
         public double LatitudeDegrees { get; }
         public double LongitudeDegrees { get; }
-
-        /// <summary>Half the height of the span.</summary>
-        public Distance Radius => Distance.FromKilometers(LatitudeDegrees * KilometersPerDegree / 2);
 
         /// <summary>A span whose height is twice the radius; its width covers the same ground at the centre's latitude.</summary>
         public static MapSpan FromCenterAndRadius(Position center, Distance radius)

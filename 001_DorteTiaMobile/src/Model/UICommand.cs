@@ -18,8 +18,6 @@ namespace DorteTia.Mobile.Model
 
         public string[] Roles { get; set; }
 
-        public UICommandState State { get; set; }
-
         public Action<object, UIMenuCommandArgs> OnExecute { get; set; }
 
         public void Execute(object sender, UIMenuCommandArgs args)
