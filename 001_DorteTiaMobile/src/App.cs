@@ -178,7 +178,7 @@ namespace DorteTia.Mobile
 
         /// <summary>
         /// Position is proportional and size is -1 (auto-size): 0 puts the view against the left or
-        /// top edge, 1 against the right or bottom, 0.5 centres it.
+        /// top edge, 1 against the right or bottom, 0.5 centres it. Full and Both fill the layout.
         /// </summary>
         public static AbsoluteLayout OverlapView(AbsoluteLayout layout, View view, AbsoluteLayoutPosition subview)
         {

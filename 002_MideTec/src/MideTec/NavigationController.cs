@@ -578,6 +578,8 @@ namespace MideTec
                 {
                     // Skip the push when the target is already the visible page, so picking the
                     // current menu entry again stacks nothing.
+                    // An animated target is pushed onto the detail; any other replaces the whole
+                    // detail, so it becomes the root. Reversed replaces the page on top.
                     if (!ReferenceEquals(toPage, GetCurrentPage()))
                         NavigationView.NavigateAsync(toPage, animated, reversed);
                     // Set the main page even when no push happened, so the navigation view comes
