@@ -63,7 +63,7 @@ namespace MideTec.Tests.Map
             Assert.Equal(11, route.Points.Count);
             Assert.Equal(41.9300, route.Points.First().Latitude, 4);
             var pins = Markers.Select(m => m.Annotation.PinPoint).ToList();
-            Assert.Single(pins.OfType<StartRoutePinPoint>());
+            Assert.Single(pins, p => p.GetType() == typeof(StartRoutePinPoint));
             Assert.Single(pins.OfType<EndRoutePinPoint>());
             Assert.Single(pins.OfType<StopoverPinPoint>());
             Assert.Equal(new[] { MideTec.Droid.Resource.Drawable.icon_start, MideTec.Droid.Resource.Drawable.truck_moving, MideTec.Droid.Resource.Drawable.icon_end },

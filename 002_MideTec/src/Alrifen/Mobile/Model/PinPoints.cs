@@ -86,23 +86,12 @@ namespace Alrifen.Mobile.Model
         }
     }
 
-    public class EndRoutePinPoint : CustomPinPoint
+    /// <summary>
+    /// The route's last position, drawn by the vehicle's state.
+    /// </summary>
+    public class EndRoutePinPoint : StartRoutePinPoint
     {
-        public DateTime PositionDate { get; set; }
-
-        public string Speed { get; set; }
-
         public VehiclePinPointState State { get; set; }
-
-        public override string GetTitle()
-        {
-            return Format(PositionDate);
-        }
-
-        public override string GetSnippet()
-        {
-            return Lines(Speed + " km/h", Address);
-        }
     }
 
     public class StopoverPinPoint : CustomPinPoint
