@@ -13,12 +13,15 @@ namespace MideTec.Tests
     /// </summary>
     public static class Phone
     {
-        /// <summary>Starts the app's launcher activity; with freshData the app's files folder is new and empty.</summary>
+        /// <summary>Starts the app's launcher activity in a new process; with freshData the app's files folder is new and empty.</summary>
         public static void Launch(bool freshData = true)
         {
             if (freshData)
                 StandIn.Device.FilesDir = Path.Combine(Path.GetTempPath(), "midetec-test-" + Guid.NewGuid().ToString("N"));
             var before = Ui.Run(() => Application.Current);
+            // A new process: the pages that NavigationController keeps are made anew.
+            foreach (var field in typeof(NavigationController).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Where(f => typeof(Page).IsAssignableFrom(f.FieldType)))
+                Ui.Run(() => field.SetValue(null, null));
             Ui.Run(() => Android.App.Application.Context.StartActivity(typeof(MideTec.Droid.StartActivity)));
             Ui.WaitUntil(() => Application.Current != before && Application.Current is MideTec.App, what: "the app to load");
             Ui.WaitUntil(() => Screen.Page is MideTec.Views.LoginPage || Screen.Page is MideTec.Views.HomePage, what: "the app's first page");

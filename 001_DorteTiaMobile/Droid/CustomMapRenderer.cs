@@ -86,15 +86,25 @@ namespace DorteTia.Mobile.Droid
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Maps.Map> e)
         {
             if (e.OldElement != null)
-            {
-                ApplicationManager.Unsubscribe<ForceMapRefresh>(OnForceMapRefresh);
-                foreach (var companion in _companions)
-                    companion.Detach(this);
-                _companions.Clear();
-            }
+                Release();
             base.OnElementChanged(e);
             if (e.NewElement != null)
                 ApplicationManager.Subscribe<ForceMapRefresh>(OnForceMapRefresh);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element != null)
+                Release();
+            base.Dispose(disposing);
+        }
+
+        private void Release()
+        {
+            ApplicationManager.Unsubscribe<ForceMapRefresh>(OnForceMapRefresh);
+            foreach (var companion in _companions)
+                companion.Detach(this);
+            _companions.Clear();
         }
 
         protected override void OnMapReady(GoogleMap map)

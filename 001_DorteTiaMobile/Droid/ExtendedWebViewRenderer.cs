@@ -34,6 +34,13 @@ namespace DorteTia.Mobile.Droid
             }
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element != null)
+                Element.JavaScriptLoadRequested -= OnJavaScriptLoadRequested;
+            base.Dispose(disposing);
+        }
+
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);

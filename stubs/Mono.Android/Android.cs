@@ -168,7 +168,14 @@ namespace Android.Content
         public void StartActivity(Type type)
         {
             var activity = (Android.App.Activity)Activator.CreateInstance(type);
-            Android.OS.Looper.MainLooper.Post(() => activity.PerformCreate());
+            Android.OS.Looper.MainLooper.Post(() =>
+            {
+                // As on Android, the app's process runs in the device's language.
+                var culture = new System.Globalization.CultureInfo(Java.Util.Locale.Default.ToString().Replace('_', '-'));
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = culture;
+                System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = culture;
+                activity.PerformCreate();
+            });
         }
     }
 

@@ -55,6 +55,13 @@ namespace Xamarin.Forms.Maps.Android
             }
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                MessagingCenter.Unsubscribe<Map, MapSpan>(this, "MapMoveToRegion");
+            base.Dispose(disposing);
+        }
+
         protected virtual void OnMapReady(GoogleMap map)
         {
         }

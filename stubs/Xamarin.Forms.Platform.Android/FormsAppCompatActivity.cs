@@ -104,6 +104,7 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly ConditionalWeakTable<Element, IVisualElementRenderer> Renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
         private static readonly ConditionalWeakTable<ListView, List<Cell>> ListCells = new ConditionalWeakTable<ListView, List<Cell>>();
         private static List<Page> _shown = new List<Page>();
+        private static HashSet<Page> _tree = new HashSet<Page>();
         private static Dictionary<Type, Type> _handlers;
 
         static Screen()
@@ -142,6 +143,13 @@ namespace Xamarin.Forms.Platform.Android
                 page.DescendantAdded -= OnDescendantAdded;
                 page.SendDisappearing();
             }
+            // A page that left the application's page tree loses its renderers; shown again, it gets new ones.
+            var tree = new HashSet<Page>();
+            if (shown.Count > 0)
+                AddTree(shown[0], tree);
+            foreach (var page in _tree.Where(p => !tree.Contains(p)))
+                Unrender(page);
+            _tree = tree;
             foreach (var page in shown.Where(p => !_shown.Contains(p)))
             {
                 page.IsPlatformEnabled = true;
@@ -156,6 +164,26 @@ namespace Xamarin.Forms.Platform.Android
                 Page = top;
                 Console.WriteLine($"[screen] {top?.GetType().FullName} '{top?.Title}'");
             }
+        }
+
+        private static void AddTree(Page page, HashSet<Page> tree)
+        {
+            tree.Add(page);
+            foreach (var child in ((IElementController)page).LogicalChildren.OfType<Page>())
+                AddTree(child, tree);
+        }
+
+        private static void Unrender(Element element)
+        {
+            if (Renderers.TryGetValue(element, out var renderer))
+            {
+                Renderers.Remove(element);
+                renderer.Dispose();
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                Unrender(child);
+            foreach (var cell in CellsOf(element as ListView).OfType<ViewCell>().Where(c => c.View != null))
+                Unrender(cell.View);
         }
 
         private static void OnDescendantAdded(object sender, ElementEventArgs e) => Render(e.Element);
@@ -174,11 +202,13 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                 Render(child);
-            if (element is ListView list && !ListCells.TryGetValue(list, out _))
+            if (element is ListView list)
             {
-                var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-                ListCells.Add(list, new List<Cell>());
-                cells.CollectionChanged += (sender, e) => RenderCells(list);
+                if (!ListCells.TryGetValue(list, out _))
+                {
+                    ListCells.Add(list, new List<Cell>());
+                    ((ITemplatedItemsView<Cell>)list).TemplatedItems.CollectionChanged += (sender, e) => RenderCells(list);
+                }
                 RenderCells(list);
             }
         }
@@ -195,7 +225,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>The rows a list view shows.</summary>
-        public static IReadOnlyList<Cell> CellsOf(ListView list) => ListCells.TryGetValue(list, out var cells) ? cells : new List<Cell>();
+        public static IReadOnlyList<Cell> CellsOf(ListView list) => list != null && ListCells.TryGetValue(list, out var cells) ? cells : new List<Cell>();
 
         private static Type HandlerFor(Type type)
         {

@@ -62,13 +62,25 @@ namespace Xamarin.Forms.Platform.Android
         public void SetElement(VisualElement element)
         {
             var oldElement = Element;
-            if (oldElement != null) oldElement.PropertyChanged -= OnElementPropertyChanged;
+            if (oldElement != null) oldElement.PropertyChanged -= OnPropertyChanged;
             Element = (TElement)element;
-            if (Element != null) Element.PropertyChanged += OnElementPropertyChanged;
+            if (Element != null) Element.PropertyChanged += OnPropertyChanged;
             OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, Element));
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
+        {
+        }
+
+        private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == VisualElement.IsEnabledProperty.PropertyName)
+                UpdateIsEnabled();
+            OnElementPropertyChanged(sender, e);
+        }
+
+        /// <summary>The native view follows the element's IsEnabled.</summary>
+        internal virtual void UpdateIsEnabled()
         {
         }
 
@@ -78,7 +90,7 @@ namespace Xamarin.Forms.Platform.Android
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && Element != null) Element.PropertyChanged -= OnElementPropertyChanged;
+            if (disposing && Element != null) Element.PropertyChanged -= OnPropertyChanged;
             base.Dispose(disposing);
         }
     }
@@ -97,6 +109,13 @@ namespace Xamarin.Forms.Platform.Android
             Control = control;
             Children.Clear();
             Children.Add(control);
+            UpdateIsEnabled();
+        }
+
+        internal override void UpdateIsEnabled()
+        {
+            if (Control != null && Element != null)
+                Control.Enabled = Element.IsEnabled;
         }
     }
 }

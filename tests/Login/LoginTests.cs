@@ -87,6 +87,11 @@ namespace MideTec.Tests.Login
             Phone.WaitFor<LoginPage>();
             Assert.Null(Ui.Run(() => new DataAccess<UserProfile>().GetFirstItem()));
 
+            SignIn("luca.bianchi", "fleet2024", rememberMe: false);
+            var webView = Phone.Find<ExtendedWebView>(Phone.WaitFor<HomePage>());
+            Ui.WaitUntil(() => string.Join(",", Newtonsoft.Json.Linq.JArray.Parse(webView.ScriptCalls.Last(s => s.StartsWith("enableFeatures(")).Substring("enableFeatures(".Length).TrimEnd(';', ')')).Select(f => (string)f["ClickCommand"]))
+                == "FLEETMANAGEMENT,VEHICLESLISTTRACKING,VEHICLESLISTREPORT,VEHICLESMAINTENANCE", what: "the second user's features");
+
             Phone.Launch(freshData: false);
             Phone.WaitFor<LoginPage>();
         }

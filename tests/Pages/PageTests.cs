@@ -21,14 +21,25 @@ namespace MideTec.Tests.Pages
         }
 
         [Fact]
-        public void The_credits_page_loads_and_is_translated()
+        public void The_credits_page_loads_and_is_translated_to_the_devices_language()
         {
             var page = Credits();
 
             var webView = Phone.Find<ExtendedWebView>(page);
             Assert.Equal(global::Resources.MideTecResources.CreditsBarTitle, Ui.Run(() => page.Title));
             Assert.Equal("file:///android_asset/Content/CreditViewPage.html", Ui.Run(() => webView.Uri.AbsoluteUri));
-            Assert.Equal("translate(\"" + System.Globalization.CultureInfo.CurrentUICulture + "\");", Ui.Run(() => webView.ScriptCalls.Last()));
+            Assert.Equal("translate(\"en-US\");", Ui.Run(() => webView.ScriptCalls.Last()));
+
+            Java.Util.Locale.Default = new Java.Util.Locale("it_IT");
+            try
+            {
+                webView = Phone.Find<ExtendedWebView>(Credits());
+                Assert.Equal("translate(\"it-IT\");", Ui.Run(() => webView.ScriptCalls.Last()));
+            }
+            finally
+            {
+                Java.Util.Locale.Default = new Java.Util.Locale("en_US");
+            }
         }
 
         [Fact]
