@@ -50,7 +50,7 @@ namespace FleetServer
 
             Post(app, RemoteAngel + "Fleet", store, "Token", (b, user) =>
             {
-                var now = DateTime.Now;
+                var now = Store.LastReport();
                 return new
                 {
                     Fleet = store.Vehicles.Where(v => v.CustomerId == user.CustomerId).Select(v =>
@@ -78,7 +78,7 @@ namespace FleetServer
             Post(app, RemoteAngel + "VehicleRoute", store, "Token", (b, user) =>
             {
                 var vehicle = OwnVehicle(store, user, b.Int("VehicleId"));
-                var now = DateTime.Now;
+                var now = Store.LastReport();
                 var start = b.Date("StartDate");
                 var end = b.Date("EndDate");
                 if (start == DateTime.MinValue && end == DateTime.MinValue)

@@ -118,5 +118,12 @@ namespace FleetServer
         }
 
         public static DateTime MinutesAgo(DateTime now, JsonNode minutes) => now.AddMinutes(-(double)minutes);
+
+        /// <summary>
+        /// The time of the newest position reports, which the seed's minutes count back from. A
+        /// device's report reaches the server before the app asks for it, so it is never later
+        /// than the end date of a request sent right after it.
+        /// </summary>
+        public static DateTime LastReport() => DateTime.Now.AddSeconds(-30);
     }
 }

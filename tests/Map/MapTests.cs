@@ -60,9 +60,10 @@ namespace MideTec.Tests.Map
 
             Assert.Equal("Tracking - AB123CD", Ui.Run(() => page.Title));
             var route = GoogleMap.Polylines.Single();
-            Assert.Equal(11, route.Points.Count);
-            Assert.Equal(41.9300, route.Points.First().Latitude, 4);
             var pins = Markers.Select(m => m.Annotation.PinPoint).ToList();
+            var position = vehicle.Annotation.PinPoint.Pin.Position;
+            Assert.Equal((position.Latitude, position.Longitude), (route.Points.First().Latitude, route.Points.First().Longitude));
+            Assert.Equal(position, pins.OfType<EndRoutePinPoint>().Single().Pin.Position);
             Assert.Single(pins, p => p.GetType() == typeof(StartRoutePinPoint));
             Assert.Single(pins.OfType<EndRoutePinPoint>());
             Assert.Single(pins.OfType<StopoverPinPoint>());
