@@ -62,6 +62,21 @@ namespace MideTec.Tests.Home
             Phone.WaitFor<FleetManagementPage>();
         }
     
+        [Fact]
+        public void A_menu_page_already_in_the_stack_comes_on_screen_as_the_menu_set_it()
+        {
+            SignedIn();
+            Select("VEHICLESLISTREPORT");
+            Phone.WaitFor<VehiclesListPage>();
+            Select("CREDITSPAGE");
+            Phone.WaitFor<CreditsPage>();
+
+            Select("VEHICLESLISTTRACKING");
+            var list = Phone.WaitFor<VehiclesListPage>();
+            Assert.Equal(global::Resources.MideTecResources.VehiclesListBarTitle, Ui.Run(() => list.Title));
+            Assert.Equal(NavigationController.VehicleMode.Tracking, Ui.Run(() => list.VehicleMode));
+        }
+
         [Theory]
         [InlineData("luca.bianchi", "LOCALIZE,VEHICLE LIST,REPORTING,Services,HOME,LOG OUT,CREDITS", "FLEETMANAGEMENT,VEHICLESLISTTRACKING,VEHICLESLISTREPORT,VEHICLESMAINTENANCE")]
         [InlineData("anna.ferri", "HOME,LOG OUT,CREDITS", "")]

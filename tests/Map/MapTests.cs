@@ -134,13 +134,45 @@ namespace MideTec.Tests.Map
             Ui.Run(() => Screen.Answer(false));
         }
 
-        [Fact]
-        public void Realtime_tracking_refetches_when_the_countdown_ends_and_back_returns_to_the_fleet()
+        /// <summary>The fleet map on screen, tracking the moving AB123CD live after a tap on its pin.</summary>
+        private static FleetManagementPage TrackingLive()
         {
             var page = FleetMap();
             ZoomTo(41.9320, 12.5080, 1);
             Ui.Run(() => GoogleMap.TapMarker(Markers.Single().Marker));
-            Ui.WaitUntil(() => page.FleetMode == FleetMode.RealtimeTracking && GoogleMap.Polylines.Count == 1 && !page.IsBusy, what: "the route");
+            Ui.WaitUntil(() => page.FleetMode == FleetMode.RealtimeTracking && GoogleMap.Polylines.Count == 1 && !page.IsBusy, what: "the live route");
+            return page;
+        }
+
+        [Fact]
+        public void The_fleet_map_chosen_in_the_menu_while_tracking_draws_the_overview()
+        {
+            var page = TrackingLive();
+
+            HomeTests.Select("FLEETMANAGEMENT");
+            Ui.WaitUntil(() => page.FleetMode == FleetMode.Default && Markers.Any(m => m.Annotation is DroidAnnotationCluster) && !page.IsBusy, what: "the fleet overview");
+            Assert.Equal(global::Resources.MideTecResources.AppTitle, Ui.Run(() => page.Title));
+            Assert.False(Ui.Run(() => MideTec.Droid.MainActivity.Activity.Window.Flags.HasFlag(Android.Views.WindowManagerFlags.KeepScreenOn)));
+        }
+
+        [Fact]
+        public void History_tracking_after_a_live_view_asks_for_the_default_window()
+        {
+            TrackingLive();
+            HomeTests.Select("VEHICLESLISTTRACKING");
+            var list = Phone.WaitFor<VehiclesListPage>();
+            Ui.WaitUntil(() => Phone.Rows<VehicleItem>(list).Count == 4, what: "the fleet");
+
+            Phone.TapRow<VehicleItem>(list, v => v.LicensePlate == "CD456EF");
+            var page = Phone.WaitFor<FleetManagementPage>();
+            Ui.WaitUntil(() => page.FleetMode == FleetMode.HistoryTracking && Markers.Any(m => m.Annotation.PinPoint is EndRoutePinPoint) || Screen.Alert != null, what: "CD456EF's route");
+            Assert.Null(Ui.Run(() => Screen.Alert));
+        }
+
+        [Fact]
+        public void Realtime_tracking_refetches_when_the_countdown_ends_and_back_returns_to_the_fleet()
+        {
+            var page = TrackingLive();
 
             Ui.Run(() => { page.CountdownValue = 1; App.Map.Clear(); });
             Ui.WaitUntil(() => page.CountdownValue == 60 && GoogleMap.Polylines.Count == 1, what: "the refetch");

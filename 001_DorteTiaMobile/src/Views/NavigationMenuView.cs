@@ -1,6 +1,7 @@
 using DorteTia.Mobile.Model;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 
 namespace DorteTia.Mobile.Views
@@ -57,6 +58,9 @@ namespace DorteTia.Mobile.Views
                     if (doOverride)
                         await ((NavigationPage)Detail).PopAsync();
 
+                    // A page already lower in the stack is moved to its top.
+                    if (Detail.Navigation.NavigationStack.Contains(page))
+                        Detail.Navigation.RemovePage(page);
                     await ((NavigationPage)Detail).PushAsync(page);
                 }
                 else

@@ -296,6 +296,9 @@ namespace MideTec
                     _fleetManagementPage.Clear();
                     CurrentNavigationState = NavigationState.Fleet;
                     _fleetManagementPage.FleetMode = FleetMode.Default;
+                    // Already on screen, the page gets no Appearing, so the overview is drawn here.
+                    if (ReferenceEquals(_fleetManagementPage, GetCurrentPage()))
+                        _fleetManagementPage.Refresh();
                     break;
                 case VEHICLETRACKING:
                     animated = true;

@@ -221,6 +221,8 @@ namespace MideTec.Views
 
 		internal void Clear() {
 			App.Map.Clear();
+			// A new tracking view asks for the server's default window, as the first one does.
+			_startDate = _endDate = default(DateTime);
 		}
 		
 		void FleetManagementPage_Disappearing(object sender, EventArgs e)
