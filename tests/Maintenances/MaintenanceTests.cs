@@ -52,6 +52,7 @@ namespace MideTec.Tests.Maintenances
             Assert.Equal(8000, added.KilometriRestanti);
             Assert.Equal(128000, added.KilometriScadenza);
             Assert.Equal(Convert.ToInt32((expiry - DateTime.Now).TotalDays).ToString(), added.GiorniRestanti);
+            Assert.Equal("KM:500 DD:7", $"KM:{string.Join(",", added.PreAllarmi.KM)} DD:{string.Join(",", added.PreAllarmi.DD)}");
         }
 
         [Fact]
@@ -110,6 +111,14 @@ namespace MideTec.Tests.Maintenances
             Phone.Press(detail, global::Resources.MideTecResources.RepeatStr);
             Phone.WaitForList(list, () => Phone.Page == list && Item(list, "Coolant")?.KilometriRestanti == 32000, "the repeated maintenance");
             Assert.Equal(342000, Item(list, "Coolant").KilometriScadenza);
+
+            var days = int.Parse(Item(list, "Seat covers").GiorniRestanti);
+            detail = OpenMaintenance(list, "Seat covers");
+            Tap(Icon(detail, Phone.AppResource("SvgIcons.SvgIcons", "CompleteActionIcon")));
+            Phone.Press(detail, global::Resources.MideTecResources.RepeatStr);
+            Phone.Press(detail, global::Resources.MideTecResources.RepeatStr);
+            Phone.WaitForList(list, () => Phone.Page == list && Item(list, "Seat covers")?.GiorniRestanti == (days + 30).ToString(), "the repeated date");
+            Assert.Null(Item(list, "Seat covers").KilometriScadenza);
         }
 
         [Fact]

@@ -421,8 +421,8 @@ namespace MideTec
                     break;
                 case ADDMAINTENANCEDETAIL:
                     // A new maintenance starts with SMS and email notifications on, no due date,
-                    // and a fixed maintenance type id. Kilometres, brand and model are copied from
-                    // the selected vehicle.
+                    // no alert offsets ticked and a fixed maintenance type id. Kilometres, brand
+                    // and model are copied from the selected vehicle.
                     var item = new Views.VehicleMaintenanceItem
                     {
                         Icona = "",
@@ -433,7 +433,8 @@ namespace MideTec
                         NotificaEmailAbilitata = true,
                         DataScadenza = null,
                         Note = "",
-                        IdTipoManutenzione = Guid.Parse("cf906a4b-7b03-4446-9a2d-1d9e0e5b441e")
+                        IdTipoManutenzione = Guid.Parse("cf906a4b-7b03-4446-9a2d-1d9e0e5b441e"),
+                        PreAllarmi = new AlertOffsets { KM = new List<float>(), DD = new List<float>() }
                     };
 
                     animated = true;

@@ -222,7 +222,7 @@ namespace MideTec.Dialogs
                 TextColor = Color.Black,
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
-                Text = (float.Parse(MaintenanceDetailPage.Maintenance.KilometriAttuali) + float.Parse(kmsEntry.Text)).ToString()
+                Text = string.IsNullOrEmpty(kmsEntry.Text) ? MaintenanceDetailPage.Maintenance.KilometriAttuali : (float.Parse(MaintenanceDetailPage.Maintenance.KilometriAttuali) + float.Parse(kmsEntry.Text)).ToString()
             };
 
             kmsLabelLayer = App.GetStackContainer(new View[] { kmsLabel });

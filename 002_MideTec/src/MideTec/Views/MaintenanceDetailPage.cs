@@ -917,8 +917,9 @@ namespace MideTec.Views
 
                     Maintenance.DataScadenza = completeDialog.SelectedDate;
                     // The repeat stores an absolute due odometer: the current reading plus the km
-                    // chosen in the dialog. For example, 120000 + 15000 gives 150000.
-                    Maintenance.KilometriScadenza = (float.Parse(Maintenance.KilometriAttuali) + completeDialog.SelectedKm);
+                    // chosen in the dialog. For example, 120000 + 15000 gives 150000. A maintenance
+                    // with no km keeps none.
+                    Maintenance.KilometriScadenza = km == null ? km : (float.Parse(Maintenance.KilometriAttuali) + completeDialog.SelectedKm);
                     RepeatVehicleMaintenanceRequest(Maintenance);
 
                     Device.BeginInvokeOnMainThread(() =>
