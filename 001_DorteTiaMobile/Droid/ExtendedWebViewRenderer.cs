@@ -44,13 +44,16 @@ namespace DorteTia.Mobile.Droid
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName == ExtendedWebView.UriProperty.PropertyName || e.PropertyName == ExtendedWebView.SourceProperty.PropertyName)
+            if (e.PropertyName == ExtendedWebView.UriProperty.PropertyName)
                 Load();
+            else if (e.PropertyName == ExtendedWebView.SourceProperty.PropertyName)
+                Load(fromSource: true);
         }
 
-        private void Load()
+        /// <summary>Loads the Uri, or the Source when it was set last or no Uri is set.</summary>
+        private void Load(bool fromSource = false)
         {
-            if (Element.Uri != null)
+            if (Element.Uri != null && !fromSource)
             {
                 Element.OnNavigating(Element.Uri);
                 Control.LoadUrl(Element.Uri.AbsoluteUri);

@@ -216,7 +216,7 @@ namespace DorteTia.Mobile
 
         /// <summary>
         /// Requesting JsValue returns the raw completion value. Wrapped CLR objects are unwrapped
-        /// to their Target, and other values are cast directly.
+        /// to their Target, and other values are converted through ToObject.
         /// </summary>
         public static T Evaluate<T>(string source)
         {
@@ -226,7 +226,7 @@ namespace DorteTia.Mobile
             else if (result.IsObject())
                 return (T)((ObjectWrapper)result.AsObject()).Target;
             else
-                return (T)(object)result;
+                return (T)result.ToObject();
         }
 
         public void Assert(bool condition, string message)
@@ -413,15 +413,15 @@ namespace DorteTia.Mobile
 
         /// <summary>
         /// Even-odd rule: an odd number of edge crossings means the tap is inside. The last vertex
-        /// is assumed to repeat the first, so with n points only the edges from point 0 to point
+        /// is assumed to repeat the first, so with n points the edges starting at point 0 to point
         /// n-2 are tested. An empty list returns false, and a single point matches only on an exact
         /// equal.
         /// </summary>
         public bool isPointInPolygon(Point tap, IEnumerable<Point> points)
         {
             int i, j = 0;
-            // For example, 5 points (a closed square) give iPoints = 3, so 3 edge pairs are
-            // tested.
+            // For example, 5 points (a closed square) give iPoints = 3, so the 4 edges starting at
+            // points 0 to 3 are tested.
             var iPoints = points.Count() - 2;
             if (iPoints < -1)
                 return false;
@@ -435,7 +435,7 @@ namespace DorteTia.Mobile
 
             var vert1 = aPoints[1];
 
-            for (i = 0; i < iPoints; i++, vert0 = vert1)
+            for (i = 0; i <= iPoints; i++, vert0 = vert1)
             {
                 vert1 = aPoints[i + 1];
 

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms.Maps.Android: the Forms map drawn on the Google Maps stand-in, and
-// the geocoder of the device stand-in, which names a position by its coordinates.
+// the geocoder of the device stand-in, which names a position by its coordinates and reads such a name back.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
@@ -17,7 +17,16 @@ namespace Xamarin
             {
                 string.Format(CultureInfo.InvariantCulture, "{0:0.00000}, {1:0.00000}", position.Latitude, position.Longitude)
             });
-            Xamarin.Forms.Maps.Geocoder.GetPositionsForAddressAsyncFunc = address => Task.FromResult<IEnumerable<Xamarin.Forms.Maps.Position>>(new Xamarin.Forms.Maps.Position[0]);
+            Xamarin.Forms.Maps.Geocoder.GetPositionsForAddressAsyncFunc = address =>
+            {
+                // A "lat, lon" text, as the reverse lookup writes it, names that position; any other text none.
+                var parts = (address ?? "").Split(',');
+                return Task.FromResult<IEnumerable<Xamarin.Forms.Maps.Position>>(parts.Length == 2
+                    && double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
+                    && double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude)
+                    ? new[] { new Xamarin.Forms.Maps.Position(latitude, longitude) }
+                    : new Xamarin.Forms.Maps.Position[0]);
+            };
         }
     }
 }

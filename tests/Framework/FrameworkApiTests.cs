@@ -61,6 +61,8 @@ namespace MideTec.Tests.Framework
             Assert.Equal("1.5,2.5", Get("api.click"));
             Assert.Equal(true, Get("api.shape"));
             Assert.Equal(3.0, Ui.Run(() => ApplicationManager.Evaluate<JsValue>("1 + 2").AsNumber()));
+            Assert.Equal("CD456EF", Ui.Run(() => ApplicationManager.Evaluate<string>("'CD' + 456 + 'EF'")));
+            Assert.Equal(120.0, Ui.Run(() => ApplicationManager.Evaluate<double>("120000 / 1000")));
         }
 
         [Fact]
@@ -113,6 +115,13 @@ namespace MideTec.Tests.Framework
             Assert.Equal(new[] { first }, seen);
             Assert.Equal(2, PingHandler.Calls);
 
+            var pings = 0;
+            Action ping = () => pings++;
+            ApplicationManager.Subscribe(typeof(Ping), ping);
+            ApplicationManager.DispatchCommand(this, new Ping());
+            ApplicationManager.Unsubscribe(typeof(Ping), ping);
+            Assert.Equal(1, pings);
+
             var navigated = new List<string>();
             Action<object, NavigateCommandArgs> navigation = (s, e) => navigated.Add(e.Target);
             ApplicationManager.Subscribe(navigation);
@@ -138,6 +147,7 @@ namespace MideTec.Tests.Framework
 
             Assert.True(map.isPointInPolygon(new Point(4, 4), Triangle));
             Assert.False(map.isPointInPolygon(new Point(9, 9), Triangle));
+            Assert.False(map.isPointInPolygon(new Point(2, 2), new[] { new Point(0, 5), new Point(5, 10), new Point(10, 5), new Point(5, 0), new Point(0, 5) }));
             Assert.True(map.PolygonClicked(new[] { new Shape { Points = Triangle } }, 4, 4));
             Assert.False(map.PolygonClicked(new[] { new Shape { Points = Triangle } }, 9, 9));
             Assert.Equal(new[] { "click", "polygon 4,4", "click" }, events);
@@ -343,6 +353,10 @@ namespace MideTec.Tests.Framework
                 Assert.Contains("boot_finished", source.Html);
                 Assert.Equal(ApplicationManager.BaseUrl, source.BaseUrl);
             });
+
+            var shown = Phone.Find<ExtendedWebView>(Phone.Page);
+            Ui.Run(() => shown.SetHtmlByResourcePath("Resources.boot.js", typeof(ApplicationManager).Assembly));
+            Ui.WaitUntil(() => ((DorteTia.Mobile.Droid.ExtendedWebViewRenderer)Xamarin.Forms.Platform.Android.Screen.RendererOf(shown)).Control.Html.Contains("boot_finished"), what: "the resource's html shown");
         }
 
         [Fact]

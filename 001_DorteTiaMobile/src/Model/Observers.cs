@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace DorteTia.Mobile.Model
 {
     /// <summary>
-    /// A list of delegates that are all invoked, in order of registration, with the same arguments.
+    /// A list of delegates that are all invoked, in order of registration, with the same arguments,
+    /// each given as many of them as it takes.
     /// </summary>
     public class Observers
     {
@@ -28,7 +30,7 @@ namespace DorteTia.Mobile.Model
             lock (_observers)
                 observers = _observers.ToArray();
             foreach (var observer in observers)
-                observer.DynamicInvoke(args);
+                observer.DynamicInvoke(args.Take(observer.GetType().GetMethod("Invoke").GetParameters().Length).ToArray());
         }
     }
 }
