@@ -3,6 +3,7 @@
 // its files, text views and switches.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -171,9 +172,9 @@ namespace Android.Content
             Android.OS.Looper.MainLooper.Post(() =>
             {
                 // As on Android, the app's process runs in the device's language.
-                var culture = new System.Globalization.CultureInfo(Java.Util.Locale.Default.ToString().Replace('_', '-'));
-                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = culture;
-                System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = culture;
+                var culture = new CultureInfo(Java.Util.Locale.Default.ToString().Replace('_', '-'));
+                CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = culture;
+                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = culture;
                 activity.PerformCreate();
             });
         }
