@@ -86,6 +86,14 @@ namespace MideTec.Tests.Vehicles
             Assert.Equal(menuKey == "VEHICLESLISTMAP" ? global::Resources.MideTecResources.VehiclesListStr : global::Resources.MideTecResources.VehiclesListBarTitle, Ui.Run(() => list.Title));
             var map = Phone.WaitFor<FleetManagementPage>();
             Assert.Equal(mode, Ui.Run(() => map.FleetMode));
+
+            // Back goes straight to the list, which loads each vehicle once.
+            var shown = 0;
+            Ui.Run(() => list.Appearing += (s, e) => shown++);
+            Ui.Run(() => Screen.Activity.OnBackPressed());
+            Ui.WaitUntil(() => Screen.Page == list && !list.IsBusy && Rows(list).Count >= 4, what: "the list again");
+            Assert.Equal(1, Ui.Run(() => shown));
+            Assert.Equal(new[] { "AB123CD", "GH012IL", "CD456EF", "EF789GH" }, Rows(list).Select(v => v.LicensePlate));
         }
 
         [Fact]

@@ -58,10 +58,13 @@ namespace DorteTia.Mobile.Views
                     if (doOverride)
                         await ((NavigationPage)Detail).PopAsync();
 
-                    // A page already lower in the stack is moved to its top.
-                    if (Detail.Navigation.NavigationStack.Contains(page))
-                        Detail.Navigation.RemovePage(page);
-                    await ((NavigationPage)Detail).PushAsync(page);
+                    // A page already lower in the stack is moved to its top; one already on top stays.
+                    if (Detail.Navigation.NavigationStack.LastOrDefault() != page)
+                    {
+                        if (Detail.Navigation.NavigationStack.Contains(page))
+                            Detail.Navigation.RemovePage(page);
+                        await ((NavigationPage)Detail).PushAsync(page);
+                    }
                 }
                 else
                     Detail = page is NavigationPage
