@@ -295,7 +295,7 @@ namespace FleetServer
             app.MapPost(path, async context =>
             {
                 var body = (await JsonDocument.ParseAsync(context.Request.Body)).RootElement;
-                object reply;
+                string reply;
                 lock (store)
                 {
                     User user = null;
@@ -306,7 +306,8 @@ namespace FleetServer
                     }
                     try
                     {
-                        reply = handle(body, user);
+                        // Serialized under the lock: the replies are lazy queries over the store's lists.
+                        reply = JsonSerializer.Serialize(handle(body, user), Json);
                     }
                     catch (Refused refused)
                     {
@@ -314,7 +315,8 @@ namespace FleetServer
                         return;
                     }
                 }
-                await context.Response.WriteAsJsonAsync(reply, Json);
+                context.Response.ContentType = "application/json; charset=utf-8";
+                await context.Response.WriteAsync(reply);
             });
         }
 
