@@ -216,14 +216,15 @@ namespace DorteTia.Mobile
 
         /// <summary>
         /// Requesting JsValue returns the raw completion value. Wrapped CLR objects are unwrapped
-        /// to their Target, and other values are converted through ToObject.
+        /// to their Target, and other values, script objects and arrays included, are converted
+        /// through ToObject.
         /// </summary>
         public static T Evaluate<T>(string source)
         {
             JsValue result = _engine.Execute(source).GetCompletionValue();
             if (typeof(T).Equals(typeof(JsValue)))
                 return (T)((object)result);
-            else if (result.IsObject())
+            else if (result.IsObject() && result.AsObject() is ObjectWrapper)
                 return (T)((ObjectWrapper)result.AsObject()).Target;
             else
                 return (T)result.ToObject();
@@ -271,13 +272,12 @@ namespace DorteTia.Mobile
         }
 
         /// <summary>
-        /// The registered handler receives null args here; only the observers are given the command
-        /// itself.
+        /// The registered handler and the observers are both given the command itself.
         /// </summary>
         public static void DispatchCommand<T>(object sender, T command) where T : CommandArgs
         {
             var instance = DependencyService.Get<ICommand<T>>(DependencyFetchTarget.GlobalInstance);
-            if (instance != null) instance.Execute(sender, (T)null);
+            if (instance != null) instance.Execute(sender, command);
 
             if (CommandObservers.ContainsKey(typeof(T))) CommandObservers[typeof(T)].Notify(sender, command);
         }

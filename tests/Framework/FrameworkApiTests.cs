@@ -30,7 +30,8 @@ namespace MideTec.Tests.Framework
         public class PingHandler : ICommand<Ping>
         {
             public static int Calls;
-            public void Execute(object sender, Ping args) => Calls++;
+            public static Ping Last;
+            public void Execute(object sender, Ping args) { Calls++; Last = args; }
         }
 
         private static MapManager Map => Ui.Run(() => App.Map ?? (App.Map = new MapManager()));
@@ -63,6 +64,8 @@ namespace MideTec.Tests.Framework
             Assert.Equal(3.0, Ui.Run(() => ApplicationManager.Evaluate<JsValue>("1 + 2").AsNumber()));
             Assert.Equal("CD456EF", Ui.Run(() => ApplicationManager.Evaluate<string>("'CD' + 456 + 'EF'")));
             Assert.Equal(120.0, Ui.Run(() => ApplicationManager.Evaluate<double>("120000 / 1000")));
+            Assert.Equal(2, Ui.Run(() => ApplicationManager.Evaluate<object[]>("['AB123CD', 'CD456EF']")).Length);
+            Assert.NotNull(Ui.Run(() => ApplicationManager.Evaluate("({ plate: 'AB123CD' })")));
         }
 
         [Fact]
@@ -114,6 +117,7 @@ namespace MideTec.Tests.Framework
 
             Assert.Equal(new[] { first }, seen);
             Assert.Equal(2, PingHandler.Calls);
+            Assert.NotNull(PingHandler.Last);
 
             var pings = 0;
             Action ping = () => pings++;
@@ -290,6 +294,8 @@ namespace MideTec.Tests.Framework
         {
             var pins = new[] { new PinPoint<string, Point>("a", new Point(41.1, 12.1)), new PinPoint<string, Point>("b", new Point(41.2, 12.2)) };
             var clustering = new FrameworkTests.Clustering();
+            Assert.Empty(clustering.ClusteredAnnotationsWithinMapRect(new MapRect(40, 11, 43, 13), 1));
+            Assert.Empty(clustering.AllAnnotations());
             clustering.SetAnnotations(pins);
 
             Assert.IsType<AnnotationCluster<string, Point>>(clustering.ClusteredAnnotationsWithinMapRect(new MapRect(40, 11, 43, 13), 1).Single());

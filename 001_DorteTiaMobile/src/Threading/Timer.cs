@@ -30,11 +30,11 @@ namespace DorteTia.Mobile.Threading
                 while (!IsCancellationRequested)
                 {
                     // When true, each wait starts only after the callback returns. Otherwise the
-                    // callback runs on the pool and is still awaited before the delay.
+                    // callback runs on the pool and the wait starts at once.
                     if (_waitForCallbackBeforeNextPeriod)
                         tuple.Item1(tuple.Item2);
                     else
-                        await Task.Run(() => tuple.Item1(tuple.Item2));
+                        _ = Task.Run(() => tuple.Item1(tuple.Item2));
 
                     // Cancelling during this delay faults the task, so the final callback after
                     // the loop does not run. A period of -1 waits until cancellation.

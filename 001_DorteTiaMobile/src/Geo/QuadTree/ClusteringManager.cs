@@ -20,7 +20,7 @@ namespace DorteTia.Mobile.Geo.QuadTree
     public abstract class ClusteringManager<TAnnotation, TMapView, TCoordinate>: ClusteringManager where TMapView : class where TCoordinate : IPoint, new()
     {
         public QuadTree<TAnnotation, TCoordinate> Tree => _tree;
-        private QuadTree<TAnnotation, TCoordinate> _tree = null;
+        private QuadTree<TAnnotation, TCoordinate> _tree = new QuadTree<TAnnotation, TCoordinate>();
        
         public abstract void DisplayAnnotations(IEnumerable<TAnnotation> annotations, TMapView mapView);
         public abstract TCoordinate CreateCoordinate(double latitude, double longitude);
@@ -37,16 +37,19 @@ namespace DorteTia.Mobile.Geo.QuadTree
 
         public void SetAnnotations(IEnumerable<PinPoint<TAnnotation, TCoordinate>> annotations)
         {
-            // Drops the old tree entirely, so earlier annotations are not kept.
-            _tree = null;
-            AddAnnotations(annotations);
+            lock (this)
+            {
+                // Drops the old tree entirely, so earlier annotations are not kept.
+                _tree = null;
+                AddAnnotations(annotations);
+            }
         }
 
         public void AddAnnotations(IEnumerable<PinPoint<TAnnotation, TCoordinate>> annotations)
         {
-            if (_tree == null) _tree = new QuadTree<TAnnotation, TCoordinate>();
             lock (this)
             {
+                if (_tree == null) _tree = new QuadTree<TAnnotation, TCoordinate>();
                 foreach (var annotation in annotations) {
                     _tree.InsertAnnotation(annotation);
                 }
