@@ -26,5 +26,21 @@ namespace MideTec.Tests
         public static void Start()
         {
         }
+
+        /// <summary>The app's requests go to a closed loopback port, as when the server cannot be reached, until disposed.</summary>
+        public static IDisposable Down()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            MideTec.Services.Business.MideTec.BaseAddress = "http://127.0.0.1:" + port + "/";
+            return new Restore();
+        }
+
+        private sealed class Restore : IDisposable
+        {
+            public void Dispose() => MideTec.Services.Business.MideTec.BaseAddress = Url;
+        }
     }
 }

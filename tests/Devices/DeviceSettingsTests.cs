@@ -35,6 +35,12 @@ namespace MideTec.Tests.Devices
             Ui.Run(() => ((Android.Widget.Switch)Screen.RendererOf(element).GetType().GetProperty("Control").GetValue(Screen.RendererOf(element))).Toggle());
         }
 
+        private static Microsoft.AspNet.SignalR.Client.ConnectionState HubState(SetDevicePage page)
+        {
+            var client = typeof(SetDevicePage).GetField("_signalRClient", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page);
+            return ((Microsoft.AspNet.SignalR.Client.HubConnection)typeof(SignalRClient).GetField("_ownConnection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(client)).State;
+        }
+
         private static int StoredState(int commandId, int vehicleId) =>
             Service.DeviceSettingsList(commandId).GetAwaiter().GetResult().DeviceSettingsResultList.Single(d => d.VehicleId == vehicleId).DeviceStatus;
 
@@ -61,6 +67,7 @@ namespace MideTec.Tests.Devices
         {
             HomeTests.SignedIn();
             var page = Open("VEHICLESLISTENGINELOCK");
+            var engineLock = page;
             var engine = StoredState(1, 2);
             Tap(SwitchOf(page, "CD456EF"));
             Phone.WaitForAlert();
@@ -74,6 +81,21 @@ namespace MideTec.Tests.Devices
             Ui.Poll(() => StoredState(5, 3) != parking, what: "the stored state");
             Assert.Equal(alerts, Ui.Run(() => Screen.Alerts.Count));
             Assert.Equal(engine, StoredState(1, 2));
+
+            // Two pulls whose loads overlap list each device once.
+            Ui.Run(() =>
+            {
+                var view = (IListViewController)Phone.Descendants(page).OfType<ListView>().Single();
+                view.SendRefreshing();
+                view.SendRefreshing();
+            });
+            System.Threading.Thread.Sleep(1000);
+            var plates = Ui.Run(() => ((System.Collections.Generic.IEnumerable<SetDeviceItem>)Phone.Descendants(page).OfType<ListView>().Single().ItemsSource).Select(i => i.LicensePlate).ToList());
+            Assert.Equal(plates.Distinct().Count(), plates.Count);
+
+            // The page that the parking page replaced lets its hub connection go; the page shown keeps its own.
+            Ui.Poll(() => HubState(engineLock) == Microsoft.AspNet.SignalR.Client.ConnectionState.Disconnected, what: "the replaced page's connection stopped");
+            Assert.Equal(Microsoft.AspNet.SignalR.Client.ConnectionState.Connected, HubState(page));
 
             Ui.Run(() => Phone.Find<SearchBar>(page).Text = "cd456");
             Assert.Equal(new[] { "CD456EF" }, Ui.Run(() => ((System.Collections.Generic.IEnumerable<SetDeviceItem>)Phone.Descendants(page).OfType<ListView>().Single().ItemsSource).Select(i => i.LicensePlate).Distinct().ToArray()));
@@ -92,6 +114,17 @@ namespace MideTec.Tests.Devices
             Ui.WaitUntil(() => SwitchOf(page, "CD456EF") is ListSwitch shown && shown.IsToggled && shown.GetSetDeviceItem.ImageSource == "ic_privacy_list.png", what: "the pushed reload with the privacy icon");
             Tap(SwitchOf(page, "CD456EF"));
             Ui.Poll(() => StoredState(6, 2) == 0, what: "privacy off");
+
+            // A change the server never got shows the connection error and leaves the switch usable.
+            Ui.WaitUntil(() => SwitchOf(page, "CD456EF") is ListSwitch shown && !shown.IsToggled && shown.IsEnabled, what: "the pushed reload with privacy off");
+            using (Fleet.Down())
+            {
+                var row = SwitchOf(page, "CD456EF");
+                Tap(row);
+                Assert.Equal(global::Resources.MideTecResources.ComunicationErrorTitle, Phone.WaitForAlert().Title);
+                Ui.Run(() => Screen.Answer(true));
+                Assert.True(Ui.Run(() => row.IsEnabled));
+            }
         }
 
         [Fact]

@@ -79,6 +79,8 @@ namespace MideTec.Tests.Maintenances
             var count = Phone.Rows<DeadlineItem>(list).Count;
 
             var detail = Add(list);
+            Ui.Run(() => Description(detail).Text = "No date yet");
+            Assert.False(Ui.Run(() => Phone.Descendants(detail).OfType<Button>().Single(b => b.Text == global::Resources.MideTecResources.SaveStr).IsEnabled));
             Ui.Run(() =>
             {
                 Phone.Descendants(detail).OfType<Alrifen.Mobile.Components.CustomDatePicker>().Single().NullableDate = DateTime.Today.AddDays(3);

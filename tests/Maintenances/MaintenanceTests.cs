@@ -43,6 +43,13 @@ namespace MideTec.Tests.Maintenances
                 Phone.Descendants(detail).OfType<Entry>().Single(e => e.Placeholder == global::Resources.MideTecResources.DescriptionStr).Text = "Winter tyres";
                 Phone.Descendants(detail).OfType<Entry>().First(e => e.Placeholder == global::Resources.MideTecResources.KmListItemSuffix).Text = "8000";
                 Phone.Descendants(detail).OfType<Alrifen.Mobile.Components.CustomDatePicker>().Single().NullableDate = expiry;
+                // Offsets laid out in the grid's second row are ticked too.
+                foreach (var text in new[] { "1000 " + global::Resources.MideTecResources.KmListItemSuffix, "15 " + global::Resources.MideTecResources.DaysStr })
+                {
+                    var label = Phone.Descendants(detail).OfType<Label>().Single(l => l.Text == text);
+                    var grid = (Grid)label.Parent;
+                    ((Alrifen.Mobile.Controls.CustomCheckbox)grid.Children[grid.Children.IndexOf(label) - 1]).Checked = true;
+                }
             });
             Phone.Press(detail, global::Resources.MideTecResources.SaveStr);
 
@@ -52,7 +59,7 @@ namespace MideTec.Tests.Maintenances
             Assert.Equal(8000, added.KilometriRestanti);
             Assert.Equal(128000, added.KilometriScadenza);
             Assert.Equal(Convert.ToInt32((expiry - DateTime.Now).TotalDays).ToString(), added.GiorniRestanti);
-            Assert.Equal("KM:500 DD:7", $"KM:{string.Join(",", added.PreAllarmi.KM)} DD:{string.Join(",", added.PreAllarmi.DD)}");
+            Assert.Equal("KM:500,1000 DD:7,15", $"KM:{string.Join(",", added.PreAllarmi.KM)} DD:{string.Join(",", added.PreAllarmi.DD)}");
         }
 
         [Fact]
@@ -62,7 +69,7 @@ namespace MideTec.Tests.Maintenances
             {
                 var rows = Phone.Rows<VehiclesMaintenanceItem>(vehicles);
                 Assert.Equal("AB123CD", rows[0].LicensePlate);
-                Assert.Equal(1, rows[0].NumberOfAlerts);
+                Assert.Equal(2, rows[0].NumberOfAlerts);
                 Assert.All(rows.Skip(1), v => Assert.Equal(0, v.NumberOfAlerts));
             });
 
@@ -71,8 +78,41 @@ namespace MideTec.Tests.Maintenances
             Assert.Equal(new[] { Color.Red, Color.Red, Color.FromHex(Phone.AppResource("Colors.Colors", "WarningColor")), Color.FromHex(Phone.AppResource("Colors.Colors", "PrimaryColor")) }, seeded.Select(m => m.Colore));
             Assert.Equal(-500, seeded[0].KilometriRestanti);
 
+            // Clearing the date hides the clear button, not the trash, and the page names the vehicle's brand.
+            var brakes = OpenMaintenance(list, "Brakes check");
+            var clear = Ui.Run(() => ((Layout<View>)Phone.Descendants(brakes).OfType<Alrifen.Mobile.Components.CustomDatePicker>().Single().Parent).Children.OfType<Button>().Single());
+            Ui.Run(() => ((IButtonController)clear).SendClicked());
+            Assert.False(Ui.Run(() => clear.IsVisible));
+            Assert.True(Ui.Run(() => Icon(brakes, Phone.AppResource("SvgIcons.SvgIcons", "TrashBucketIcon")).IsVisible));
+            Assert.Contains("Iveco", Ui.Run(() => Phone.Descendants(brakes).OfType<Label>().Select(l => l.Text).ToList()));
+            Ui.Run(() => brakes.Navigation.PopAsync());
+            Phone.WaitFor<VehicleMaintenancesListPage>();
+
             Ui.Run(() => Phone.Find<SearchBar>(list).Text = "brak");
             Assert.Equal(new[] { "Brakes check" }, Phone.Rows<VehicleMaintenanceItem>(list).Select(m => m.Descrizione));
+        }
+
+        [Fact]
+        public void Without_the_server_the_maintenance_and_deadline_lists_show_the_connection_error()
+        {
+            var list = OpenVehicle("AB123CD");
+            using (Fleet.Down())
+            {
+                Ui.Run(() => ((IListViewController)Phone.Descendants(list).OfType<ListView>().Single()).SendRefreshing());
+                ConnectionError();
+                Ui.Run(() => list.Navigation.PopAsync());
+                Phone.WaitFor<VehiclesMaintenanceListPage>();
+                ConnectionError();
+                HomeTests.Select("SCHEDULED_EVENT");
+                Phone.WaitFor<DeadlinesListPage>();
+                ConnectionError();
+            }
+        }
+
+        private static void ConnectionError()
+        {
+            Assert.Equal(global::Resources.MideTecResources.ComunicationErrorTitle, Phone.WaitForAlert().Title);
+            Ui.Run(() => Xamarin.Forms.Platform.Android.Screen.Answer(true));
         }
 
         private static MaintenanceDetailPage OpenMaintenance(VehicleMaintenancesListPage list, string description)
@@ -80,6 +120,8 @@ namespace MideTec.Tests.Maintenances
             Phone.TapRow<VehicleMaintenanceItem>(list, m => m.Descrizione == description);
             return Phone.WaitFor<MaintenanceDetailPage>(page => Ui.Run(() => page.Title) == global::Resources.MideTecResources.ModifyStr);
         }
+
+        private static List<Frame> Dialogs(Page page) => Phone.Descendants(page).OfType<Frame>().Where(f => f.GetType().Name == "CompleteDialog").ToList();
 
         private static void Tap(SvgDrawer icon) => Ui.Run(() => ((TapGestureRecognizer)icon.GestureRecognizers.Single()).SendTapped(icon));
 
@@ -101,7 +143,15 @@ namespace MideTec.Tests.Maintenances
             Phone.WaitForList(list, () => Phone.Page == list && Item(list, "Wipers") == null && Item(list, "Lights") != null, "the deleted maintenance gone");
 
             detail = OpenMaintenance(list, "Lights");
+            var due = Ui.Run(() => Phone.Descendants(detail).OfType<Alrifen.Mobile.Components.CustomDatePicker>().Single().NullableDate);
             Tap(Icon(detail, Phone.AppResource("SvgIcons.SvgIcons", "CompleteActionIcon")));
+            Phone.Press(detail, global::Resources.MideTecResources.RepeatStr);
+            Ui.Run(() => Phone.Descendants(Dialogs(detail).Single()).OfType<Alrifen.Mobile.Components.CustomDatePicker>().Single().Date = due.Value.AddDays(100));
+            Phone.Press(detail, global::Resources.MideTecResources.CancelString);
+            // A date picked in a cancelled dialog is dropped, and the dialog opened again is the only one.
+            Assert.Equal(due, Ui.Run(() => MaintenanceDetailPage.Maintenance.DataScadenza));
+            Tap(Icon(detail, Phone.AppResource("SvgIcons.SvgIcons", "CompleteActionIcon")));
+            Assert.Single(Ui.Run(() => Dialogs(detail)));
             Phone.Press(detail, global::Resources.MideTecResources.CompleteStr);
             Phone.WaitForList(list, () => Phone.Page == list && Item(list, "Lights") == null && Item(list, "Coolant") != null, "the completed maintenance gone");
 

@@ -43,8 +43,12 @@ namespace MideTec.Tests.Vehicles
             Assert.Equal(global::Resources.MideTecResources.ReportVehicleListTitleBar, Ui.Run(() => list.Title));
             Assert.Equal(new[] { "AB123CD", "GH012IL", "CD456EF", "EF789GH" }, Rows(list).Select(v => v.LicensePlate));
 
+            // The report reads the fleet again when none is kept.
+            Ui.Run(() => App.ApplicationManager.Set("CACHED_FLEETLIST", null));
             Tap(list, "CD456EF");
-            var report = Phone.WaitFor<ReportPage>();
+            var opened = System.Threading.Tasks.Task.Run(() => Phone.WaitFor<ReportPage>());
+            Assert.True(opened.Wait(20000), "the report opens");
+            var report = opened.Result;
             Assert.Equal("Reporting - CD456EF", Ui.Run(() => report.Title));
             var data = ReportSent(Phone.Find<ExtendedWebView>(report));
 
@@ -63,6 +67,17 @@ namespace MideTec.Tests.Vehicles
         {
             var list = OpenList("VEHICLESLISTTRACKING");
             var search = Phone.Find<SearchBar>(list);
+
+            // Two pulls whose loads overlap list each vehicle once.
+            Ui.Run(() =>
+            {
+                var view = (IListViewController)Phone.Descendants(list).OfType<ListView>().Single();
+                view.SendRefreshing();
+                view.SendRefreshing();
+            });
+            Ui.WaitUntil(() => !list.IsBusy && Rows(list).Count >= 4, what: "the fleet again");
+            System.Threading.Thread.Sleep(500);
+            Assert.Equal(4, Rows(list).Count);
 
             Ui.Run(() => search.Text = "103");
             Assert.Equal(new[] { "EF789GH" }, Rows(list).Select(v => v.LicensePlate));

@@ -57,12 +57,12 @@ namespace MideTec.Droid.Adapters
             }
             if (e.NewElement != null)
 			{
-				// The tint reads Control.Enabled and Checked as they are before the new element's
-				// values are copied in below.
-				var controlEnabled = Control.Enabled ? Color.ParseColor("#FFFF0000") : Color.ParseColor("#33FF0000");
-				var controlDisabled = Control.Enabled ? Color.ParseColor("#FFA9A9A9") : Color.ParseColor("#33A9A9A9");
+				// The tint follows the new element's IsEnabled and IsToggled, which are copied to
+				// the native switch below.
+				var controlEnabled = e.NewElement.IsEnabled ? Color.ParseColor("#FFFF0000") : Color.ParseColor("#33FF0000");
+				var controlDisabled = e.NewElement.IsEnabled ? Color.ParseColor("#FFA9A9A9") : Color.ParseColor("#33A9A9A9");
 
-                if (Control.Checked)
+                if (e.NewElement.IsToggled)
 				{
                     Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(controlEnabled, PorterDuff.Mode.SrcAtop));
                     Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(controlEnabled, PorterDuff.Mode.SrcAtop));

@@ -62,9 +62,9 @@ namespace MideTec.Behaviors
 
         protected override void OnAttachedTo(Entry entry)
         {
-            // On attach only emptiness is checked, so text like "abc" that is already there counts
-            // as valid until it is edited.
-            IsValid = !String.IsNullOrEmpty(entry.Text);
+            // Text already there is checked by the same rule as an edit: a number of at most 9
+            // characters.
+            IsValid = Double.TryParse(entry.Text, out _) && entry.Text.Length <= 9;
             entry.TextColor = IsValid ? Color.Default : Color.Red;
             entry.TextChanged += OnEntryTextChanged;
             base.OnAttachedTo(entry);

@@ -6,10 +6,10 @@ namespace MideTec.Components
 	public class ListSwitch : Switch
 	{
 		/// <summary>
-		/// These are instance fields rather than static fields, unlike SetDeviceItemProperty, so
-		/// each switch creates its own property. The defaults are "ON" and "OFF".
+		/// Static fields like SetDeviceItemProperty, so every switch shares one registered property.
+		/// The defaults are "ON" and "OFF".
 		/// </summary>
-		public readonly BindableProperty TextOnProperty = BindableProperty.Create(
+		public static readonly BindableProperty TextOnProperty = BindableProperty.Create(
 			"TextOn",
 			typeof(string),
 			typeof(ListSwitch),
@@ -21,7 +21,7 @@ namespace MideTec.Components
 			set { SetValue(TextOnProperty, value); }
 		}
 
-		public readonly BindableProperty TextOffProperty = BindableProperty.Create(
+		public static readonly BindableProperty TextOffProperty = BindableProperty.Create(
 			"TextOff",
 			typeof(string),
 			typeof(ListSwitch),

@@ -23,8 +23,7 @@ namespace MideTec.Components
         /// </summary>
         static MideTec.Models.SetDeviceItem _switchedItem = new MideTec.Models.SetDeviceItem();
         /// <summary>
-        /// Read once when the type is first used, so a later change of user profile is not seen by
-        /// any row.
+        /// Read again by each new row, so rows follow the user signed in now.
         /// </summary>
         static Alrifen.InfoSmartCity.Common.Model.Integration.UserProfile _user = Services.Business.MideTec.GetUserProfile();
         static Views.SetDevicePage _setDevicePage = NavigationController.GetDevicePage();
@@ -35,6 +34,7 @@ namespace MideTec.Components
         {
             // Each mode gets a page of its own, so every new row takes the page now shown.
             _setDevicePage = NavigationController.GetDevicePage();
+            _user = Services.Business.MideTec.GetUserProfile();
 
             var img = new Image()
             {
@@ -136,8 +136,8 @@ namespace MideTec.Components
                 switch (id)
                 {
                     case 6: /*private tracking*/
-                        // Disabled so a second tap cannot send another privacy request; this code
-                        // never enables it again, and only the Enabled binding can.
+                        // Disabled so a second tap cannot send another privacy request; a failed
+                        // request enables it again, and otherwise only the Enabled binding can.
                         selectedListSwitch.IsEnabled = false;
                         var setPrivacyModel = new SetPrivacyRequestModel
                         {
@@ -147,6 +147,11 @@ namespace MideTec.Components
                         };
 
                         var result = await Services.Business.MideTec.SetPrivacy(setPrivacyModel);
+                        if (result == null || !result.Result)
+                        {
+                            selectedListSwitch.IsEnabled = true;
+                            MideTec.Views.AlertHelper.ConnectionErrorAlert(_setDevicePage);
+                        }
 
                         break;
                     default:

@@ -174,11 +174,11 @@ namespace MideTec.Dialogs
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            // The picker edits DataScadenza on the shared MaintenanceDetailPage.Maintenance
-            // through a two-way binding. A date picked here changes that object even if the dialog
-            // is cancelled afterwards.
+            // The picker shows DataScadenza of the shared MaintenanceDetailPage.Maintenance through
+            // a one-way binding. A date picked here only reaches SelectedDate, so cancelling the
+            // dialog leaves the maintenance as it was.
             datePicker.BindingContext = MaintenanceDetailPage.Maintenance;
-            datePicker.SetBinding(CustomDatePicker.NullableDateProperty, new Binding("DataScadenza", BindingMode.TwoWay, null, null, null, null));
+            datePicker.SetBinding(CustomDatePicker.NullableDateProperty, new Binding("DataScadenza", BindingMode.OneWay, null, null, null, null));
             datePicker.DateSelected += DatePicker_DateSelected;
 
             dateLabelLayer = App.GetStackContainer(new View[] { dateLabel });

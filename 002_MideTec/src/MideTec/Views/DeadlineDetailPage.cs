@@ -5,6 +5,7 @@ using Alrifen.InfoSmartCity.Common.Model.Integration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using MideTec.Dialogs;
 using MideTec.Behaviors;
@@ -440,12 +441,12 @@ namespace MideTec.Views {
         }
 
         /// <summary>
-        /// Save is disabled while the description is exactly empty. Whitespace still counts as
-        /// text.
+        /// Save is disabled while the description is exactly empty or no date is set. Whitespace
+        /// still counts as text.
         /// </summary>
         private void DescriptionEntry_TextChanged(object sender, TextChangedEventArgs e) {
             var myEntry = (Entry)sender;
-            if (myEntry.Text.Equals(""))
+            if (myEntry.Text.Equals("") || !datePicker.NullableDate.HasValue)
                 saveButton.IsEnabled = false;
             else
                 saveButton.IsEnabled = true;
@@ -467,9 +468,9 @@ namespace MideTec.Views {
                 deleteButton.IsVisible = false;
             }
 
-            // Save is enabled only when a date is set. This overrides whatever the description
-            // handler set last.
-            saveButton.IsEnabled = !myDatePicker.NullableDate.Equals(null);
+            // Save is enabled only when a date is set and the description is not empty, the same
+            // rule as the description handler.
+            saveButton.IsEnabled = !myDatePicker.NullableDate.Equals(null) && !string.IsNullOrEmpty(descriptionEntry.Text);
         }
 
         /// <summary>
@@ -523,6 +524,7 @@ namespace MideTec.Views {
                 AbsoluteLayout.SetLayoutBounds(deleteDialog, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                 AbsoluteLayout.SetLayoutFlags(deleteDialog, AbsoluteLayoutFlags.PositionProportional);
 
+                dialogAbsoluteLayout.Children.Clear();
                 dialogAbsoluteLayout.Children.Add(deleteDialog);
                 // The overlay is added on the main thread because the grid's children are UI
                 // state.
@@ -530,18 +532,22 @@ namespace MideTec.Views {
             }
         }
 
-        private void DeleteDialog_OnButtonClicked(object sender, DeleteDialogEventArgs args) {
+        private async void DeleteDialog_OnButtonClicked(object sender, DeleteDialogEventArgs args) {
             switch (args.Target) {
                 case DeleteDialogEvents.CloseClicked:
                     Device.BeginInvokeOnMainThread(() => { _gridLayout.Children.Remove(dialogAbsoluteLayout); });
                     deleteDialog = null;
                     break;
                 case DeleteDialogEvents.DeleteClicked:
-                    // The delete request is started without waiting for it, so the page closes
-                    // before the service answers.
-                    DeleteDeadlineRequest(Deadline);
+                    // The page closes once the service has deleted the deadline; a failed delete
+                    // keeps it open with a connection alert.
+                    bool isDeleted = await DeleteDeadlineRequest(Deadline);
                     Device.BeginInvokeOnMainThread(() => { _gridLayout.Children.Remove(dialogAbsoluteLayout); });
                     deleteDialog = null;
+                    if (!isDeleted) {
+                        AlertHelper.ConnectionErrorAlert(this);
+                        break;
+                    }
                     DeadlinesListPage.ToRefresh = true;
                     Navigation.PopAsync();
                     break;
@@ -552,7 +558,7 @@ namespace MideTec.Views {
         /// Both states copy the current control values onto Deadline before sending. The binding
         /// alone is not relied on for the date, text and switches.
         /// </summary>
-        private void SaveButton_Clicked(object sender, EventArgs e) {
+        private async void SaveButton_Clicked(object sender, EventArgs e) {
             switch (NavigationController.CurrentDeadlineState) {
                 case NavigationController.DeadlineState.New:
                     Deadline.DataScadenza = datePicker.NullableDate;
@@ -563,7 +569,7 @@ namespace MideTec.Views {
                     // Day offsets must be written into PreAllarmi before the request is built from
                     // Deadline.
                     SetPreAlertOffsets();
-                    CreateDeadlineRequest(Deadline);
+                    await CreateDeadlineRequest(Deadline);
                     break;
                 case NavigationController.DeadlineState.Modify:
                     Deadline.DataScadenza = datePicker.NullableDate;
@@ -572,11 +578,11 @@ namespace MideTec.Views {
                     Deadline.NotificaSmsAbilitata = smsCheckBox.Checked;
                     Deadline.NotificaEmailAbilitata = emailCheckBox.Checked;
                     SetPreAlertOffsets();
-                    UpdateDeadlineRequest(Deadline);
+                    await UpdateDeadlineRequest(Deadline);
                     break;
             }
-            // The list page is flagged for reload and the page closes straight away, without
-            // waiting for the create or update request to finish.
+            // The list page is flagged for reload and the page closes once the create or update
+            // request has finished.
             DeadlinesListPage.ToRefresh = true;
             Navigation.PopAsync();
         }
@@ -587,8 +593,8 @@ namespace MideTec.Views {
         }
 
         /// <summary>
-        /// This reads the offset grid back into PreAllarmi.DD. Only cells in row 0 from column 2
-        /// onward are read. Columns 0 and 1 hold the fixed, always checked Notify pair.
+        /// This reads the offset grid back into PreAllarmi.DD: every row, except columns 0 and 1
+        /// of row 0, which hold the fixed, always checked Notify pair.
         /// </summary>
         private void SetPreAlertOffsets() {
             char[] spaceSplitChar = { ' ' };
@@ -596,7 +602,7 @@ namespace MideTec.Views {
             int ddColumn = 2;
             // Cells come in checkbox-then-label pairs. The loop advances by two, once in the
             // header and once at the end of the body.
-            List<View> alertOffsetSelected = alertOffsetLayer.Children.Where(c => Grid.GetRow(c) == ddRow && (Grid.GetColumn(c) >= ddColumn)).ToList();
+            List<View> alertOffsetSelected = alertOffsetLayer.Children.Where(c => Grid.GetRow(c) > ddRow || (Grid.GetColumn(c) >= ddColumn)).ToList();
             for(int i = 0; i < alertOffsetSelected.Count; i ++) {
                 Label offsetValueLabel = (Label)alertOffsetSelected[i + 1];
                 // The label text is the value, a space, then the days word. For "15 days" the
@@ -638,11 +644,13 @@ namespace MideTec.Views {
                 VerticalOptions = LayoutOptions.Center,
                 Padding = new Thickness(10, 10, 10, 10)
             };
-            // For each row after the first, this adds one star row and four star columns. Cells
-            // added past these definitions still get placed, because the grid grows to fit its
-            // children.
+            // For each row after the first, this adds one star row; the four star columns are
+            // added once. Cells added past these definitions still get placed, because the grid
+            // grows to fit its children.
             for (int i = 1; (Decimal)i < maxRowNumber; i++) {
                 alertOffsetLayer.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
+                if (i > 1)
+                    continue;
                 alertOffsetLayer.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
                 alertOffsetLayer.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
                 alertOffsetLayer.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
@@ -692,12 +700,13 @@ namespace MideTec.Views {
             alertOffsetLayer.Children.Add(new Label { FontAttributes = FontAttributes.None, FontSize = 12, LineBreakMode = LineBreakMode.NoWrap, TextColor = Color.Black, Text = MideTecResources.NotifyStr, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center }, 1, 0);
 
             // Each offset takes two cells, a checkbox and then its label. The column index wraps
-            // from 4 back to 0, and the row moves forward once per offset until it reaches
-            // maxRowNumber - 1. With values 7, 15, 30 and maxRowNumber 2, the cells used are
-            // (2,0)/(3,0), then (0,1)/(1,1), then (2,1)/(3,1).
+            // from 4 back to 0, and the row moves forward when it wraps. With values 7, 15, 30 the
+            // cells used are (2,0)/(3,0), then (0,1)/(1,1), then (2,1)/(3,1).
             foreach (float ddOffsetValue in ddOffsetValues) {
-                if (!(currentIndex < 4))
+                if (!(currentIndex < 4)) {
                     currentIndex = 0;
+                    currentRow++;
+                }
                 CustomCheckbox offsetCheckbox = new CustomCheckbox {
                     WidthRequest = 25,
                     HeightRequest = 25,
@@ -715,8 +724,6 @@ namespace MideTec.Views {
                 // before the first space back into the offset.
                 alertOffsetLayer.Children.Add(new Label { FontAttributes = FontAttributes.None, FontSize = 12, LineBreakMode = LineBreakMode.NoWrap, TextColor = Color.Black, Text = ddOffsetValue.ToString() + " " + MideTecResources.DaysStr, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center }, currentIndex, currentRow);
                 currentIndex++;
-                if ((Decimal)currentRow < maxRowNumber - 1)
-                    currentRow++;
             }
 
             // The panel starts hidden. The checkbox and date handlers show it only once a date
@@ -751,23 +758,22 @@ namespace MideTec.Views {
         }
 
         /// <summary>
-        /// This is async void, so callers go on at once and do not see when the request finishes or
-        /// whether it fails.
+        /// Save awaits these, so the list reloads after the request has finished.
         /// </summary>
-        private async void UpdateDeadlineRequest(DeadlineItem updatedDeadline) {
+        private async Task UpdateDeadlineRequest(DeadlineItem updatedDeadline) {
             await MideTec.Services.Business.MideTec.UpdateDeadline(updatedDeadline);
         }
 
-        private async void CreateDeadlineRequest(DeadlineItem createdDeadline) {
+        private async Task CreateDeadlineRequest(DeadlineItem createdDeadline) {
             await MideTec.Services.Business.MideTec.CreateDeadline(createdDeadline);
         }
 
         /// <summary>
-        /// The result of the delete is stored but not used. The page has already been closed by
-        /// then.
+        /// Gives the service's success flag back to the delete dialog's handler.
         /// </summary>
-        private async void DeleteDeadlineRequest(DeadlineItem deletedDeadline) {
+        private async Task<bool> DeleteDeadlineRequest(DeadlineItem deletedDeadline) {
             bool isDeleted = await MideTec.Services.Business.MideTec.DeleteDeadline(deletedDeadline);
+            return isDeleted;
         }
 
     }

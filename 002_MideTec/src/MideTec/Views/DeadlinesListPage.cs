@@ -223,18 +223,18 @@ namespace MideTec.Views
         }
 
         /// <summary>
-        /// Three outcomes: items are shown sorted, an empty list shows the empty label, and null
-        /// shows a connection alert. A failed request yields an empty list rather than null,
-        /// because RetrieveDeadlinesList keeps its initial empty list.
+        /// Three outcomes: items are shown sorted, an empty list shows the empty label, and null,
+        /// which a failed request gives, shows a connection alert.
         /// </summary>
         private async void RefreshList()
         {
             // Items are collected into a separate collection first so _listSource receives them
             // once, already ordered, through AddRange.
             SmartObservableCollection<DeadlineItem> unorderedListSource = new SmartObservableCollection<DeadlineItem>();
-            _listSource.Clear();
             _listView.IsRefreshing = true;
             List<Deadline> deadlinesList = await RetrieveDeadlinesList();
+            // Cleared once the reply is here, so overlapping refreshes do not both add their rows.
+            _listSource.Clear();
             if (deadlinesList != null && deadlinesList.Count > 0)
             {
                 _listView.IsVisible = true;
@@ -303,8 +303,8 @@ namespace MideTec.Views
             _listView.EndRefresh();
         }
         /// <summary>
-        /// Any exception is swallowed and the initial empty list is returned, so callers see "no
-        /// deadlines" instead of an error. IsBusy is cleared in all cases.
+        /// Any exception gives null, which the caller reports as a connection error. IsBusy is
+        /// cleared in all cases.
         /// </summary>
         private async Task<List<Deadline>> RetrieveDeadlinesList()
         {
@@ -316,6 +316,7 @@ namespace MideTec.Views
             }
             catch (Exception)
             {
+                deadlinesList = null;
                 IsBusy = false;
             }
             finally
@@ -371,12 +372,24 @@ namespace MideTec.Views
 
         /// <summary>
         /// Sequence: fetch configuration, then GetMaintenancesIcon (which fetches it again and then
-        /// loads the list), then copy the alert offsets from the first fetch. Exceptions from the
-        /// awaited call are not caught here.
+        /// loads the list), then copy the alert offsets from the first fetch. A failed fetch shows
+        /// a connection alert instead.
         /// </summary>
         private async void GetConfiguration()
         {
-            configuration = await MideTec.Services.Business.MideTec.GetConfiguration();
+            try
+            {
+                configuration = await MideTec.Services.Business.MideTec.GetConfiguration();
+            }
+            catch (Exception)
+            {
+                configuration = null;
+            }
+            if (configuration == null)
+            {
+                AlertHelper.ConnectionErrorAlert(this);
+                return;
+            }
 
             GetMaintenancesIcon();
             GetAlertOffset();

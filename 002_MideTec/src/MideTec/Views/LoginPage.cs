@@ -85,6 +85,8 @@ namespace MideTec.Views
             catch (Exception ex)
             {
                 Debug.WriteLine(@"LOGIN ERROR: {0} ", ex);
+                HideBusyIndicator();
+                Device.BeginInvokeOnMainThread(() => { AlertHelper.ConnectionErrorAlert(this); });
             }
         }
 

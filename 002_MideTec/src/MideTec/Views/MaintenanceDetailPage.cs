@@ -770,12 +770,12 @@ namespace MideTec.Views
             if (current.NullableDate.HasValue)
             {
                 daysDetailsLayout.IsVisible = true;
-                deleteButton.IsVisible = true;
+                deleteDateButton.IsVisible = true;
             }
             else
             {
                 daysDetailsLayout.IsVisible = false;
-                deleteButton.IsVisible = false;
+                deleteDateButton.IsVisible = false;
             }
 
             // For a Nullable, Equals(null) is true when there is no value, so this condition means
@@ -872,6 +872,7 @@ namespace MideTec.Views
                 AbsoluteLayout.SetLayoutBounds(completeDialog, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                 AbsoluteLayout.SetLayoutFlags(completeDialog, AbsoluteLayoutFlags.PositionProportional);
 
+                dialogAbsoluteLayout.Children.Clear();
                 dialogAbsoluteLayout.Children.Add(completeDialog);
 
                 // The overlay is added to the same Grid cell after the frame, so it draws on top
@@ -946,6 +947,7 @@ namespace MideTec.Views
                 AbsoluteLayout.SetLayoutBounds(deleteDialog, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                 AbsoluteLayout.SetLayoutFlags(deleteDialog, AbsoluteLayoutFlags.PositionProportional);
 
+                dialogAbsoluteLayout.Children.Clear();
                 dialogAbsoluteLayout.Children.Add(deleteDialog);
 
                 Device.BeginInvokeOnMainThread(() =>
@@ -1035,9 +1037,11 @@ namespace MideTec.Views
         {
             // The other entry's handler is unhooked first because this handler writes
             // nextKmsEntry.Text, and that write would otherwise raise NextKmsEntry_TextChanged,
-            // which writes kmsEntry.Text back. It is hooked again at the end of this method, so
-            // every path through here must reach that line.
+            // which writes kmsEntry.Text back; this handler is unhooked too, since it writes
+            // kmsEntry.Text itself. Both are hooked again at the end of this method, so every path
+            // through here must reach those lines.
             nextKmsEntry.TextChanged -= NextKmsEntry_TextChanged;
+            kmsEntry.TextChanged -= KmsEntry_TextChanged;
             if (numberFormatter == null)
                 numberFormatter = new NumberFormatter();
             if (!string.IsNullOrEmpty(e.NewTextValue) && double.TryParse(e.NewTextValue, out _))
@@ -1049,9 +1053,8 @@ namespace MideTec.Views
                 // example, 5000 remaining with 120000 on the vehicle gives 125000 in the "at km"
                 // entry.
                 var result = numberFormatter.Convert(kms + actualKms, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
-                // Writing the formatted value back into kmsEntry raises this same handler again,
-                // because only the other entry's handler is unhooked. The second pass recomputes
-                // from the reformatted text.
+                // Both handlers are unhooked, so writing the formatted value back into kmsEntry
+                // raises neither.
                 kmsEntry.Text = numberFormatter.Convert(kms, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture) as string;
                 nextKmsEntry.Text = result.ToString();
 
@@ -1064,15 +1067,16 @@ namespace MideTec.Views
             // is set. A date alone is enough, and so are valid kilometres alone.
             saveButton.IsEnabled = (kmsEntryBehavior.IsValid && nextKmsEntryBehavior.IsValid) || !datePicker.NullableDate.Equals(null);
 
+            kmsEntry.TextChanged += KmsEntry_TextChanged;
             nextKmsEntry.TextChanged += NextKmsEntry_TextChanged;
 
         }
         private void NextKmsEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // This is the mirror of KmsEntry_TextChanged. The remaining-km handler is unhooked so
-            // that the two entries do not keep updating each other, and it is hooked again at the
-            // end.
+            // This is the mirror of KmsEntry_TextChanged. Both handlers are unhooked so that the
+            // two entries do not keep updating each other, and they are hooked again at the end.
             kmsEntry.TextChanged -= KmsEntry_TextChanged;
+            nextKmsEntry.TextChanged -= NextKmsEntry_TextChanged;
 
             if (numberFormatter == null)
                 numberFormatter = new NumberFormatter();
@@ -1090,6 +1094,7 @@ namespace MideTec.Views
             }
             saveButton.IsEnabled = (kmsEntryBehavior.IsValid && nextKmsEntryBehavior.IsValid) || !datePicker.NullableDate.Equals(null);
 
+            nextKmsEntry.TextChanged += NextKmsEntry_TextChanged;
             kmsEntry.TextChanged += KmsEntry_TextChanged;
 
         }
@@ -1125,10 +1130,9 @@ namespace MideTec.Views
         {
             int kmRow = 0;
             int kmColumn = 2;
-            // Only row 0 from column 2 onward is read here. Columns 0 and 1 of row 0 hold the
-            // fixed "notify" checkbox and its label. Offsets that the layout placed in later rows
-            // are not part of this list.
-            List<View> li = kmAlertOffsetLayer.Children.Where(c => Grid.GetRow(c) == kmRow && Grid.GetColumn(c) >= kmColumn).ToList();
+            // Every row is read, except columns 0 and 1 of row 0, which hold the fixed "notify"
+            // checkbox and its label.
+            List<View> li = kmAlertOffsetLayer.Children.Where(c => Grid.GetRow(c) > kmRow || Grid.GetColumn(c) >= kmColumn).ToList();
 
             string[] seperators = new string[] { " " };
             // Children come in checkbox/label pairs in the order they were added. The loop
@@ -1164,9 +1168,9 @@ namespace MideTec.Views
             }
             int ddRow = 0;
             int ddColumn = 2;
-            // The day offsets follow the same rule as the km offsets: row 0, columns 2 and up,
-            // checkbox/label pairs, and a whole-number value at the start of the label.
-            List<View> lo = ddAlertOffsetLayer.Children.Where(c => Grid.GetRow(c) == ddRow && Grid.GetColumn(c) >= ddColumn).ToList();
+            // The day offsets follow the same rule as the km offsets: every row but the notify
+            // pair, checkbox/label pairs, and a whole-number value at the start of the label.
+            List<View> lo = ddAlertOffsetLayer.Children.Where(c => Grid.GetRow(c) > ddRow || Grid.GetColumn(c) >= ddColumn).ToList();
             for (int i = 0; i < lo.Count; i++)
             {
 
@@ -1296,7 +1300,10 @@ namespace MideTec.Views
                         // "notify" pair, and positions wrap back to 0 at 4, so a row holds at most
                         // two pairs.
                         if (coloff >= 4)
+                        {
                             coloff = 0;
+                            currRow++;
+                        }
 
                        
                              ddAlertOffsetLayer.Children.Add(new CustomCheckbox
@@ -1336,11 +1343,6 @@ namespace MideTec.Views
                         }, coloff, currRow);
 
                         coloff++;
-
-                        // The row advances after every offset but stops at maxRow - 1. Once the
-                        // last row is reached, any further offsets share that row.
-                        if (currRow < maxRow - 1)
-                            currRow++;
                     }
 
                     //pannelli allerta aggiuntivi
@@ -1447,7 +1449,10 @@ namespace MideTec.Views
                     foreach (float id in kmOffsetValues)
                     {
                         if (col >= 4)
+                        {
                             col = 0;
+                            currRow++;
+                        }
 
                        kmAlertOffsetLayer.Children.Add(new CustomCheckbox
                         {
@@ -1483,11 +1488,6 @@ namespace MideTec.Views
                         }, col, currRow);
 
                         col++;
-
-                        if (currRow < maxRow - 1)
-                            currRow++;
-
-
                     }
 
                     //pannelli allerta aggiuntivi

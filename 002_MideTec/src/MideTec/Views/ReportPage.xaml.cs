@@ -118,9 +118,13 @@ namespace MideTec.Views
             await RetrieveVehicleRoute(VehicleId, _startDate, _endDate).ContinueWith(
                 (task) =>
                 {
-                    // A null route or an empty position list both lead to the no-data prompt
-                    // rather than an empty report.
-                    if (task.Result != null && task.Result.VehiclePositionsList.Count > 0)
+                    // A failed request shows the connection alert. A null route or an empty
+                    // position list both lead to the no-data prompt rather than an empty report.
+                    if (task.IsFaulted)
+                    {
+                        Device.BeginInvokeOnMainThread(() => AlertHelper.ConnectionErrorAlert(this));
+                    }
+                    else if (task.Result != null && task.Result.VehiclePositionsList.Count > 0)
                     {
                         CalcReportData(task.Result).ContinueWith(task2 =>
                         {
@@ -195,8 +199,8 @@ namespace MideTec.Views
             try
             {
                 // IsBusy is cleared in finally, so the busy indicator ends even when the request
-                // throws. The exception then faults the task, and reading task.Result in
-                // ReloadData throws inside the continuation.
+                // throws. The exception then faults the task, which ReloadData reports as a
+                // connection error.
                 IsBusy = true;
                 var result = await MideTecService.GetVehicleRouteAsync(request);
                 route = result;
@@ -328,7 +332,8 @@ namespace MideTec.Views
                 refuelingLog = await MideTecService.GetRefuelingLogAsync(getRefuelingLogRequest);
 
                 // Sample entries are added only when the log is empty and a debugger is attached.
-                // Any exception leaves RefuelItems empty but still marks refueling as enabled.
+                // A failed request, or a log without a list, gives no report, which
+                // SendReportData shows as a connection error.
                 if (refuelingLog.RefuelingList.Any())
                 {
                     foreach (var item in refuelingLog.RefuelingList)
@@ -347,15 +352,15 @@ namespace MideTec.Views
             }
             catch (Exception)
             {
-
+                reportData = null;
             }
             return reportData;
         }
 
         private void SendReportData(VehicleReportData reportData)
         {
-            // A null report is treated as a connection failure. CalcReportData and the steps after
-            // it always return a report, though.
+            // A null report, which a failed refueling request gives, is treated as a connection
+            // failure.
             if (reportData != null)
             {
                 Device.BeginInvokeOnMainThread(() =>
@@ -377,17 +382,15 @@ namespace MideTec.Views
         {
             if (args.Target == "SET")
             {
-                _startDate = args.StartDate;
-                _endDate = args.EndDate;
-
-                TimeSpan ts = _endDate - _startDate;
+                TimeSpan ts = args.EndDate - args.StartDate;
                 double totalHours = ts.TotalHours;
 
-                // The interval may be at most 24 hours, inclusive. The new dates are stored before
-                // this check, so a rejected interval still replaces _startDate and _endDate while
-                // the dialog stays open.
+                // The interval may be at most 24 hours, inclusive. Only an accepted interval
+                // replaces _startDate and _endDate; a rejected one leaves the dialog open.
                 if (totalHours <= 24)
                 {
+                    _startDate = args.StartDate;
+                    _endDate = args.EndDate;
                     CloseIntervalDialog();
                     ReloadData();
                 }

@@ -188,7 +188,13 @@ namespace MideTec.Views
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {
                // Every 5 seconds, while the client is disconnected, the page tries to start it
-               // again. Returning true keeps the timer running after the page disappears.
+               // again. Once another device page has replaced this one, its client is stopped and
+               // the timer ends.
+               if (NavigationController.SetDevicePage != this)
+               {
+                   _signalRClient.Stop();
+                   return false;
+               }
                if (!SignalRClient.IsConnected)
                 _signalRClient.Start().ContinueWith((task) =>
                 {
@@ -246,8 +252,6 @@ namespace MideTec.Views
 
         private async void RefreshList()
         {
-            _listSource.Clear();
-            
             _listView.IsRefreshing = true;
 
 
@@ -275,9 +279,9 @@ namespace MideTec.Views
 
 
             // Several refreshes can overlap, from a push, pull-to-refresh or the first load. Each
-            // one clears the list first, but a slower response can still append its items after a
-            // newer one.
+            // one clears the list once its response is here, so only the last one's items stay.
             var res = await RetrieveDeviceSettingsList(CommandId);
+            _listSource.Clear();
 
             if (res != null && res.DeviceSettingsResultList != null)
             {

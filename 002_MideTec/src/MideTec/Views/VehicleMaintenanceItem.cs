@@ -69,7 +69,7 @@ namespace MideTec.Views
 
             Color color = Color.FromHex(MideTec.Resources.Colors.Colors.PrimaryColor);
 
-            // FirstOrDefault returns null when no type matches, and type.Icon below then throws.
+            // FirstOrDefault returns null when no type matches, and the item then has no icon.
             var type = typesList.MaintenanceList.Where(x => x.Id == maintenance.MaintenanceTypeId).FirstOrDefault();
 
             // With both limits known, a negative distance or zero-or-fewer days makes the item
@@ -158,9 +158,9 @@ namespace MideTec.Views
                 TipoAlimentazione = fuelType,
                 KilometriAttuali = actualKms.ToString(),
                 KilometriRestanti = kmRestanti,
-                GiorniRestanti = Convert.ToInt32(dayRestanti).ToString(),
+                GiorniRestanti = dayRestanti.HasValue ? Convert.ToInt32(dayRestanti).ToString() : null,
                 Colore = color,
-                Icona = type.Icon,
+                Icona = type?.Icon,
                 OrderId = maintenance.OrderID,
                 PreAllarmi = maintenance.AlertOffsets
             };

@@ -215,11 +215,16 @@ namespace MideTec.Views
 		/// <summary>
 		/// async void lets the constructor start loading without awaiting. The icon list, alert
 		/// offsets and first list refresh all depend on Configuration, so they run only after it
-		/// arrives.
+		/// arrives; a failed fetch shows a connection alert instead.
 		/// </summary>
 		async void GetConfiguration()
 		{
             Configuration = await MideTecBusiness.GetConfiguration();
+            if (Configuration == null)
+            {
+                AlertHelper.ConnectionErrorAlert(this);
+                return;
+            }
 			GetMaintenancesIcon();
             GetAlertOffset();
 		}
@@ -265,12 +270,12 @@ namespace MideTec.Views
 
         async void RefreshList()
         {
-            // The list is cleared before fetching so stale rows are never shown next to new ones
-            // while the request is pending.
-            _listSource.Clear();
             _listView.IsRefreshing = true;
 
             var data = await RetrieveDeadlinesList();
+            // The list is cleared once the reply is here, so overlapping refreshes do not both add
+            // their rows.
+            _listSource.Clear();
 
             if (data != null && data.Count > 0)
             {
@@ -282,7 +287,7 @@ namespace MideTec.Views
                     _listSource.Add(VehicleMaintenanceItem.CreateFromMaintenance(licensePlate, vehicleIconText, intervention, brand, model, immatriculationDate, fuelType, actualKms, MaintenanceTypesList));
                 }
             }
-            else if (data.Count == 0)
+            else if (data != null && data.Count == 0)
             {
                 IsBusy = false;
                 _listView.IsVisible = false;
@@ -325,12 +330,13 @@ namespace MideTec.Views
                 this.IsBusy = true;
 
                 List<VehicleMaintenance> vehiclesMaintenance = await MideTecBusiness.GetVehicleMaintenancesList();
+                // A failed request gives null, which the caller reports as a connection error.
+                if (vehiclesMaintenance == null)
+                    return null;
 
                 // Keeps only the vehicle selected in NavigationController and drops items whose
-                // status is 2. If no entry matches that id, FirstOrDefault returns null and the
-                // dereference throws. The finally block still clears IsBusy, but the exception
-                // reaches the async void caller.
-                maintenances = vehiclesMaintenance.Where(x => x.VehicleId == NavigationController.MaintenanceVehicleId).FirstOrDefault().Maintenances.Where(x => x.MaintenanceStatus != 2).ToList();
+                // status is 2. A vehicle with no entry gets an empty list.
+                maintenances = vehiclesMaintenance.Where(x => x.VehicleId == NavigationController.MaintenanceVehicleId).SelectMany(x => x.Maintenances).Where(x => x.MaintenanceStatus != 2).ToList();
 
                 foreach (var m in maintenances)
                 {

@@ -152,8 +152,7 @@ namespace MideTec.Views
         /// </summary>
         private void VehiclesListPage_Appearing(object sender, EventArgs e)
         {
-            // Clearing first keeps rows from being added twice when the page reappears, since
-            // RefreshList only appends.
+            // Clearing first empties the list while it reloads.
             _listSource.Clear();
             RefreshList();
         }
@@ -178,6 +177,9 @@ namespace MideTec.Views
             // empty list, and then no error alert is shown.
             if (vehicles != null)
             {
+                // Cleared once the vehicles are here, so a load that overlaps another (a pull while
+                // the page's own load runs) does not add them twice.
+                _listSource.Clear();
                 foreach (var v in vehicles)
                 {
                     _listSource.Add(VehicleItem.CreateFromVehicle(v));

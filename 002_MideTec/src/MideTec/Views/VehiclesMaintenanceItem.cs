@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Alrifen.InfoSmartCity.Common.Model.Integration;
 
 namespace MideTec.Views
@@ -136,11 +137,10 @@ namespace MideTec.Views
 			}
 			string model;
 			// Models longer than 20 characters keep only the first two words, e.g. "Alpha Beta
-			// Gamma Delta Eps" becomes "Alpha Beta". A long name with no space has only one part,
-			// so n[1] throws.
+			// Gamma Delta Eps" becomes "Alpha Beta". A long name with no space stays whole.
 			if (vehicle.Model != null && vehicle.Model.Length > 20) {
 				string[] n = vehicle.Model.Split (' ');
-				model = n [0] + " " + n [1];
+				model = string.Join (" ", n.Take (2));
 			} else if (vehicle.Brand != null) model = vehicle.Brand + " " + vehicle.Model;
 			else model = vehicle.Model;
 			var veicolo = new VehiclesMaintenanceItem() { 
@@ -148,6 +148,7 @@ namespace MideTec.Views
 				IconText = vehicle.VehicleCode, 
 				ImageSource = imageSource, 
 				LicensePlate = vehicle.LicensePlate,
+				Brand = vehicle.Brand,
 				Model = model,
 				Fueltype = vehicle.Fueltype,
 				MatriculationDate = vehicle.MatriculationDate,

@@ -175,8 +175,8 @@ namespace MideTec.Views
 
 		private async void RefreshList()
 		{
-			_listSource.Clear();
 			List<VehicleMaintenance> result = await RetrieveDeadlinesList();
+			_listSource.Clear();
 			// A null result is taken as a connection failure; an empty list just shows no rows.
 			if (result != null) foreach (var item in result) _listSource.Add(VehiclesMaintenanceItem.CreateFromVehicle(item));
 			else
@@ -224,25 +224,25 @@ namespace MideTec.Views
 					foreach (var mainenance in vehicle.Maintenances)
 					{
 						var deadlineKms = mainenance.ExpiryKilometers;
-						// A missing expiry date gives 0 days, and the check below then skips the
-						// maintenance even if its kilometers have run out.
+						// A missing expiry date gives 0 days, and only the kilometers are checked then.
 						var deadlineDate = mainenance.ExpiryDate != null ? (mainenance.ExpiryDate.Value - DateTime.Now).TotalDays : 0;
 						var deadlineKms2 = deadlineKms - vehicle.ActualKilometers;
 						// A maintenance counts as overdue when it is past its kilometers or its
 						// date; for example, expiry at 50000 km with 50200 km driven gives -200.
-						if (deadlineDate != 0)
-						{
-							if (deadlineKms2 < 0 || deadlineDate <= 0) alertNumber++;
-						}
+						if (deadlineKms2 < 0 || (mainenance.ExpiryDate != null && deadlineDate <= 0)) alertNumber++;
 					}
 					vehicle.AlertsNumber = alertNumber;
 				}
 			}
+			catch (Exception)
+			{
+				// A failed fetch gives null, which RefreshList reports as a connection error.
+				vehicles = null;
+			}
 			finally
 			{
-				// Runs in finally, so a failed fetch still leaves vehicles ordered by alert count,
-				// most alerts first.
-				result = vehicles.OrderByDescending(x => x.AlertsNumber).ToList();
+				// Vehicles are ordered by alert count, most alerts first.
+				result = vehicles?.OrderByDescending(x => x.AlertsNumber).ToList();
 				IsBusy = false;
 			}
 
@@ -263,7 +263,7 @@ namespace MideTec.Views
 				var deadlineDate = res.ExpiryDate != null ? (res.ExpiryDate.Value - DateTime.Now).TotalDays : 0;
 
 				var orderID = 0;
-				var hasCurrentDateExpired = deadlineDate <= 0;
+				var hasCurrentDateExpired = res.ExpiryDate != null && deadlineDate <= 0;
 				var hasBrandwriteKilometersExipred = deadlineKms < 0;
 
 				// A date within the next 7 days, or at most 1000 km left, ranks as VIOLET; an
@@ -271,9 +271,8 @@ namespace MideTec.Views
 				var hasCurrentDateToExpire = deadlineDate > 0 && deadlineDate <= 7;
 				var hasBrandwriteKilometersAMaximumRangeOf1000Km = deadlineKms <= 1000 && deadlineKms >= 0;
 
-				// With no expiry date, deadlineDate is 0 and the maintenance stays at rank 0
-				// whatever its kilometers.
-				if (deadlineDate != 0)
+				// With no expiry date, deadlineDate is 0 and only the kilometers rank the maintenance.
+				if (deadlineDate != 0 || deadlineKms != null)
 				{
 					if (hasBrandwriteKilometersExipred || hasCurrentDateExpired)
 						orderID = (int)ViewState.RED;

@@ -43,5 +43,10 @@ namespace Alrifen.Mobile.SignalR
         {
             return _ownConnection.Start(new LongPollingTransport());
         }
+
+        public Task Stop()
+        {
+            return Task.Run(() => _ownConnection.Stop());
+        }
     }
 }

@@ -130,10 +130,11 @@ namespace MideTec.Services.Business
 			FleetList fleetList = DorteTia.Mobile.App.ApplicationManager.Get("CACHED_FLEETLIST") as FleetList;
 			if (fleetList == null)
 			{
-				// On a cache miss this blocks the calling thread until the fetch finishes.
+				// On a cache miss this blocks the calling thread until the fetch finishes. The fetch
+				// runs on the pool, so its continuations do not wait for the blocked UI thread.
 				// GetFleetListAsync stores the list in the cache only when it is non-null, so a
 				// null result is returned here and the next call fetches again.
-				fleetList = GetFleetListAsync().Result;
+				fleetList = Task.Run(() => GetFleetListAsync()).Result;
 			}
 
 			return fleetList;
