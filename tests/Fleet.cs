@@ -12,16 +12,21 @@ namespace MideTec.Tests
     {
         static Fleet()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
+            Url = "http://127.0.0.1:" + FreePort() + "/";
             FleetServer.FleetApp.Build(Url.TrimEnd('/')).StartAsync().GetAwaiter().GetResult();
             Environment.SetEnvironmentVariable("MIDETEC_BASE_ADDRESS", Url);
         }
 
         public static string Url { get; }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         public static void Start()
         {
@@ -30,11 +35,7 @@ namespace MideTec.Tests
         /// <summary>The app's requests go to a closed loopback port, as when the server cannot be reached, until disposed.</summary>
         public static IDisposable Down()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            MideTec.Services.Business.MideTec.BaseAddress = "http://127.0.0.1:" + port + "/";
+            MideTec.Services.Business.MideTec.BaseAddress = "http://127.0.0.1:" + FreePort() + "/";
             return new Restore();
         }
 
