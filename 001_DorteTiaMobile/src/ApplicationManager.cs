@@ -111,12 +111,12 @@ namespace DorteTia.Mobile
                 Debug.Assert((bool)App.ApplicationManager.Get("boot_started"));
                 Debug.Assert((bool)App.ApplicationManager.Get("boot_finished"));
 
-                var origin = new DorteTia.Mobile.Geo.LatLon(52.205, 0.119);
-                var destination = new DorteTia.Mobile.Geo.LatLon(48.857, 2.351);
+                var origin = new LatLon(52.205, 0.119);
+                var destination = new LatLon(48.857, 2.351);
                 var distance = origin.DistanceTo(destination, 6371e3);
-                var originPoint = new DorteTia.Mobile.Model.Point(52.205, 0.119);
-                var destinationPoint = new DorteTia.Mobile.Model.Point(48.857, 2.351);
-                var pointDistance = ((DorteTia.Mobile.Geo.LatLon)originPoint).DistanceTo((DorteTia.Mobile.Geo.LatLon)destinationPoint, 6371e3);
+                var originPoint = new Point(52.205, 0.119);
+                var destinationPoint = new Point(48.857, 2.351);
+                var pointDistance = ((LatLon)originPoint).DistanceTo((LatLon)destinationPoint, 6371e3);
             }
         }
 
@@ -223,7 +223,7 @@ namespace DorteTia.Mobile
         {
             JsValue result = _engine.Execute(source).GetCompletionValue();
             if (typeof(T).Equals(typeof(JsValue)))
-                return (T)((object)result);
+                return (T)(object)result;
             else if (result.IsObject() && result.AsObject() is ObjectWrapper)
                 return (T)((ObjectWrapper)result.AsObject()).Target;
             else
@@ -366,12 +366,12 @@ namespace DorteTia.Mobile
         {
             get
             {
-                return (App.Map.VisibleRegion != null ? App.Map.VisibleRegion : _visibleRegion);
+                return App.Map.VisibleRegion ?? _visibleRegion;
             }
             set
             {
                 if (value != null)
-                    App.Map.MoveToRegion((MapSpan)value);
+                    App.Map.MoveToRegion(value);
             }
         }
 

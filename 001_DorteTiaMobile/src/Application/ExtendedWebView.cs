@@ -83,10 +83,8 @@ namespace DorteTia.Mobile.Application
 
         private Uri GetUriFromPath(string path)
         {
-            Uri uri = null;
             // Path.Combine discards BaseUrl when path is rooted.
-            uri = new Uri(Path.Combine(ApplicationManager.BaseUrl, path));
-            return uri;
+            return new Uri(Path.Combine(ApplicationManager.BaseUrl, path));
         }
 
         /// <summary>
@@ -96,7 +94,7 @@ namespace DorteTia.Mobile.Application
         /// name = > the name of the javascript function (callable from js)
         /// action => lambda to be called
         /// </summary>
-        public new void RegisterCallback<T>(string name, System.Action<T> action)
+        public new void RegisterCallback<T>(string name, Action<T> action)
         {
             // The string from JavaScript is deserialized to T before action runs. A
             // deserialization error is thrown from inside the callback.

@@ -13,7 +13,7 @@ namespace DorteTia.Mobile.Geo
         /// </summary>
         public static double Deg2Rad(double deg)
         {
-            return (deg * Math.PI / 180.0);
+            return deg * Math.PI / 180.0;
         }
 
         public static double Rad2Deg(double rad)
@@ -63,14 +63,12 @@ namespace DorteTia.Mobile.Geo
 
         public static async Task<IEnumerable<string>> GetAddressesForPositionAsync(Xamarin.Forms.Maps.Position position)
         {
-            var addresses = await new Xamarin.Forms.Maps.Geocoder().GetAddressesForPositionAsync(position);
-            return addresses;
+            return await new Xamarin.Forms.Maps.Geocoder().GetAddressesForPositionAsync(position);
         }
 
         public static async Task<IEnumerable<Xamarin.Forms.Maps.Position>> GetPositionsForAddressAsync(string address)
         {
-            var positions = await new Xamarin.Forms.Maps.Geocoder().GetPositionsForAddressAsync(address);
-            return positions;
+            return await new Xamarin.Forms.Maps.Geocoder().GetPositionsForAddressAsync(address);
         }
 
         /// <summary>
@@ -111,7 +109,7 @@ namespace DorteTia.Mobile.Geo
                 var hyp = Math.Sqrt(x * x + y * y);
                 var centralLat = Math.Atan2(z, hyp);
                 center = new Xamarin.Forms.Maps.Position(centralLat * 180.0 / Math.PI, centralLon * 180.0 / Math.PI);
-                radius = positions.Max(p => (Math.Abs(Distance(center, p))));
+                radius = positions.Max(p => Math.Abs(Distance(center, p)));
                 // A single position, or identical ones, gives 0, and Distance may yield NaN. Both
                 // become 0.1 so the radius is never zero.
                 if (radius == 0.0 || Double.IsNaN(radius)) radius = 0.1;

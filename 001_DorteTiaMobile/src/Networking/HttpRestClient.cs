@@ -61,9 +61,7 @@ namespace DorteTia.Mobile.Networking
                     // Throws for non-2xx codes, which sends control to the catch below.
                     httpResponse.EnsureSuccessStatusCode();
                     var content = await httpResponse.Content.ReadAsStringAsync();
-                    var result = JsonConvert.DeserializeObject<TResult>(content);
-                    return result;
-
+                    return JsonConvert.DeserializeObject<TResult>(content);
                 }
                 catch (Exception e)
                 {

@@ -81,8 +81,7 @@ namespace DorteTia.Mobile.Views
                 // is pushed instead. This needs a public parameterless constructor.
                 if (e.Message == "Element is already the child of another element.")
                 {
-                    object obj = Activator.CreateInstance(page.GetType());
-                    await ((NavigationPage)Detail).PushAsync(obj as Page);
+                    await ((NavigationPage)Detail).PushAsync((Page)Activator.CreateInstance(page.GetType()));
                 }
             }
             finally

@@ -80,9 +80,9 @@ namespace DorteTia.Mobile.Geo.QuadTree
             // Maps the rect onto whole cells. For example, scaleFactor 0.5 with MinX 3 and MaxX 9
             // covers cells 1 to 4, each 2 units wide, spanning 2 to 10.
             var minX = (int)Math.Floor(rect.MinX * scaleFactor);
-            int maxX = (int)Math.Floor(rect.MaxX * scaleFactor);
+            var maxX = (int)Math.Floor(rect.MaxX * scaleFactor);
             var minY = (int)Math.Floor(rect.MinY * scaleFactor);
-            int maxY = (int)Math.Floor(rect.MaxY * scaleFactor);
+            var maxY = (int)Math.Floor(rect.MaxY * scaleFactor);
 
             List<PinPoint<TAnnotation, TCoordinate>> clusteredAnnotations = new List<PinPoint<TAnnotation, TCoordinate>>();
             // The lock is held for the whole grid walk, so adds and removes, which take the same
@@ -93,7 +93,7 @@ namespace DorteTia.Mobile.Geo.QuadTree
                 {
                     for (var y = minY; y <= maxY; y++)
                     {
-                        var mapRect = new Rect((double)x / scaleFactor, (double)y / scaleFactor, 1 / scaleFactor, 1 / scaleFactor);
+                        var mapRect = new Rect(x / scaleFactor, y / scaleFactor, 1 / scaleFactor, 1 / scaleFactor);
                         var fbBoundingBox = Utils.FBBoundingBoxForMapRect(mapRect);
                         double totalLatitude = 0;
                         double totalLongitude = 0;
