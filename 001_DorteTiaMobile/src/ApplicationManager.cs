@@ -500,14 +500,14 @@ namespace DorteTia.Mobile
 
         public void SuspendRefresh()
         {
-            App.Map.PinPoints._SuspendCollectionChangeNotification();
-            App.Map.Shapes._SuspendCollectionChangeNotification();
+            App.Map.PinPoints.SuspendCollectionChangeNotification();
+            App.Map.Shapes.SuspendCollectionChangeNotification();
         }
 
         public void ResumeRefresh()
         {
-            App.Map.PinPoints._ResumeCollectionChangeNotification();
-            App.Map.Shapes._ResumeCollectionChangeNotification();
+            App.Map.PinPoints.ResumeCollectionChangeNotification();
+            App.Map.Shapes.ResumeCollectionChangeNotification();
             App.Map.Refresh();
         }
     }

@@ -83,13 +83,13 @@ namespace MideTec.Tests.Framework
             var events = new List<NotifyCollectionChangedAction>();
             collection.CollectionChanged += (s, e) => events.Add(e.Action);
 
-            collection._SuspendCollectionChangeNotification();
+            collection.SuspendCollectionChangeNotification();
             collection.Add(1);
             collection.Add(2);
             collection.Clear();
             collection.Add(3);
             Assert.Empty(events);
-            collection._ResumeCollectionChangeNotification();
+            collection.ResumeCollectionChangeNotification();
 
             Assert.Equal(new[] { NotifyCollectionChangedAction.Reset }, events);
             Assert.Equal(new[] { 3 }, collection);

@@ -15,18 +15,18 @@ namespace DorteTia.Mobile.Model
 
         public void AddRange(IEnumerable<T> items)
         {
-            _SuspendCollectionChangeNotification();
+            SuspendCollectionChangeNotification();
             foreach (var item in items)
                 Add(item);
-            _ResumeCollectionChangeNotification();
+            ResumeCollectionChangeNotification();
         }
 
-        public void _SuspendCollectionChangeNotification()
+        public void SuspendCollectionChangeNotification()
         {
             _suspendCollectionChangeNotification = true;
         }
 
-        public void _ResumeCollectionChangeNotification()
+        public void ResumeCollectionChangeNotification()
         {
             _suspendCollectionChangeNotification = false;
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
