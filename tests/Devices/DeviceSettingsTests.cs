@@ -26,7 +26,7 @@ namespace MideTec.Tests.Devices
                 .Select(c => Phone.Descendants(c.View).OfType<ListSwitch>().Single()).ToArray());
 
         /// <summary>The row of this plate. The rows come from one list that every device page refills, so a late refill may show a row twice.</summary>
-        private static ListSwitch SwitchOf(SetDevicePage page, string plate) => Switches(page).LastOrDefault(s => Ui.Run(() => s.GetSetDeviceItem?.LicensePlate) == plate);
+        private static ListSwitch SwitchOf(SetDevicePage page, string plate) => Switches(page).LastOrDefault(s => Ui.Run(() => s.SetDeviceItem?.LicensePlate) == plate);
 
         /// <summary>The user taps the native switch that shows this row's setting.</summary>
         private static void Tap(ListSwitch element)
@@ -111,7 +111,7 @@ namespace MideTec.Tests.Devices
             Tap(SwitchOf(page, "CD456EF"));
 
             Ui.Poll(() => StoredState(6, 2) == 1, what: "privacy stored");
-            Ui.WaitUntil(() => SwitchOf(page, "CD456EF") is ListSwitch shown && shown.IsToggled && shown.GetSetDeviceItem.ImageSource == "ic_privacy_list.png", what: "the pushed reload with the privacy icon");
+            Ui.WaitUntil(() => SwitchOf(page, "CD456EF") is ListSwitch shown && shown.IsToggled && shown.SetDeviceItem.ImageSource == "ic_privacy_list.png", what: "the pushed reload with the privacy icon");
             Tap(SwitchOf(page, "CD456EF"));
             Ui.Poll(() => StoredState(6, 2) == 0, what: "privacy off");
 

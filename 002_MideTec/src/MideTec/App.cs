@@ -69,12 +69,12 @@ namespace MideTec
             var loginRequestModel = GetLoginRequestModel();
             if (loginRequestModel != null)
             {
-                var responseTask = await MideTec.Services.Business.MideTec.LoginAsync(loginRequestModel);
+                var userProfile = await MideTec.Services.Business.MideTec.LoginAsync(loginRequestModel);
                 
-                if (responseTask != null)
+                if (userProfile != null)
                 {
-                    mainPage = responseTask.IsAuthenticated ? "HOMEPAGE" : "LOGIN";
-                    if (responseTask.IsAuthenticated)
+                    mainPage = userProfile.IsAuthenticated ? "HOMEPAGE" : "LOGIN";
+                    if (userProfile.IsAuthenticated)
                         App.NavigationController.GetMaintenancesIcon();
 
                     App.NavigationController.RefreshNavigationMenu(false);
@@ -96,12 +96,10 @@ namespace MideTec
             UserProfile loginModel = dataAccess.GetFirstItem();
             if (loginModel != null)
             {
-                string username = loginModel.Username;
-                string password = loginModel.Password;
                 return new LoginRequestModel()
                 {
-                    Username = username,
-                    Password = password,
+                    Username = loginModel.Username,
+                    Password = loginModel.Password,
                     DeviceType = "",
                     RegistrationId = ""
                 };

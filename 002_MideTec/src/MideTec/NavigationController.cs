@@ -104,7 +104,7 @@ namespace MideTec
             set { _maintenanceVehicleId = value; }
         }
         private static string _maintenanceVehicleLicensePlate;
-        private static bool _yetRetrieving;
+        private static bool _isRetrieving;
         private static List<ServiceDictionary> _userRoles;
         public static List<ServiceDictionary> UserRoles
         {
@@ -402,7 +402,7 @@ namespace MideTec
                     // page, which is created on demand if it does not exist yet.
                     string iconVehicle = GetVehiclesServiceListPage().GetSelectedVehicleIconText();
                     string licensePlate = GetVehiclesServiceListPage().GetSelectedLicensePlate();
-                    List<Maintenance> calendars = GetVehiclesServiceListPage().GetMaincenancesForSelectedVehicle(_maintenanceVehicleId);
+                    List<Maintenance> calendars = GetVehiclesServiceListPage().GetMaintenancesForSelectedVehicle(_maintenanceVehicleId);
                     float? actualKms = GetVehiclesServiceListPage().GetSelectedActualKms();
                     string brand = GetVehiclesServiceListPage().GetSelectedBrand();
                     string model = GetVehiclesServiceListPage().GetSelectedModel();
@@ -802,7 +802,7 @@ namespace MideTec
         {
             Configuration config = new Configuration();
 
-            if (!_yetRetrieving)
+            if (!_isRetrieving)
             {
                 try
                 {
@@ -810,7 +810,7 @@ namespace MideTec
                 }
                 finally
                 {
-                    _yetRetrieving = true;
+                    _isRetrieving = true;
                 }
             }
 

@@ -98,9 +98,9 @@ namespace MideTec.Droid.Adapters
 
 		void ElementToggled(object sender, ToggledEventArgs e)
 		{
-            // Only elements with GetSetDeviceItem set push IsToggled to the native switch. Other
+            // Only elements with SetDeviceItem set push IsToggled to the native switch. Other
             // elements change only through user taps.
-            if (((ListSwitch)sender).GetSetDeviceItem != null)
+            if (((ListSwitch)sender).SetDeviceItem != null)
             {
                 Control.Checked = Element.IsToggled;
             }

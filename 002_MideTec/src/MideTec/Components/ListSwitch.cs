@@ -34,8 +34,7 @@ namespace MideTec.Components
 		}
 
 		/// <summary>
-		/// This is registered under the name "SetDeviceItem", while the CLR wrapper is called
-		/// GetSetDeviceItem. Bindings must use the registered name.
+		/// The row's item, so the toggle handler can read its ID and status.
 		/// </summary>
 		public static readonly BindableProperty SetDeviceItemProperty = BindableProperty.Create(
 			"SetDeviceItem",
@@ -43,7 +42,7 @@ namespace MideTec.Components
 			typeof(ListSwitch),
 			null);
 
-		public SetDeviceItem GetSetDeviceItem
+		public SetDeviceItem SetDeviceItem
 		{
 			get { return (SetDeviceItem)GetValue(SetDeviceItemProperty); }
 			set { SetValue(SetDeviceItemProperty, value); }

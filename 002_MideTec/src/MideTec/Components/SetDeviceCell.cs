@@ -81,25 +81,25 @@ namespace MideTec.Components
             // read its ID and status.
             _switcher.SetBinding(ListSwitch.SetDeviceItemProperty, ".");
 
-            var stack1 = DorteTia.Mobile.App.GetStackContainer(new View[] { img });
-            stack1.Orientation = StackOrientation.Vertical;
-            stack1.HorizontalOptions = LayoutOptions.Start;
-            stack1.WidthRequest = 50;
-            stack1.Padding = new Thickness(10, 10, 10, 10);
+            var imageStack = DorteTia.Mobile.App.GetStackContainer(new View[] { img });
+            imageStack.Orientation = StackOrientation.Vertical;
+            imageStack.HorizontalOptions = LayoutOptions.Start;
+            imageStack.WidthRequest = 50;
+            imageStack.Padding = new Thickness(10, 10, 10, 10);
 
-            var stack2 = DorteTia.Mobile.App.GetStackContainer(new View[] { id, licensePlate });
-            stack2.Orientation = StackOrientation.Vertical;
-            stack2.VerticalOptions = LayoutOptions.CenterAndExpand;
-            stack2.HorizontalOptions = LayoutOptions.FillAndExpand;
-            stack2.Padding = new Thickness(10, 10, 10, 10);
+            var labelStack = DorteTia.Mobile.App.GetStackContainer(new View[] { id, licensePlate });
+            labelStack.Orientation = StackOrientation.Vertical;
+            labelStack.VerticalOptions = LayoutOptions.CenterAndExpand;
+            labelStack.HorizontalOptions = LayoutOptions.FillAndExpand;
+            labelStack.Padding = new Thickness(10, 10, 10, 10);
 
-            var stack3 = DorteTia.Mobile.App.GetStackContainer(new View[] { _switcher });
-            stack3.Orientation = StackOrientation.Vertical;
-            stack3.VerticalOptions = LayoutOptions.CenterAndExpand;
-            stack3.HorizontalOptions = LayoutOptions.End;
-            stack3.Padding = new Thickness(10, 10, 10, 10);
+            var switchStack = DorteTia.Mobile.App.GetStackContainer(new View[] { _switcher });
+            switchStack.Orientation = StackOrientation.Vertical;
+            switchStack.VerticalOptions = LayoutOptions.CenterAndExpand;
+            switchStack.HorizontalOptions = LayoutOptions.End;
+            switchStack.Padding = new Thickness(10, 10, 10, 10);
                         
-            var parentStack = DorteTia.Mobile.App.GetStackContainer(new View[] { stack1, stack2, stack3 });
+            var parentStack = DorteTia.Mobile.App.GetStackContainer(new View[] { imageStack, labelStack, switchStack });
             parentStack.Orientation = StackOrientation.Horizontal;
             parentStack.HorizontalOptions = LayoutOptions.FillAndExpand;
             parentStack.Padding = new Thickness(10, 10, 0, 10);
@@ -125,7 +125,7 @@ namespace MideTec.Components
 
             _listCount = MideTec.Views.SetDevicePage.DeviceListCount();
             var selectedListSwitch = (ListSwitch)sender;
-            var selectedItem = selectedListSwitch.GetSetDeviceItem;
+            var selectedItem = selectedListSwitch.SetDeviceItem;
             // Toggles are ignored while the list is empty or a search is running, since filtering
             // rebinds rows and fires Toggled without a user action.
             if (selectedItem != null && _listCount > 0 && !_setDevicePage.IsSearching)
@@ -157,7 +157,7 @@ namespace MideTec.Components
                     default:
                         // Other settings go through the credits check, which is given the switch
                         // so it can act on it.
-                        MideTec.Views.AlertHelper.GetCreditsAlert(_setDevicePage, _user.CustomerId, selectedItem, (int)id, selectedListSwitch);
+                        MideTec.Views.AlertHelper.GetCreditsAlert(_setDevicePage, _user.CustomerId, selectedItem, id, selectedListSwitch);
                         break;
                 }
                 // Runs once SetPrivacy finishes in case 6, but right after the alert call in other

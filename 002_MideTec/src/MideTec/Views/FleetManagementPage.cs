@@ -22,7 +22,7 @@ namespace MideTec.Views
         private static UserProfile _user = Services.Business.MideTec.GetUserProfile();
 		private int _vehicleId = 0;
         private bool _doCenterRegion = false;
-        private bool _yetRetrieving = false;
+        private bool _isRetrieving = false;
         private FleetMode _fleetMode = FleetMode.Default;
         private AbsoluteLayout _layout;
         private Button _btnSelectMapType;
@@ -239,7 +239,7 @@ namespace MideTec.Views
             // The flag is cleared before dispatching, so a mode change always starts a new fetch
             // even if an earlier fetch is still awaiting. When that earlier fetch ends, its
             // finally block clears the flag again.
-            this._yetRetrieving = false;
+            this._isRetrieving = false;
 
             switch (this.FleetMode)
             {
@@ -444,44 +444,43 @@ namespace MideTec.Views
 		/// </summary>
 		private async void RetrieveVehiclesList() {
             // One lock at a time
-			if (this._yetRetrieving) return;
-            this._yetRetrieving = true;
+			if (this._isRetrieving) return;
+            this._isRetrieving = true;
             this.ShowBusyIndicator();
 
             // The toolbar swap happens only after the fleet list has arrived. During the await,
             // the interval item from a tracking view stays visible.
             try
 			{
-                var vl = new Dictionary<Vehicle, Xamarin.Forms.Maps.Pin>();
+                var vehiclePins = new Dictionary<Vehicle, Xamarin.Forms.Maps.Pin>();
                 var pinpoints = new List<PinPoint>();
-                var _fleetList = await MideTec.Services.Business.MideTec.GetFleetListAsync();
+                var fleetList = await MideTec.Services.Business.MideTec.GetFleetListAsync();
 
                 // The VehiclesList has been retrieved...
-				foreach (var _vehicle in _fleetList.Fleet)
+				foreach (var vehicle in fleetList.Fleet)
                 {
                     var vp = new VehiclePinPoint
                     {
-						LastUpdate = _vehicle.PositionDate,
-                        LicensePlate = _vehicle.LicensePlate,
-                        Driver = _vehicle.Driver,
-                        Model = _vehicle.Model,
-						State = _vehicle.IconType == "19" ? VehiclePinPointState.Immediate : _vehicle.Status == "V" ? VehiclePinPointState.Running : _vehicle.Status == "R" ? VehiclePinPointState.Stopped : VehiclePinPointState.Parked,
-                        VehicleId = _vehicle.VehicleId,
+						LastUpdate = vehicle.PositionDate,
+                        LicensePlate = vehicle.LicensePlate,
+                        Driver = vehicle.Driver,
+                        Model = vehicle.Model,
+						State = vehicle.IconType == "19" ? VehiclePinPointState.Immediate : vehicle.Status == "V" ? VehiclePinPointState.Running : vehicle.Status == "R" ? VehiclePinPointState.Stopped : VehiclePinPointState.Parked,
+                        VehicleId = vehicle.VehicleId,
                         Address = "...",
-                        Id = _vehicle.VehicleId.ToString()
+                        Id = vehicle.VehicleId.ToString()
                     };
                     vp.Pin = new Xamarin.Forms.Maps.Pin()
                     {
                         Type = Xamarin.Forms.Maps.PinType.Place,
-                        Position = new Xamarin.Forms.Maps.Position(_vehicle.Latitude, _vehicle.Longitude),
+                        Position = new Xamarin.Forms.Maps.Position(vehicle.Latitude, vehicle.Longitude),
                         Label = vp.GetTitle(),
                         Address = vp.GetSnippet()
                     };
                     
-                    var pin = vp.Pin;
                     // The dictionary is keyed by Vehicle instance, so duplicate entries overwrite
                     // each other. Only pinpoints is used afterwards.
-                    vl[_vehicle] = pin;
+                    vehiclePins[vehicle] = vp.Pin;
                     pinpoints.Add(vp);
                 }
 
@@ -515,21 +514,21 @@ namespace MideTec.Views
 			}
 			finally
 			{				
-				this._yetRetrieving = false;
+				this._isRetrieving = false;
 				App.Map.ResumeRefresh();
 				this.HideBusyIndicator();
 			}
 		}
 
 		/// <summary>
-		/// This shares the _yetRetrieving flag with RetrieveVehiclesList, so only one fetch of
+		/// This shares the _isRetrieving flag with RetrieveVehiclesList, so only one fetch of
 		/// either kind runs at a time. A call made while another is in flight returns at once, and
 		/// its onRetrieved callback is never invoked.
 		/// </summary>
 		private async void RetrieveVehicleRoute(Action onRetrieved = null) {
 			// One lock at a time
-			if (this._yetRetrieving) return;
-			_yetRetrieving = true;
+			if (this._isRetrieving) return;
+			_isRetrieving = true;
             this.ShowBusyIndicator();
 
 			// Remove the default toolbar buttons...
@@ -551,8 +550,7 @@ namespace MideTec.Views
 						StartDate = _startDate, 
 						EndDate = _endDate,
 						Token = _user.Token };
-				VehicleRoute route = null; // route info here...
-				route = await MideTec.Services.Business.MideTec.GetVehicleRouteAsync(request);
+				VehicleRoute route = await MideTec.Services.Business.MideTec.GetVehicleRouteAsync(request);
 				// A null route is taken as a connection failure. The finally block still runs, so
 				// the busy indicator is hidden and onRetrieved still resets the countdown.
 				if (route == null) {
@@ -579,14 +577,14 @@ namespace MideTec.Views
                 
                 // Only moving positions form the polyline. Stopover entries are drawn as separate
                 // pins further down.
-                Shape route_shape = route.VehiclePositionsList
+                Shape routeShape = route.VehiclePositionsList
                     .Where((vp) => !vp.IsStopover)
                     .Select((vp) => new DorteTia.Mobile.Model.Point(vp.Latitude, vp.Longitude))
                     .ToArray();
-				route_shape.IsOpen = true;
+				routeShape.IsOpen = true;
 
 				// Add Pins...    
-                var pix = new List<PinPoint>();
+                var routePins = new List<PinPoint>();
                 // This is always true here, because the empty case has already returned above.
                 if (route.VehiclePositionsList.Count > 0) {
                     // Add Start and/or End route pins...
@@ -596,7 +594,7 @@ namespace MideTec.Views
                         Xamarin.Forms.Maps.Position routeStartPosition = new Xamarin.Forms.Maps.Position(lastPosition.Latitude, lastPosition.Longitude);
                         Xamarin.Forms.Maps.Position routeEndPosition = new Xamarin.Forms.Maps.Position(firstPosition.Latitude, firstPosition.Longitude);
 
-                        pix.Add(new StartRoutePinPoint
+                        routePins.Add(new StartRoutePinPoint
                         {
                             VehicleId = this.VehicleId,
                             PositionDate = lastPosition.PositionDate,
@@ -608,7 +606,7 @@ namespace MideTec.Views
 						    }
                         });
 
-                        pix.Add(new EndRoutePinPoint
+                        routePins.Add(new EndRoutePinPoint
                         {
                             VehicleId = this.VehicleId,
                             PositionDate = firstPosition.PositionDate,
@@ -627,7 +625,7 @@ namespace MideTec.Views
                         IEnumerable<VehiclePosition> stopovers = route.VehiclePositionsList.Where((vp) => vp.IsStopover);
                         foreach (VehiclePosition pp in stopovers)
                         {
-                            pix.Add(new StopoverPinPoint
+                            routePins.Add(new StopoverPinPoint
                             {
                                 VehicleId = this.VehicleId,
                                 Duration = (pp.StopoverEndDate - pp.StopoverStartDate).ToString("g"),
@@ -651,8 +649,8 @@ namespace MideTec.Views
 					App.Map.PinPoints.Clear();
 					App.Map.Pins.Clear();
                     App.Map.Shapes.Clear();
-                    if (route_shape != null) App.Map.AddShape(route_shape);
-                    App.Map.AddPins(pix);                    
+                    if (routeShape != null) App.Map.AddShape(routeShape);
+                    App.Map.AddPins(routePins);                    
                     App.Map.IsClusteringEnabled = false;
 
 				    if (this.DoCenterRegion) {
@@ -671,7 +669,7 @@ namespace MideTec.Views
             }
 			finally
 			{
-				_yetRetrieving = false;
+				_isRetrieving = false;
 				this.HideBusyIndicator();
                 // The countdown overlay is shown only after a realtime fetch has finished, even a
                 // failed one. AddCountdownLabel checks for the frame first, so it is never added
@@ -714,8 +712,7 @@ namespace MideTec.Views
                 this._startDate = args.StartDate;
                 this._endDate = args.EndDate;
                 
-                var test = this._endDate - this._startDate;
-				var totalTime = test.TotalHours;
+				var totalTime = (this._endDate - this._startDate).TotalHours;
 				// The span limit is inclusive. Exactly 24 h is accepted, and 24 h 1 min shows the
 				// wrong-interval alert and leaves the dialog open.
 				if (totalTime <= 24)
@@ -762,7 +759,7 @@ namespace MideTec.Views
         internal void RefreshCountdown(bool doDecrement)
 		{
             // The >= 0 guard keeps the value from falling below -1 while a fetch is in flight.
-            // Calls made during that time keep re-requesting, and the _yetRetrieving flag drops
+            // Calls made during that time keep re-requesting, and the _isRetrieving flag drops
             // them.
             if (doDecrement && CountdownValue >= 0)
                 CountdownValue--;
@@ -823,19 +820,19 @@ namespace MideTec.Views
         /// </summary>
         private static int SetHeightRequest(string device)
         {
-            int _height = 0;
+            int height = 0;
 
             switch (device)
             {
-                case "iOS":
-                    _height = 35;
+                case Device.iOS:
+                    height = 35;
                     break;
-                case "Android":
-                    _height = 40;
+                case Device.Android:
+                    height = 40;
                     break;
             }
 
-            return _height;
+            return height;
         }        
     }
 }

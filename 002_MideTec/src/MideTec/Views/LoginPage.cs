@@ -128,7 +128,7 @@ namespace MideTec.Views
             AlertHelper.FailedLoginAlert(this);
         }
 
-        void DisplayAFailedLoginAlert21()
+        void ClearLoginAndDisplayAFailedLoginAlert()
         {
             WebView.CallJsFunction("clearLogin");
             AlertHelper.FailedLoginAlert(this);

@@ -53,7 +53,7 @@ namespace MideTec.Views
         /// <summary>
         /// Counts down once per failed reconnect attempt; a successful start resets it to 6.
         /// </summary>
-        private int _signalRretry = 6;
+        private int _signalRRetry = 6;
 
         public static int DeviceListCount()
         {
@@ -169,7 +169,7 @@ namespace MideTec.Views
 
             Content = _gridLayout;
 
-            Disappearing += VehiclesListPage_Disappearing;
+            Disappearing += SetDevicePage_Disappearing;
             // The first load waits for the first SignalR start to finish, and the list is then
             // filled on the UI thread.
             _signalRClient.Start().ContinueWith((task) =>
@@ -203,7 +203,7 @@ namespace MideTec.Views
                         // The delay alert is shown when a failure happens with the counter at 0,
                         // which is the seventh failure in a row. The counter then goes negative,
                         // so later failures give no further alert until a start succeeds.
-                        if (_signalRretry == 0)    
+                        if (_signalRRetry == 0)    
                            {
                                Device.BeginInvokeOnMainThread(() =>
                                {
@@ -212,10 +212,10 @@ namespace MideTec.Views
                                });
                            }
 
-                        _signalRretry -= 1; 
+                        _signalRRetry -= 1; 
                      }
                      else
-                     _signalRretry = 6;
+                     _signalRRetry = 6;
                 });
               return true;
               });
@@ -243,7 +243,7 @@ namespace MideTec.Views
             base.OnSizeAllocated(width, height);
         }
 
-        private void VehiclesListPage_Disappearing(object sender, EventArgs e)
+        private void SetDevicePage_Disappearing(object sender, EventArgs e)
         {
             // Leaving the page empties the shared list, so the next page to appear does not show
             // stale devices.

@@ -272,7 +272,7 @@ namespace MideTec.Views
         {
             _listView.IsRefreshing = true;
 
-            var data = await RetrieveDeadlinesList();
+            var data = await RetrieveMaintenancesList();
             // The list is cleared once the reply is here, so overlapping refreshes do not both add
             // their rows.
             _listSource.Clear();
@@ -320,7 +320,7 @@ namespace MideTec.Views
             _listView.EndRefresh();
         }
 
-        async Task<List<Maintenance>> RetrieveDeadlinesList()
+        async Task<List<Maintenance>> RetrieveMaintenancesList()
         {
             List<Maintenance> maintenancesOrdered = new List<Maintenance>();
             // The try/finally makes sure IsBusy is reset even when the service call or the ranking
@@ -334,14 +334,14 @@ namespace MideTec.Views
                 if (vehiclesMaintenance == null)
                     return null;
 
-                // Keeps only the vehicle selected in NavigationController and drops items whose
-                // status is 2. A vehicle with no entry gets an empty list.
-                maintenances = vehiclesMaintenance.Where(x => x.VehicleId == NavigationController.MaintenanceVehicleId).SelectMany(x => x.Maintenances).Where(x => x.MaintenanceStatus != 2).ToList();
+                // Keeps only the vehicle selected in NavigationController and drops past items. A
+                // vehicle with no entry gets an empty list.
+                maintenances = vehiclesMaintenance.Where(x => x.VehicleId == NavigationController.MaintenanceVehicleId).SelectMany(x => x.Maintenances).Where(x => x.MaintenanceStatus != (int)MaintenanceStatus.PAST).ToList();
 
                 foreach (var m in maintenances)
                 {
-                    // Ordering rank: 2 means expired, 1 means inside an alert threshold, 0 means
-                    // not yet near. Sorting descending on this puts expired items first.
+                    // Ordering rank: RED means expired, VIOLET means inside an alert threshold, 0
+                    // means not yet near. Sorting descending on this puts expired items first.
                     var orderID = 0;
                     // deltaKM is null when either the expiry kilometres or the vehicle's current
                     // kilometres are missing, since subtracting from a null double? yields null.
@@ -357,7 +357,7 @@ namespace MideTec.Views
                         // expired. A mileage delta of exactly 0 still counts as inside the alert
                         // window here, but a day delta of exactly 0 counts as expired.
                         if (deltaKM < 0 || deltaDays <= 0)
-                            orderID = 2;
+                            orderID = (int)ViewState.RED;
                         else
                         {
                             // Any single day offset that covers the remaining days is enough, so
@@ -367,19 +367,19 @@ namespace MideTec.Views
                             {
                                 if (deltaDays > 0 && deltaDays <= alert)
                                 {
-                                    orderID = 1;
+                                    orderID = (int)ViewState.VIOLET;
                                     break;
                                 }
                             }
 
                             // Both loops run even when the day check already matched; they can
-                            // only raise the rank to 1, so the order of the two loops does not
+                            // only raise the rank to VIOLET, so the order of the two loops does not
                             // change the result.
                             foreach (var alert in m.AlertOffsets.KM)
                             {
                                 if (deltaKM <= alert && deltaKM >= 0)
                                 {
-                                    orderID = 1;
+                                    orderID = (int)ViewState.VIOLET;
                                     break;
                                 }
                             }
@@ -388,14 +388,14 @@ namespace MideTec.Views
                     else if (deltaKM != null)
                     {
                         if (deltaKM < 0)
-                            orderID = 2;
+                            orderID = (int)ViewState.RED;
                         else
                         {
                             foreach (var alert in m.AlertOffsets.KM)
                             {
                                 if (deltaKM <= alert && deltaKM >= 0)
                                 {
-                                    orderID = 1;
+                                    orderID = (int)ViewState.VIOLET;
                                     break;
                                 }
                             }
@@ -406,14 +406,14 @@ namespace MideTec.Views
                         // With only a date set, a delta of exactly 0 is not treated as expired,
                         // and it also fails the "> 0" alert test, so it keeps rank 0.
                         if (deltaDays < 0)
-                            orderID = 2;
+                            orderID = (int)ViewState.RED;
                         else
                         {
                             foreach (var alert in m.AlertOffsets.DD)
                             {
                                 if (deltaDays > 0 && deltaDays <= alert)
                                 {
-                                    orderID = 1;
+                                    orderID = (int)ViewState.VIOLET;
                                     break;
                                 }
                             }

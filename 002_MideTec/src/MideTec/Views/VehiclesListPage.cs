@@ -26,7 +26,7 @@ namespace MideTec.Views
         /// Set back to false in the finally block of RetrieveVehiclesList but never set to true in
         /// the shown code, so the guard there does not stop overlapping loads.
         /// </summary>
-        private bool _yetRetrieving = false;
+        private bool _isRetrieving = false;
         private NavigationController.VehicleMode _vehicleMode = NavigationController.VehicleMode.Tracking;
 
         public NavigationController.VehicleMode VehicleMode
@@ -224,7 +224,7 @@ namespace MideTec.Views
 
         private async Task<List<Vehicle>> RetrieveVehiclesList()
         {
-            if (_yetRetrieving)
+            if (_isRetrieving)
                 return null;
 
             var vehicles = new List<Vehicle>();
@@ -244,7 +244,7 @@ namespace MideTec.Views
             }
             finally
             {
-                _yetRetrieving = false;
+                _isRetrieving = false;
                 IsBusy = false;
             }
 

@@ -41,7 +41,7 @@ namespace MideTec.Views
 		private string _selectedFuelType = null;
 
 		/// <summary>
-		/// Last loaded list; GetMaincenancesForSelectedVehicle reads from it, so it only holds
+		/// Last loaded list; GetMaintenancesForSelectedVehicle reads from it, so it only holds
 		/// vehicles from the latest successful load.
 		/// </summary>
 		private List<VehicleMaintenance> vehicles = new List<VehicleMaintenance>();
@@ -175,7 +175,7 @@ namespace MideTec.Views
 
 		private async void RefreshList()
 		{
-			List<VehicleMaintenance> result = await RetrieveDeadlinesList();
+			List<VehicleMaintenance> result = await RetrieveVehicleMaintenancesList();
 			_listSource.Clear();
 			// A null result is taken as a connection failure; an empty list just shows no rows.
 			if (result != null) foreach (var item in result) _listSource.Add(VehiclesMaintenanceItem.CreateFromVehicle(item));
@@ -208,7 +208,7 @@ namespace MideTec.Views
 
 		#region HANDLE MAINTENANCES
 
-		async Task<List<VehicleMaintenance>> RetrieveDeadlinesList()
+		async Task<List<VehicleMaintenance>> RetrieveVehicleMaintenancesList()
 		{
 			var result = new List<VehicleMaintenance>();
 			try
@@ -221,15 +221,15 @@ namespace MideTec.Views
 					// this vehicle never see them.
 					vehicle.Maintenances.RemoveAll(x => (x.MaintenanceStatus == (int)MaintenanceStatus.PAST));
 					int alertNumber = 0;
-					foreach (var mainenance in vehicle.Maintenances)
+					foreach (var maintenance in vehicle.Maintenances)
 					{
-						var deadlineKms = mainenance.ExpiryKilometers;
+						var deadlineKms = maintenance.ExpiryKilometers;
 						// A missing expiry date gives 0 days, and only the kilometers are checked then.
-						var deadlineDate = mainenance.ExpiryDate != null ? (mainenance.ExpiryDate.Value - DateTime.Now).TotalDays : 0;
-						var deadlineKms2 = deadlineKms - vehicle.ActualKilometers;
+						var deadlineDate = maintenance.ExpiryDate != null ? (maintenance.ExpiryDate.Value - DateTime.Now).TotalDays : 0;
+						var remainingKms = deadlineKms - vehicle.ActualKilometers;
 						// A maintenance counts as overdue when it is past its kilometers or its
 						// date; for example, expiry at 50000 km with 50200 km driven gives -200.
-						if (deadlineKms2 < 0 || (mainenance.ExpiryDate != null && deadlineDate <= 0)) alertNumber++;
+						if (remainingKms < 0 || (maintenance.ExpiryDate != null && deadlineDate <= 0)) alertNumber++;
 					}
 					vehicle.AlertsNumber = alertNumber;
 				}
@@ -249,12 +249,11 @@ namespace MideTec.Views
 			return result;
 		}
 
-		public List<Maintenance> GetMaincenancesForSelectedVehicle(int vehicleId)
+		public List<Maintenance> GetMaintenancesForSelectedVehicle(int vehicleId)
 		{
 			var vehicle = vehicles.Where(x => x.VehicleId == vehicleId).FirstOrDefault();
-			var result = new List<Maintenance>();
 			var kilometers = vehicle.ActualKilometers;
-			result = vehicle.Maintenances.Where(x => x.MaintenanceStatus != (int)MaintenanceStatus.PAST).ToList();
+			var result = vehicle.Maintenances.Where(x => x.MaintenanceStatus != (int)MaintenanceStatus.PAST).ToList();
 			foreach (var res in result)
 			{
 				// Kilometers left before this maintenance is due; negative means it is overdue by
@@ -264,19 +263,19 @@ namespace MideTec.Views
 
 				var orderID = 0;
 				var hasCurrentDateExpired = res.ExpiryDate != null && deadlineDate <= 0;
-				var hasBrandwriteKilometersExipred = deadlineKms < 0;
+				var hasKilometersExpired = deadlineKms < 0;
 
 				// A date within the next 7 days, or at most 1000 km left, ranks as VIOLET; an
 				// expired date or negative kilometers ranks as RED and takes priority.
 				var hasCurrentDateToExpire = deadlineDate > 0 && deadlineDate <= 7;
-				var hasBrandwriteKilometersAMaximumRangeOf1000Km = deadlineKms <= 1000 && deadlineKms >= 0;
+				var hasKilometersToExpire = deadlineKms <= 1000 && deadlineKms >= 0;
 
 				// With no expiry date, deadlineDate is 0 and only the kilometers rank the maintenance.
 				if (deadlineDate != 0 || deadlineKms != null)
 				{
-					if (hasBrandwriteKilometersExipred || hasCurrentDateExpired)
+					if (hasKilometersExpired || hasCurrentDateExpired)
 						orderID = (int)ViewState.RED;
-					else if (hasBrandwriteKilometersAMaximumRangeOf1000Km || hasCurrentDateToExpire)
+					else if (hasKilometersToExpire || hasCurrentDateToExpire)
 						orderID = (int)ViewState.VIOLET;
 				}
 
@@ -285,8 +284,7 @@ namespace MideTec.Views
 
 			// Sorts by OrderID descending, which puts the most urgent first only while the RED
 			// value is above the VIOLET value and both are above 0.
-			var result2 = result.Where(x => x.MaintenanceStatus != (int)MaintenanceStatus.PAST).OrderByDescending(x => x.OrderID).ToList();
-			return result2;
+			return result.Where(x => x.MaintenanceStatus != (int)MaintenanceStatus.PAST).OrderByDescending(x => x.OrderID).ToList();
 		}
 
 		#endregion
@@ -333,19 +331,19 @@ namespace MideTec.Views
 		/// <param name="device">Device.</param>
 		private Color SetColor(string device)
 		{
-			var colorTest = Color.White;
+			var color = Color.White;
 			// The device argument is ignored; the platform is read directly. Platforms other than
 			// iOS keep white.
 			switch (Device.RuntimePlatform)
 			{
 				case Device.iOS:
-					colorTest = Color.FromHex(Colors.LabelTextColor);
+					color = Color.FromHex(Colors.LabelTextColor);
 					break;
 				case Device.Android:
-					colorTest = Color.White;
+					color = Color.White;
 					break;
 			}
-			return colorTest;
+			return color;
 		}
 
 		void AlertConnectionError()

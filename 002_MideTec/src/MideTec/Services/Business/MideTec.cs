@@ -199,8 +199,7 @@ namespace MideTec.Services.Business
             }
 
             // The reply is returned as is, with no caching. Callers must handle a null result.
-            VehicleRoute vehicleRoute = await _request.PostHttpAsync<VehicleRouteRequestModel, VehicleRoute>(BaseAddress, RemoteAngelAPI + "VehicleRoute", routeRequest);
-            return vehicleRoute;
+            return await _request.PostHttpAsync<VehicleRouteRequestModel, VehicleRoute>(BaseAddress, RemoteAngelAPI + "VehicleRoute", routeRequest);
         }
         #endregion GetVehicleRouteAsync
 
@@ -221,8 +220,7 @@ namespace MideTec.Services.Business
                 RefuelingMonth = refuelingLogRequest.RefuelingMonth
             };
             // Refuelling logs are requested per vehicle and month and are not cached.
-            RefuelingLog log = await _request.PostHttpAsync<RefuelingLogRequestModel, RefuelingLog>(BaseAddress, RemoteAngelAPI + "RefuelingLog", request);
-            return log;
+            return await _request.PostHttpAsync<RefuelingLogRequestModel, RefuelingLog>(BaseAddress, RemoteAngelAPI + "RefuelingLog", request);
         }
         #endregion GetRefuelingLogAsync
 
@@ -249,8 +247,7 @@ namespace MideTec.Services.Business
             };
             // The refill data is posted as given: liters, amount and coordinates are passed
             // through with no checks.
-            Refill requestModel = await _request.PostHttpAsync<RefillRequestModel, Refill>(BaseAddress, RemoteAngelAPI + "Refill", request);
-            return requestModel;
+            return await _request.PostHttpAsync<RefillRequestModel, Refill>(BaseAddress, RemoteAngelAPI + "Refill", request);
         }
         #endregion PostRefillAsync
 
@@ -268,8 +265,7 @@ namespace MideTec.Services.Business
             requestModel.Token = UserProfile.Token;
 
             // Device settings are fetched for a single command id and are not cached.
-            DeviceSettingsList deviceSettingsList = await _request.PostHttpAsync<DeviceSettingsListRequestModel, DeviceSettingsList>(BaseAddress, RemoteAngelAPI + "DeviceSettingsList", requestModel);
-            return deviceSettingsList;
+            return await _request.PostHttpAsync<DeviceSettingsListRequestModel, DeviceSettingsList>(BaseAddress, RemoteAngelAPI + "DeviceSettingsList", requestModel);
         }
         #endregion DeviceSettings
 
@@ -285,8 +281,7 @@ namespace MideTec.Services.Business
             // overwritten with the signed-in user's values.
             request.CustomerId = UserProfile.CustomerId;
             request.Token = UserProfile.Token;
-            SetPrivacyResult result = await _request.PostHttpAsync<SetPrivacyRequestModel, SetPrivacyResult>(BaseAddress, RemoteAngelAPI + "SetPrivacyStatus", request);
-            return result;
+            return await _request.PostHttpAsync<SetPrivacyRequestModel, SetPrivacyResult>(BaseAddress, RemoteAngelAPI + "SetPrivacyStatus", request);
         }
         #endregion SetPrivacy
 
@@ -366,8 +361,7 @@ namespace MideTec.Services.Business
                 AlertOffset = vehicleMaintenanceItem.PreAllarmi,
                 Token = UserProfile.Token,
             };
-            Guid maintenanceId = await _request.PostHttpAsync<CreateVehicleMaintenanceModel, Guid>(BaseAddress, MaintenancesAPI + "CreateVehicleMaintenance", requestModel);
-            return maintenanceId;
+            return await _request.PostHttpAsync<CreateVehicleMaintenanceModel, Guid>(BaseAddress, MaintenancesAPI + "CreateVehicleMaintenance", requestModel);
         }
         #endregion CreateVehicleMaintenance
 
@@ -391,8 +385,7 @@ namespace MideTec.Services.Business
                 AlertOffset = vehicleMaintenanceItem.PreAllarmi,
                 Token = UserProfile.Token
             };
-            Guid maintenanceId = await _request.PostHttpAsync<UpdateMaintenanceModel, Guid>(BaseAddress, MaintenancesAPI + "UpdateVehicleMaintenance", requestModel);
-            return maintenanceId;
+            return await _request.PostHttpAsync<UpdateMaintenanceModel, Guid>(BaseAddress, MaintenancesAPI + "UpdateVehicleMaintenance", requestModel);
         }
         #endregion UpdateVehicleMaintenance
 
@@ -405,8 +398,7 @@ namespace MideTec.Services.Business
                 Id = vehicleMaintenanceItem.Id,
                 Token = UserProfile.Token
             };
-            Guid maintenanceId = await _request.PostHttpAsync<DeleteVehicleMaintenanceModel, Guid>(BaseAddress, MaintenancesAPI + "DeleteVehicleMaintenance", requestModel);
-            return maintenanceId;
+            return await _request.PostHttpAsync<DeleteVehicleMaintenanceModel, Guid>(BaseAddress, MaintenancesAPI + "DeleteVehicleMaintenance", requestModel);
         }
         #endregion DeleteVehicleMaintenance
 
@@ -424,8 +416,7 @@ namespace MideTec.Services.Business
                 ExpiryDate = vehicleMaintenanceItem.DataScadenza,
                 Token = UserProfile.Token
             };
-            Guid maintenanceId = await _request.PostHttpAsync<CompleteVehicleMaintenanceModel, Guid>(BaseAddress, MaintenancesAPI + "CompleteVehicleMaintenance", requestModel);
-            return maintenanceId;
+            return await _request.PostHttpAsync<CompleteVehicleMaintenanceModel, Guid>(BaseAddress, MaintenancesAPI + "CompleteVehicleMaintenance", requestModel);
         }
         #endregion CompleteVehicleMaintenance
 
@@ -443,8 +434,7 @@ namespace MideTec.Services.Business
                 ExpiryDate = vehicleMaintenanceItem.DataScadenza,
                 Token = UserProfile.Token
             };
-            Guid maintenanceId = await _request.PostHttpAsync<CompleteVehicleMaintenanceModel, Guid>(BaseAddress, MaintenancesAPI + "CompleteVehicleMaintenance", requestModel);
-            return maintenanceId;
+            return await _request.PostHttpAsync<CompleteVehicleMaintenanceModel, Guid>(BaseAddress, MaintenancesAPI + "CompleteVehicleMaintenance", requestModel);
         }
         #endregion RepeatVehicleMaintenance
 
@@ -464,8 +454,7 @@ namespace MideTec.Services.Business
                 Status = updatedDeadline.StatoManutenzione,
                 Token = UserProfile.Token
             };
-            Guid maintenanceId = await _request.PostHttpAsync<UpdateDeadlineModel, Guid>(BaseAddress, ScheduledEventAPI + "Update", requestModel);
-            return maintenanceId;
+            return await _request.PostHttpAsync<UpdateDeadlineModel, Guid>(BaseAddress, ScheduledEventAPI + "Update", requestModel);
         }
         #endregion UpdateDeadline
 
@@ -483,8 +472,7 @@ namespace MideTec.Services.Business
                 Status = createdDeadline.StatoManutenzione,
                 Token = UserProfile.Token
             };
-            Guid maintenanceId = await _request.PostHttpAsync<CreateDeadlineModel, Guid>(BaseAddress, ScheduledEventAPI + "Create", requestModel);
-            return maintenanceId;
+            return await _request.PostHttpAsync<CreateDeadlineModel, Guid>(BaseAddress, ScheduledEventAPI + "Create", requestModel);
         }
         #endregion CreateDeadline
 
@@ -499,8 +487,7 @@ namespace MideTec.Services.Business
             };
             // Unlike the other create, update and delete calls, which return a Guid, deletion of a
             // deadline returns a success flag.
-            bool isSuccess = await _request.PostHttpAsync<DeleteDeadlineModel, bool>(BaseAddress, ScheduledEventAPI + "Delete", requestModel);
-            return isSuccess;
+            return await _request.PostHttpAsync<DeleteDeadlineModel, bool>(BaseAddress, ScheduledEventAPI + "Delete", requestModel);
         }
         #endregion DeleteDeadline
 
