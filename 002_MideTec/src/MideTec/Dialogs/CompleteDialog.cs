@@ -59,16 +59,16 @@ namespace MideTec.Dialogs
 	    /// Holds the kilometres typed in the entry, not the total shown in nextKmsLabel. It is
 	    /// reset to 0 when the text cannot be parsed.
 	    /// </summary>
-	    float _settedKm;
+	    float _selectedKm;
 	    public float SelectedKm
 	    {
 	        get
 	        {
-                return _settedKm;
+                return _selectedKm;
 	        }
 	        set
 	        {
-                _settedKm = value;
+                _selectedKm = value;
 	        }
 	    }
 
@@ -239,7 +239,7 @@ namespace MideTec.Dialogs
             // remain.
             buttonsLayer.Children.Remove(completeButton);
             // The confirm button stays enabled while either the kilometres or a date is present.
-            repeatButton.IsEnabled = !string.IsNullOrEmpty(kmsEntry.Text) || datePicker.NullableDate != null ? true : false;
+            repeatButton.IsEnabled = !string.IsNullOrEmpty(kmsEntry.Text) || datePicker.NullableDate != null;
 
             // The handler is swapped so that the next press confirms the repeat instead of
             // rebuilding the form again.
@@ -266,7 +266,7 @@ namespace MideTec.Dialogs
             CustomDatePicker customDatePicker = (CustomDatePicker)sender;
             datePicker.Date = e.NewDate;
             SelectedDate = e.NewDate;
-            repeatButton.IsEnabled = customDatePicker.NullableDate == null && string.IsNullOrEmpty(kmsEntry.Text) ? false : true;
+            repeatButton.IsEnabled = customDatePicker.NullableDate != null || !string.IsNullOrEmpty(kmsEntry.Text);
         }
 
         void RepeatConfirmationButton_Clicked(object sender, EventArgs e)
@@ -307,7 +307,7 @@ namespace MideTec.Dialogs
 
             // This uses the same enable rule as the other handlers: disabled only when both the
             // date and the kilometres are empty.
-            repeatButton.IsEnabled = datePicker.NullableDate == null && string.IsNullOrEmpty(kmsEntry.Text) ? false : true;
+            repeatButton.IsEnabled = datePicker.NullableDate != null || !string.IsNullOrEmpty(kmsEntry.Text);
         }
 
         void CompleteButton_Clicked(object sender, EventArgs e)

@@ -223,20 +223,20 @@ namespace MideTec.Views {
 
             smsCheckBox.CheckedChanged += SmsCheckBox_CheckedChanged;
 
-            StackLayout noticeAction1 = App.GetStackContainer(noticeLabel);
-            noticeAction1.WidthRequest = 70;
-            noticeAction1.Orientation = StackOrientation.Horizontal;
-            noticeAction1.BackgroundColor = Color.Transparent;
-            noticeAction1.Padding = new Thickness(10, 10, 0, 10);
+            StackLayout noticeLabelLayer = App.GetStackContainer(noticeLabel);
+            noticeLabelLayer.WidthRequest = 70;
+            noticeLabelLayer.Orientation = StackOrientation.Horizontal;
+            noticeLabelLayer.BackgroundColor = Color.Transparent;
+            noticeLabelLayer.Padding = new Thickness(10, 10, 0, 10);
 
-            StackLayout checkboxAction1 = App.GetStackContainer(emailCheckBox, emailLabel, smsCheckBox, smsLabel);
-            checkboxAction1.Orientation = StackOrientation.Horizontal;
-            checkboxAction1.HorizontalOptions = LayoutOptions.FillAndExpand;
-            checkboxAction1.VerticalOptions = LayoutOptions.Center;
-            checkboxAction1.BackgroundColor = Color.Transparent;
-            checkboxAction1.Padding = new Thickness(30, 10, 30, 10);
+            StackLayout checkboxLayer = App.GetStackContainer(emailCheckBox, emailLabel, smsCheckBox, smsLabel);
+            checkboxLayer.Orientation = StackOrientation.Horizontal;
+            checkboxLayer.HorizontalOptions = LayoutOptions.FillAndExpand;
+            checkboxLayer.VerticalOptions = LayoutOptions.Center;
+            checkboxLayer.BackgroundColor = Color.Transparent;
+            checkboxLayer.Padding = new Thickness(30, 10, 30, 10);
 
-            StackLayout noticeLayer = App.GetStackContainer(noticeAction1, checkboxAction1);
+            StackLayout noticeLayer = App.GetStackContainer(noticeLabelLayer, checkboxLayer);
             noticeLayer.Orientation = StackOrientation.Horizontal;
             noticeLayer.HorizontalOptions = LayoutOptions.FillAndExpand;
             noticeLayer.VerticalOptions = LayoutOptions.Center;
@@ -321,9 +321,9 @@ namespace MideTec.Views {
             };
             deleteButton.SetColor(SkiaSharp.SKColor.Parse(Colors.PrimaryColor));
 
-            TapGestureRecognizer TapDeleteGestureRecognizer = new TapGestureRecognizer();
-            TapDeleteGestureRecognizer.Tapped += TapDeleteGestureRecognizer_Tapped;
-            deleteButton.GestureRecognizers.Add(TapDeleteGestureRecognizer);
+            TapGestureRecognizer tapDeleteGestureRecognizer = new TapGestureRecognizer();
+            tapDeleteGestureRecognizer.Tapped += TapDeleteGestureRecognizer_Tapped;
+            deleteButton.GestureRecognizers.Add(tapDeleteGestureRecognizer);
 
             saveButton = new Button {
                 HeightRequest = 40,
@@ -372,7 +372,7 @@ namespace MideTec.Views {
 
             _layout.Children.Add(actionButtonLayer);
 
-            ScrollView _scrollableLayout = new ScrollView {
+            ScrollView scrollableLayout = new ScrollView {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Content = _layout
@@ -391,7 +391,7 @@ namespace MideTec.Views {
                 BorderColor = Color.Transparent,
                 HasShadow = false,
                 Padding = new Thickness(10, 10, 10, 10),
-                Content = _scrollableLayout
+                Content = scrollableLayout
             };
 
             _gridLayout.Children.Add(_layoutFrame);
@@ -495,9 +495,8 @@ namespace MideTec.Views {
                     }
                 }
             }
-            Decimal maxRowNumber = Math.Max(Math.Ceiling((decimal)kmOffsetValues.Count / 2),
-                                             Math.Ceiling((decimal)ddOffsetValues.Count / 2));
-            return maxRowNumber;
+            return Math.Max(Math.Ceiling((decimal)kmOffsetValues.Count / 2),
+                            Math.Ceiling((decimal)ddOffsetValues.Count / 2));
         }
 
         /// <summary>
@@ -613,12 +612,12 @@ namespace MideTec.Views {
                 if (alertOffsetCheckbox.Checked) {
                     // When PreAllarmi is null nothing is recorded. Adding checks for the value
                     // first so DD gets no duplicates.
-                    if (Deadline.PreAllarmi != null && !Deadline.PreAllarmi.DD.Contains((float)offsetValue))
-                        Deadline.PreAllarmi.DD.Add((float)offsetValue);
+                    if (Deadline.PreAllarmi != null && !Deadline.PreAllarmi.DD.Contains(offsetValue))
+                        Deadline.PreAllarmi.DD.Add(offsetValue);
                 }
                 else {
-                    if (Deadline.PreAllarmi != null && Deadline.PreAllarmi.DD.Contains((float)offsetValue))
-                        Deadline.PreAllarmi.DD.Remove((float)offsetValue);
+                    if (Deadline.PreAllarmi != null && Deadline.PreAllarmi.DD.Contains(offsetValue))
+                        Deadline.PreAllarmi.DD.Remove(offsetValue);
                 }
                 i++;
             }
@@ -647,7 +646,7 @@ namespace MideTec.Views {
             // For each row after the first, this adds one star row; the four star columns are
             // added once. Cells added past these definitions still get placed, because the grid
             // grows to fit its children.
-            for (int i = 1; (Decimal)i < maxRowNumber; i++) {
+            for (int i = 1; i < maxRowNumber; i++) {
                 alertOffsetLayer.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
                 if (i > 1)
                     continue;
@@ -666,9 +665,9 @@ namespace MideTec.Views {
             };
             btnShowHideDays.SetColor(SkiaSharp.SKColor.Parse(Colors.PrimaryColor));
 
-            TapGestureRecognizer CollapsibleDaysLayoutTapGesture = new TapGestureRecognizer();
-            CollapsibleDaysLayoutTapGesture.Tapped += CollapsibleDaysLayoutTapGesture_Tapped;
-            btnShowHideDays.GestureRecognizers.Add(CollapsibleDaysLayoutTapGesture);
+            TapGestureRecognizer collapsibleDaysLayoutTapGesture = new TapGestureRecognizer();
+            collapsibleDaysLayoutTapGesture.Tapped += CollapsibleDaysLayoutTapGesture_Tapped;
+            btnShowHideDays.GestureRecognizers.Add(collapsibleDaysLayoutTapGesture);
 
             daysBaseLayout = new StackLayout {
                 Children = { dateLayer, btnShowHideDays },
@@ -772,8 +771,7 @@ namespace MideTec.Views {
         /// Gives the service's success flag back to the delete dialog's handler.
         /// </summary>
         private async Task<bool> DeleteDeadlineRequest(DeadlineItem deletedDeadline) {
-            bool isDeleted = await MideTec.Services.Business.MideTec.DeleteDeadline(deletedDeadline);
-            return isDeleted;
+            return await MideTec.Services.Business.MideTec.DeleteDeadline(deletedDeadline);
         }
 
     }

@@ -269,15 +269,14 @@ namespace MideTec.Views
         /// </summary>
         private SmartObservableCollection<DeadlineItem> getOrderedDeadlinesList(SmartObservableCollection<DeadlineItem> listSource)
         {
-            SmartObservableCollection<DeadlineItem> OrederedListSource = new SmartObservableCollection<DeadlineItem>();
-            List<DeadlineItem> deadlineItemOrdered = new List<DeadlineItem>();
-            deadlineItemOrdered = listSource.OrderBy(x => x.GiorniRestanti).ToList();
+            SmartObservableCollection<DeadlineItem> orderedListSource = new SmartObservableCollection<DeadlineItem>();
+            List<DeadlineItem> deadlineItemOrdered = listSource.OrderBy(x => x.GiorniRestanti).ToList();
             foreach (DeadlineItem item in deadlineItemOrdered)
 
             {
-                OrederedListSource.Add(item);
+                orderedListSource.Add(item);
             }
-            return OrederedListSource;
+            return orderedListSource;
         }
         #endregion
 

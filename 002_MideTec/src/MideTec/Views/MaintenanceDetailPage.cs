@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using ca = DorteTia.Mobile.App;
 using Alrifen.Mobile.Controls;
 using Alrifen.Mobile.Components;
 using Xamarin.Forms.Xaml;
@@ -19,6 +18,8 @@ using MideTec.Services.Business;
 
 namespace MideTec.Views
 {
+    using App = DorteTia.Mobile.App;
+
     public class MaintenanceDetailPage : ContentPage
     {
         /// <summary>
@@ -191,7 +192,7 @@ namespace MideTec.Views
             brandLabel.SetBinding(Label.TextProperty, new Binding("Brand", BindingMode.Default, null, null, "{0}"));
             // This visibility is decided once, from the text the binding gave at construction. It
             // does not change later if Brand changes.
-            brandLabel.IsVisible = brandLabel.Text != null && !brandLabel.Text.Equals("") ? true : false;
+            brandLabel.IsVisible = brandLabel.Text != null && !brandLabel.Text.Equals("");
             modelLabel = new Label
             {
                 FontAttributes = FontAttributes.Bold,
@@ -224,23 +225,23 @@ namespace MideTec.Views
             powerTypeLabel.BindingContext = Maintenance;
             powerTypeLabel.SetBinding(Label.TextProperty, new Binding("TipoAlimentazione", BindingMode.Default, null, null, "{0}"));
 
-            StackLayout hLayout = ca.GetStackContainer(new View[] { vehicleLabel, plateLabel, totalKmsLabel });
+            StackLayout hLayout = App.GetStackContainer(new View[] { vehicleLabel, plateLabel, totalKmsLabel });
             hLayout.Orientation = StackOrientation.Horizontal;
             hLayout.VerticalOptions = LayoutOptions.FillAndExpand;
             hLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
 
-            StackLayout vLayout = ca.GetStackContainer(new View[] { brandLabel, modelLabel, yearLabel, powerTypeLabel });
+            StackLayout vLayout = App.GetStackContainer(new View[] { brandLabel, modelLabel, yearLabel, powerTypeLabel });
             vLayout.Orientation = StackOrientation.Horizontal;
             vLayout.VerticalOptions = LayoutOptions.FillAndExpand;
             vLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
 
-            StackLayout hvLayout = ca.GetStackContainer(new View[] { actionLabel, hLayout, vLayout });
+            StackLayout hvLayout = App.GetStackContainer(new View[] { actionLabel, hLayout, vLayout });
             hvLayout.Orientation = StackOrientation.Vertical;
             hvLayout.VerticalOptions = LayoutOptions.FillAndExpand;
             hvLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
             hvLayout.Padding = new Thickness(10, 10, 10, 10);
 
-            StackLayout header = ca.GetStackContainer(new View[] { icon, hvLayout });
+            StackLayout header = App.GetStackContainer(new View[] { icon, hvLayout });
             header.Orientation = StackOrientation.Horizontal;
             header.VerticalOptions = LayoutOptions.Start;
             header.HorizontalOptions = LayoutOptions.FillAndExpand;
@@ -293,12 +294,12 @@ namespace MideTec.Views
                     descriptionEntry.Text = typeName;
                 }
             };
-            StackLayout typeBoxContainer = ca.GetStackContainer(new View[] { typeLabel });
+            StackLayout typeBoxContainer = App.GetStackContainer(new View[] { typeLabel });
             typeBoxContainer.WidthRequest = 70;
             typeBoxContainer.Orientation = StackOrientation.Horizontal;
             typeBoxContainer.BackgroundColor = Color.Transparent;
             typeBoxContainer.Padding = new Thickness(10, 10, 0, 10);
-            StackLayout typeLayout = ca.GetStackContainer(new View[] { typeBoxContainer, typePicker });
+            StackLayout typeLayout = App.GetStackContainer(new View[] { typeBoxContainer, typePicker });
             typeLayout.Orientation = StackOrientation.Horizontal;
             typeLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
             typeLayout.VerticalOptions = LayoutOptions.FillAndExpand;
@@ -332,12 +333,12 @@ namespace MideTec.Views
             descriptionEntry.SetBinding(Entry.TextProperty, new Binding("Descrizione", BindingMode.Default, null, null, null));
             descriptionEntry.TextChanged += DescriptionEntry_TextChanged;
 
-            StackLayout descriptionBoxContainer = ca.GetStackContainer(new View[] { descriptionLabel });
+            StackLayout descriptionBoxContainer = App.GetStackContainer(new View[] { descriptionLabel });
             descriptionBoxContainer.WidthRequest = 70;
             descriptionBoxContainer.Orientation = StackOrientation.Horizontal;
             descriptionBoxContainer.BackgroundColor = Color.Transparent;
             descriptionBoxContainer.Padding = new Thickness(10, 10, 0, 10);
-            StackLayout descriptionLayout = ca.GetStackContainer(new View[] { descriptionBoxContainer, descriptionEntry });
+            StackLayout descriptionLayout = App.GetStackContainer(new View[] { descriptionBoxContainer, descriptionEntry });
             descriptionLayout.Orientation = StackOrientation.Horizontal;
             descriptionLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
             descriptionLayout.VerticalOptions = LayoutOptions.FillAndExpand;
@@ -404,18 +405,18 @@ namespace MideTec.Views
                 VerticalOptions = LayoutOptions.Center
             };
 
-            StackLayout noticeBoxContainer = ca.GetStackContainer(new View[] { noticeLabel });
+            StackLayout noticeBoxContainer = App.GetStackContainer(new View[] { noticeLabel });
             noticeBoxContainer.WidthRequest = 70;
             noticeBoxContainer.Orientation = StackOrientation.Horizontal;
             noticeBoxContainer.BackgroundColor = Color.Transparent;
             noticeBoxContainer.Padding = new Thickness(10, 10, 0, 10);
-            StackLayout checkBoxesLayout = ca.GetStackContainer(new View[] { emailCheckBox, emailLabel, smsCheckBox, smsLabel });
+            StackLayout checkBoxesLayout = App.GetStackContainer(new View[] { emailCheckBox, emailLabel, smsCheckBox, smsLabel });
             checkBoxesLayout.Orientation = StackOrientation.Horizontal;
             checkBoxesLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
             checkBoxesLayout.VerticalOptions = LayoutOptions.Center;
             checkBoxesLayout.BackgroundColor = Color.Transparent;
             checkBoxesLayout.Padding = new Thickness(30, 10, 30, 10);
-            StackLayout noticeLayout = ca.GetStackContainer(new View[] { noticeBoxContainer, checkBoxesLayout });
+            StackLayout noticeLayout = App.GetStackContainer(new View[] { noticeBoxContainer, checkBoxesLayout });
             noticeLayout.Orientation = StackOrientation.Horizontal;
             noticeLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
             noticeLayout.VerticalOptions = LayoutOptions.Center;
@@ -474,39 +475,39 @@ namespace MideTec.Views
             nextKmsEntry.SetBinding(Entry.TextProperty, new Binding("KilometriScadenza", BindingMode.Default, new NumberFormatter(), null, null, null));
             nextKmsEntry.TextChanged += NextKmsEntry_TextChanged;
 
-            StackLayout kmsBoxContainer = ca.GetStackContainer(new View[] { kmsLabel });
+            StackLayout kmsBoxContainer = App.GetStackContainer(new View[] { kmsLabel });
             kmsBoxContainer.WidthRequest = 70;
             kmsBoxContainer.Orientation = StackOrientation.Horizontal;
             kmsBoxContainer.BackgroundColor = Color.Transparent;
             kmsBoxContainer.Padding = new Thickness(10, 10, 0, 10);
 
-            StackLayout atKmsBoxContainer = ca.GetStackContainer(new View[] { atKmsLabel });
+            StackLayout atKmsBoxContainer = App.GetStackContainer(new View[] { atKmsLabel });
             atKmsBoxContainer.WidthRequest = 70;
             atKmsBoxContainer.Orientation = StackOrientation.Horizontal;
             atKmsBoxContainer.BackgroundColor = Color.Transparent;
             atKmsBoxContainer.Padding = new Thickness(10, 10, 0, 10);
 
-            StackLayout kmsEntryContainer = ca.GetStackContainer(new View[] { kmsBoxContainer, kmsEntry });
+            StackLayout kmsEntryContainer = App.GetStackContainer(new View[] { kmsBoxContainer, kmsEntry });
             kmsEntryContainer.Orientation = StackOrientation.Horizontal;
             kmsEntryContainer.BackgroundColor = Color.Transparent;
             kmsEntryContainer.Padding = new Thickness(0, 0, 0, 0);
 
-            atKmsLayer = ca.GetStackContainer(new View[] { atKmsBoxContainer, nextKmsEntry });
+            atKmsLayer = App.GetStackContainer(new View[] { atKmsBoxContainer, nextKmsEntry });
             atKmsLayer.Orientation = StackOrientation.Horizontal;
             atKmsLayer.BackgroundColor = Color.Transparent;
             atKmsLayer.Padding = new Thickness(0, 0, 0, 0);
             // The "at km" row starts visible only when the item already has either a due odometer
             // or a remaining distance. After that, KmsEntry_TextChanged controls it.
-            atKmsLayer.IsVisible = (Maintenance.KilometriScadenza != null || Maintenance.KilometriRestanti != null) ? true : false;
+            atKmsLayer.IsVisible = Maintenance.KilometriScadenza != null || Maintenance.KilometriRestanti != null;
 
-            StackLayout kmsEntries = ca.GetStackContainer(new View[] { kmsEntryContainer, atKmsLayer });
+            StackLayout kmsEntries = App.GetStackContainer(new View[] { kmsEntryContainer, atKmsLayer });
             kmsEntries.Orientation = StackOrientation.Vertical;
             kmsEntries.HorizontalOptions = LayoutOptions.FillAndExpand;
             kmsEntries.VerticalOptions = LayoutOptions.FillAndExpand;
             kmsEntries.BackgroundColor = Color.Transparent;
             kmsEntries.Padding = new Thickness(0, 0, 0, 0);
 
-            kmsLayer = ca.GetStackContainer(new View[] { kmsEntries });
+            kmsLayer = App.GetStackContainer(new View[] { kmsEntries });
 
             kmsLayer.Orientation = StackOrientation.Horizontal;
             kmsLayer.HorizontalOptions = LayoutOptions.FillAndExpand;
@@ -549,13 +550,13 @@ namespace MideTec.Views
             };
             deleteDateButton.Clicked += DeleteDateButton_Clicked;
 
-            StackLayout dateBoxContainer = ca.GetStackContainer(new View[] { dateLabel });
+            StackLayout dateBoxContainer = App.GetStackContainer(new View[] { dateLabel });
             dateBoxContainer.WidthRequest = 70;
             dateBoxContainer.Orientation = StackOrientation.Horizontal;
             dateBoxContainer.BackgroundColor = Color.Transparent;
             dateBoxContainer.Padding = new Thickness(10, 10, 0, 10);
 
-            dateLayer = ca.GetStackContainer(new View[] { dateBoxContainer, datePicker, deleteDateButton });
+            dateLayer = App.GetStackContainer(new View[] { dateBoxContainer, datePicker, deleteDateButton });
             dateLayer.Orientation = StackOrientation.Horizontal;
             dateLayer.HorizontalOptions = LayoutOptions.FillAndExpand;
             dateLayer.VerticalOptions = LayoutOptions.FillAndExpand;
@@ -577,7 +578,7 @@ namespace MideTec.Views
             noteEntry.BindingContext = Maintenance;
             noteEntry.SetBinding(Entry.TextProperty, new Binding("Note", BindingMode.Default, null, null, null, null));
 
-            StackLayout noteLayout = ca.GetStackContainer(new View[] { noteEntry });
+            StackLayout noteLayout = App.GetStackContainer(new View[] { noteEntry });
             noteLayout.Orientation = StackOrientation.Horizontal;
             noteLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
             noteLayout.VerticalOptions = LayoutOptions.FillAndExpand;
@@ -613,19 +614,19 @@ namespace MideTec.Views
             saveButton.Clicked += SaveButton_Clicked;
             datePicker.PropertyChanged += DatePicker_PropertyChanged;
 
-            StackLayout deleteBtnLayout = ca.GetStackContainer(new View[] { deleteButton });
+            StackLayout deleteBtnLayout = App.GetStackContainer(new View[] { deleteButton });
             deleteBtnLayout.HorizontalOptions = LayoutOptions.Start;
             deleteBtnLayout.Orientation = StackOrientation.Horizontal;
             deleteBtnLayout.BackgroundColor = Color.Transparent;
             deleteBtnLayout.Padding = new Thickness(10, 10, 10, 10);
 
-            StackLayout completeBtnLayout = ca.GetStackContainer(new View[] { completeButton });
+            StackLayout completeBtnLayout = App.GetStackContainer(new View[] { completeButton });
             completeBtnLayout.HorizontalOptions = LayoutOptions.Start;
             completeBtnLayout.Orientation = StackOrientation.Horizontal;
             completeBtnLayout.BackgroundColor = Color.Transparent;
             completeBtnLayout.Padding = new Thickness(10, 10, 10, 10);
 
-            StackLayout saveBtnLayout = ca.GetStackContainer(new View[] { saveButton });
+            StackLayout saveBtnLayout = App.GetStackContainer(new View[] { saveButton });
             saveBtnLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
             saveBtnLayout.Orientation = StackOrientation.Horizontal;
             saveBtnLayout.BackgroundColor = Color.Transparent;
@@ -637,10 +638,10 @@ namespace MideTec.Views
             switch (NavigationController.CurrentMaintenanceState)
             {
                 case NavigationController.MaintenanceState.New:
-                    finalLayout = ca.GetStackContainer(new View[] { saveBtnLayout });
+                    finalLayout = App.GetStackContainer(new View[] { saveBtnLayout });
                     break;
                 case NavigationController.MaintenanceState.Modify:
-                    finalLayout = ca.GetStackContainer(new View[] { deleteBtnLayout, completeBtnLayout, saveBtnLayout });
+                    finalLayout = App.GetStackContainer(new View[] { deleteBtnLayout, completeBtnLayout, saveBtnLayout });
                     break;
             }
             finalLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
@@ -819,9 +820,7 @@ namespace MideTec.Views
             // This is the number of grid rows when two offset pairs fit in each row, taking the
             // larger of the km and day lists. For example, 3 km offsets and 5 day offsets give
             // max(ceil(1.5), ceil(2.5)) = 3. Both grids use the same row count.
-            decimal l = Math.Max(Math.Ceiling(kmOffsetValues.Count / (Decimal)2), Math.Ceiling(ddOffsetValues.Count / (Decimal)2));
-            
-            return l;
+            return Math.Max(Math.Ceiling(kmOffsetValues.Count / (Decimal)2), Math.Ceiling(ddOffsetValues.Count / (Decimal)2));
         }
 
         private void CollapsibleDaysLayoutTapGesture_Tapped(object sender, EventArgs e)
@@ -1310,7 +1309,7 @@ namespace MideTec.Views
                         {
                             WidthRequest = 25,
                             HeightRequest = 25,
-                            Checked = Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.DD.Contains(id) ? true : false,
+                            Checked = Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.DD.Contains(id),
                             HorizontalOptions = LayoutOptions.End,
                             VerticalOptions = LayoutOptions.Center
                         }
@@ -1326,7 +1325,7 @@ namespace MideTec.Views
 
                             // IndexOf finds the first occurrence, so if the list held duplicates,
                             // only one position would count as the first.
-                            elem.Checked = ddOffsetValues != null && ddOffsetValues.IndexOf(id) == 0 ? true : false;
+                            elem.Checked = ddOffsetValues != null && ddOffsetValues.IndexOf(id) == 0;
                         }
 
                         coloff++;
@@ -1458,7 +1457,7 @@ namespace MideTec.Views
                         {
                             WidthRequest = 25,
                             HeightRequest = 25,
-                            Checked = Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.KM.Contains(id) ? true : false,
+                            Checked = Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.KM.Contains(id),
                             HorizontalOptions = LayoutOptions.End,
                             VerticalOptions = LayoutOptions.Center
                         }
@@ -1471,7 +1470,7 @@ namespace MideTec.Views
                         {
                             var elem = kmAlertOffsetLayer.Children[kmAlertOffsetLayer.Children.Count-1] as CustomCheckbox;
 
-                            elem.Checked = kmOffsetValues != null && kmOffsetValues.IndexOf(id) == 0 ? true : false;
+                            elem.Checked = kmOffsetValues != null && kmOffsetValues.IndexOf(id) == 0;
                         }
 
                         col++;

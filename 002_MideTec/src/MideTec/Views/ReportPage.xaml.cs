@@ -126,35 +126,35 @@ namespace MideTec.Views
                     }
                     else if (task.Result != null && task.Result.VehiclePositionsList.Count > 0)
                     {
-                        CalcReportData(task.Result).ContinueWith(task2 =>
+                        CalcReportData(task.Result).ContinueWith(reportTask =>
                         {
                             // Only the first load, with no interval chosen, takes its dates from
                             // the data; those dates become the defaults shown in the interval
                             // dialog. Once the user sets an interval, later loads keep it.
                             if (_startDate == new DateTime())
                             {
-                                _startDate = task2.Result.InternalStartDate;
+                                _startDate = reportTask.Result.InternalStartDate;
                             }
 
                             if (_endDate == new DateTime())
                             {
-                                _endDate = task2.Result.InternalEndDate;
+                                _endDate = reportTask.Result.InternalEndDate;
                             }
-                            RetrieveLastPositionAddress(task2.Result).ContinueWith(task3 =>
+                            RetrieveLastPositionAddress(reportTask.Result).ContinueWith(addressTask =>
                             {
 
                                 // Refuelings are fetched only when the user profile has the "REF"
                                 // feature. Otherwise RefuelingEnabled stays unset on the report.
                                 if (MideTecService.UserProfile.FeaturesEnabled.Any(p => p.ServiceCode == "REF"))
                                 {
-                                    RetrieveRefuelingLogAsync(task3.Result).ContinueWith(task4 =>
+                                    RetrieveRefuelingLogAsync(addressTask.Result).ContinueWith(refuelingTask =>
                                     {
-                                        SendReportData(task4.Result);
+                                        SendReportData(refuelingTask.Result);
                                     });
                                 }
                                 else
                                 {
-                                    SendReportData(task3.Result);
+                                    SendReportData(addressTask.Result);
                                 }
 
                             });
@@ -202,8 +202,7 @@ namespace MideTec.Views
                 // throws. The exception then faults the task, which ReloadData reports as a
                 // connection error.
                 IsBusy = true;
-                var result = await MideTecService.GetVehicleRouteAsync(request);
-                route = result;
+                route = await MideTecService.GetVehicleRouteAsync(request);
 
             }
             finally
@@ -246,8 +245,8 @@ namespace MideTec.Views
             reportData.StartDate = reportData.InternalStartDate.ToString(dateFormat);
             reportData.EndDate = reportData.InternalEndDate.ToString(dateFormat);
 
-            var report_totalHours = reportData.InternalEndDate.Subtract(reportData.InternalStartDate);
-            reportData.TotalHours = report_totalHours.ToString("g");
+            var reportTotalHours = reportData.InternalEndDate.Subtract(reportData.InternalStartDate);
+            reportData.TotalHours = reportTotalHours.ToString("g");
 
             // The last position is the latest by PositionDate, whether or not it is a stopover.
             var lastPosition = route.VehiclePositionsList.OrderByDescending(p => p.PositionDate).FirstOrDefault();
@@ -266,7 +265,7 @@ namespace MideTec.Views
 
             //StopItems
             reportData.StopItems = new List<StopItem>();
-            System.TimeSpan totalstop = new TimeSpan();
+            TimeSpan totalStop = new TimeSpan();
             foreach (VehiclePosition position in route.VehiclePositionsList.Where(p => p.IsStopover))
             {
                 // Stops are clipped to the chosen interval only once it is set; on the first load
@@ -284,14 +283,14 @@ namespace MideTec.Views
                 // The total comes from the clipped start and end, not from StopoverDuration, so a
                 // stop that began before the interval counts only its part inside it. The Duration
                 // shown per stop stays as the server sent it.
-                totalstop += position.StopoverEndDate.Subtract(position.StopoverStartDate);
+                totalStop += position.StopoverEndDate.Subtract(position.StopoverStartDate);
             }
-            reportData.StopHours = totalstop.ToString("g");
+            reportData.StopHours = totalStop.ToString("g");
 
             // Working time is total span minus stop time, floored at zero. Example: a 10:00 span
             // with 3:30 of stops gives 6:30; if clipped stops still sum above the span, 0:00 is
             // shown instead of a negative value.
-            var workHours = report_totalHours > totalstop ? report_totalHours - totalstop : new System.TimeSpan(0);
+            var workHours = reportTotalHours > totalStop ? reportTotalHours - totalStop : new TimeSpan(0);
             reportData.WorkHours = workHours.ToString("g");
 
             return reportData;
@@ -382,8 +381,7 @@ namespace MideTec.Views
         {
             if (args.Target == "SET")
             {
-                TimeSpan ts = args.EndDate - args.StartDate;
-                double totalHours = ts.TotalHours;
+                double totalHours = (args.EndDate - args.StartDate).TotalHours;
 
                 // The interval may be at most 24 hours, inclusive. Only an accepted interval
                 // replaces _startDate and _endDate; a rejected one leaves the dialog open.

@@ -69,7 +69,7 @@ namespace MideTec.Views
                 new Binding("Model", stringFormat: $"{MideTecResources.ModelListItemLabel}: {{0}}"));
 
             // Placed under the icon and pushed to the bottom of the left column.
-            var kMLabel = new Label
+            var kmLabel = new Label
             {
                 FontAttributes = FontAttributes.Bold,
                 FontSize = 12,
@@ -79,10 +79,10 @@ namespace MideTec.Views
             };
             
             // Produces for example "1500 km" when TotalKm is 1500 and the suffix resource is "km".
-            kMLabel.SetBinding(Label.TextProperty, 
+            kmLabel.SetBinding(Label.TextProperty, 
                 new Binding("TotalKm", stringFormat: "{0} " + MideTecResources.KmListItemSuffix));
 
-            var imageContainer = App.GetStackContainer(icon, kMLabel);
+            var imageContainer = App.GetStackContainer(icon, kmLabel);
             imageContainer.Orientation = StackOrientation.Vertical;
             imageContainer.HorizontalOptions = LayoutOptions.Start;
             // A fixed 100-unit left column keeps the text column aligned across rows whatever the

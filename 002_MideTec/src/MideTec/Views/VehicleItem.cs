@@ -127,7 +127,7 @@ namespace MideTec.Views
                     break;
             }
 
-            VehicleItem result = new VehicleItem()
+            return new VehicleItem()
             {
                 ID = vehicle.VehicleId,
                 IconText = vehicle.IconText,
@@ -139,7 +139,6 @@ namespace MideTec.Views
                 TotalKm= vehicle.TotalKm
 
             };
-            return result;
         }
 
 

@@ -139,7 +139,7 @@ namespace MideTec.Views
 				}
 			}
 
-            var vehItem = new VehicleMaintenanceItem()
+            return new VehicleMaintenanceItem()
             {
 				Targa = licensePlate,
 				TestoIconaVeicolo = vehicleIconText,
@@ -164,7 +164,6 @@ namespace MideTec.Views
                 OrderId = maintenance.OrderID,
                 PreAllarmi = maintenance.AlertOffsets
             };
-            return vehItem;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace MideTec.Views
 		const int fontSize = 14;
 		public VehicleMaintenancesCell () {
 			//id veicolo
-			Label iconTextLabel = new Label () { FontAttributes = FontAttributes.Bold, FontSize = 14, TextColor = Color.FromHex (Resources.Colors.Colors.CoolGrayColor), VerticalOptions = LayoutOptions.End };
+			Label iconTextLabel = new Label () { FontAttributes = FontAttributes.Bold, FontSize = fontSize, TextColor = Color.FromHex (Resources.Colors.Colors.CoolGrayColor), VerticalOptions = LayoutOptions.End };
 			// The label prefix comes from resources, so the text reads "<label>: <IconText>".
 			iconTextLabel.SetBinding (Label.TextProperty, "IconText",stringFormat: global::Resources.MideTecResources.IdListItemLabel + ": {0}");
 			// A horizontal container keeps the id label on one line at the bottom of its slot.
@@ -26,7 +26,7 @@ namespace MideTec.Views
 			//Nome driver
 			Label driver = new Label () {
 				FontAttributes = FontAttributes.None,
-				FontSize = 14,
+				FontSize = fontSize,
 				LineBreakMode = LineBreakMode.TailTruncation,
 				TextColor = Color.FromHex (Resources.Colors.Colors.GrayColor),
 				VerticalOptions = LayoutOptions.StartAndExpand
@@ -39,7 +39,7 @@ namespace MideTec.Views
 			//Marca modello
 			Label brandModel = new Label () {
 				FontAttributes = FontAttributes.None,
-				FontSize = 14,
+				FontSize = fontSize,
 				LineBreakMode = LineBreakMode.TailTruncation,
 				TextColor = Color.FromHex (Resources.Colors.Colors.CoolGrayColor),
 				VerticalOptions = LayoutOptions.Start
@@ -53,7 +53,7 @@ namespace MideTec.Views
 
 			Label modelLabel = new Label () {
 				FontAttributes = FontAttributes.Bold,
-				FontSize = 14,
+				FontSize = fontSize,
 				LineBreakMode = LineBreakMode.TailTruncation,
 				TextColor = Color.FromHex (Resources.Colors.Colors.CoolGrayColor),
 				VerticalOptions = LayoutOptions.Start
@@ -72,7 +72,7 @@ namespace MideTec.Views
 
 			Label fuelTypeLabel = new Label () {
 				FontAttributes = FontAttributes.None,
-				FontSize = 14,
+				FontSize = fontSize,
 				LineBreakMode = LineBreakMode.TailTruncation,
 				TextColor = Color.FromHex (Resources.Colors.Colors.GrayColor),
 				VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -85,7 +85,7 @@ namespace MideTec.Views
 
 			Label matriculationYear = new Label () {
 				FontAttributes = FontAttributes.None,
-				FontSize = 14,
+				FontSize = fontSize,
 				LineBreakMode = LineBreakMode.TailTruncation,
 						TextColor = Color.FromHex (Resources.Colors.Colors.GrayColor),
 				VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -152,11 +152,11 @@ namespace MideTec.Views
 			countLayout.WidthRequest = 30;
 
 
-			// alertdArea plaque, info
-			Image alertdImage = new Image() { HeightRequest = 50, WidthRequest = 50 , Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand };
+			// Plate area: vehicle icon, plate and kilometres
+			Image vehicleImage = new Image() { HeightRequest = 50, WidthRequest = 50 , Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand };
 			// ImageSource holds a file name chosen by vehicle type and status.
-			alertdImage.SetBinding (Image.SourceProperty, "ImageSource");
-			Alrifen.Mobile.Components.CustomLabel platelabel = new Alrifen.Mobile.Components.CustomLabel () {
+			vehicleImage.SetBinding (Image.SourceProperty, "ImageSource");
+			Alrifen.Mobile.Components.CustomLabel plateLabel = new Alrifen.Mobile.Components.CustomLabel () {
 				WidthRequest = 90,
 				CurvedCornerRadius = 8,
 				CurvedBackgroundColor = Color.FromHex (Resources.Colors.Colors.LicensePlateLabelColor),
@@ -167,7 +167,7 @@ namespace MideTec.Views
 				FontSize = 12,
 				VerticalOptions = LayoutOptions.Center
 			};
-			platelabel.SetBinding (Label.TextProperty, new Binding ("LicensePlate", stringFormat: "{0}"));
+			plateLabel.SetBinding (Label.TextProperty, new Binding ("LicensePlate", stringFormat: "{0}"));
 
 			Label kmLabel = new Label () {
 				FontAttributes = FontAttributes.Bold,
@@ -180,7 +180,7 @@ namespace MideTec.Views
 			// <suffix>".
 			kmLabel.SetBinding (Label.TextProperty, new Binding ("TotalKm", BindingMode.Default, new Alrifen.Mobile.Converters.NumberFormatter (), null, "{0} " + global::Resources.MideTecResources.KmListItemSuffix));
 
-			StackLayout plateInfoLayout = App.GetStackContainer (alertdImage, platelabel, kmLabel);
+			StackLayout plateInfoLayout = App.GetStackContainer (vehicleImage, plateLabel, kmLabel);
 			plateInfoLayout.Orientation = StackOrientation.Vertical;
 			plateInfoLayout.HorizontalOptions = LayoutOptions.Start;
 			plateInfoLayout.VerticalOptions = LayoutOptions.FillAndExpand;

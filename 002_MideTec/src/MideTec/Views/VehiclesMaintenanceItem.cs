@@ -143,7 +143,7 @@ namespace MideTec.Views
 				model = string.Join (" ", n.Take (2));
 			} else if (vehicle.Brand != null) model = vehicle.Brand + " " + vehicle.Model;
 			else model = vehicle.Model;
-			var veicolo = new VehiclesMaintenanceItem() { 
+			return new VehiclesMaintenanceItem() { 
 				ID = vehicle.VehicleId, 
 				IconText = vehicle.VehicleCode, 
 				ImageSource = imageSource, 
@@ -158,7 +158,6 @@ namespace MideTec.Views
 				TotalKm = vehicle.ActualKilometers.ToString (),
 				AlertVisualizer = Convert.ToBoolean(vehicle.AlertsNumber)
 			};
-			return veicolo;
 		}
 	}
 }

@@ -63,7 +63,7 @@ namespace MideTec.Views {
             svgContainer.Children.Add(svgDrawer, new Rectangle(0.5, 0.5, -1, -1), AbsoluteLayoutFlags.PositionProportional);
 
 
-            Label labelBrand = new Label()
+            Label labelDescrizione = new Label()
             {                
                 FontSize = 12, 
                 FontAttributes = FontAttributes.Bold,
@@ -71,10 +71,10 @@ namespace MideTec.Views {
                 LineBreakMode = LineBreakMode.TailTruncation,
                 WidthRequest = 150
             };
-            labelBrand.SetBinding(Label.TextProperty, new Binding("Descrizione", stringFormat: "{0}"));
+            labelDescrizione.SetBinding(Label.TextProperty, new Binding("Descrizione", stringFormat: "{0}"));
             // Text colour follows the item's status colour, the same value that fills the icon
             // circle.
-            labelBrand.SetBinding(Label.TextColorProperty, "Colore");
+            labelDescrizione.SetBinding(Label.TextColorProperty, "Colore");
 
             Label labelModel = new Label()
             {
@@ -126,23 +126,23 @@ namespace MideTec.Views {
                                                                               converter: new NumberFormatter()));
             labelKilometriScadenza.SetBinding(Label.TextColorProperty, "Colore");
 
-            var row3 = App.GetStackContainer(svgContainer);
-            row3.HorizontalOptions = LayoutOptions.Center;
-            row3.VerticalOptions = LayoutOptions.Center;
+            var iconRow = App.GetStackContainer(svgContainer);
+            iconRow.HorizontalOptions = LayoutOptions.Center;
+            iconRow.VerticalOptions = LayoutOptions.Center;
 
-            var row1 = App.GetStackContainer(labelBrand, labelModel, labelKilometri);
-            row1.Orientation = StackOrientation.Horizontal; 
-            row1.VerticalOptions = LayoutOptions.CenterAndExpand;
-            row1.HorizontalOptions = LayoutOptions.StartAndExpand;
+            var labelRow = App.GetStackContainer(labelDescrizione, labelModel, labelKilometri);
+            labelRow.Orientation = StackOrientation.Horizontal; 
+            labelRow.VerticalOptions = LayoutOptions.CenterAndExpand;
+            labelRow.HorizontalOptions = LayoutOptions.StartAndExpand;
 
-            var row2 = App.GetStackContainer(labelRemainingDays, labelKilometriScadenza);
-            row2.Orientation = StackOrientation.Horizontal;
-            row2.VerticalOptions = LayoutOptions.FillAndExpand;
-            row2.HorizontalOptions = LayoutOptions.End;
+            var expiryRow = App.GetStackContainer(labelRemainingDays, labelKilometriScadenza);
+            expiryRow.Orientation = StackOrientation.Horizontal;
+            expiryRow.VerticalOptions = LayoutOptions.FillAndExpand;
+            expiryRow.HorizontalOptions = LayoutOptions.End;
 
             // Vertical order is icon, then description, model and mileage, then remaining days and
             // kilometres.
-            var stackCell = App.GetStackContainer(row3, row1, row2);
+            var stackCell = App.GetStackContainer(iconRow, labelRow, expiryRow);
             stackCell.Orientation = StackOrientation.Vertical;
 
             stackCell.HorizontalOptions = LayoutOptions.FillAndExpand;
