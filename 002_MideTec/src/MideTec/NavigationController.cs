@@ -104,7 +104,7 @@ namespace MideTec
             set { _maintenanceVehicleId = value; }
         }
         private static string _maintenanceVehicleLicensePlate;
-        private static bool _isRetrieving;
+        private static bool _configurationRetrieved;
         private static List<ServiceDictionary> _userRoles;
         public static List<ServiceDictionary> UserRoles
         {
@@ -261,7 +261,7 @@ namespace MideTec
 
         #endregion
 
-        #region Command and Events Managemente
+        #region Command and Events Management
 
         protected override void OnCommand(object sender, NavigateCommandArgs args)
         {
@@ -454,7 +454,7 @@ namespace MideTec
                     break;
                 #endregion
 
-                #region Dadlines
+                #region Deadlines
                     case ADDDEADLINEDETAIL:
                     var deadlineItem = new Views.DeadlineItem
                     {
@@ -655,8 +655,8 @@ namespace MideTec
                                 break;
                             case FleetMode.HistoryTracking:
                             case FleetMode.RealtimeTracking:
-                                CustomPinPoint b = ((object[])e.Parameters)[0] as CustomPinPoint;
-                                NavigateTo(NavigationController.REPORTS, b.VehicleId);
+                                CustomPinPoint pin = ((object[])e.Parameters)[0] as CustomPinPoint;
+                                NavigateTo(NavigationController.REPORTS, pin.VehicleId);
                                 break;
                         }
                     }
@@ -668,8 +668,7 @@ namespace MideTec
                     // The countdown only advances while the fleet page is visible and in realtime
                     // mode. Every other tick is ignored.
                     var realtime = ReferenceEquals(page, _fleetManagementPage)
-                        ? _fleetManagementPage.FleetMode == FleetMode.RealtimeTracking
-                        : false;
+                        && _fleetManagementPage.FleetMode == FleetMode.RealtimeTracking;
 
                     if (realtime)
                     {
@@ -802,7 +801,7 @@ namespace MideTec
         {
             Configuration config = new Configuration();
 
-            if (!_isRetrieving)
+            if (!_configurationRetrieved)
             {
                 try
                 {
@@ -810,7 +809,7 @@ namespace MideTec
                 }
                 finally
                 {
-                    _isRetrieving = true;
+                    _configurationRetrieved = true;
                 }
             }
 

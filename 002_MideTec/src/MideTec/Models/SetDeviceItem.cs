@@ -123,7 +123,7 @@ namespace MideTec.Models
             // Convert.ToInt32 and Convert.ToBoolean throw a FormatException when VehicleId or
             // DeviceStatus is a string that cannot be parsed, so one bad record aborts creation of
             // its entry.
-            var result = new SetDeviceItem()
+            return new SetDeviceItem()
             {
                 ID = Convert.ToInt32(deviceSettings.VehicleId),
                 IconText = deviceSettings.IconText,
@@ -133,7 +133,6 @@ namespace MideTec.Models
                 SettingStatus = Convert.ToBoolean(deviceSettings.DeviceStatus),
                 Enabled = deviceSettings.Enabled
             };
-            return result;
         }
 
 

@@ -90,9 +90,7 @@ namespace MideTec.Views
 		/// Returns true when the user picks the change-interval button, false for back to list.
 		/// </summary>
 		public async static Task<Boolean> NoDataAlert(Page page){
-			var changeInterval = false;
-			changeInterval = await page.DisplayAlert (global::Resources.MideTecResources.WarningTitle, global::Resources.MideTecResources.NoDataInInterval, global::Resources.MideTecResources.ChangeInterval, global::Resources.MideTecResources.BackToList);
-			return changeInterval;
+			return await page.DisplayAlert (global::Resources.MideTecResources.WarningTitle, global::Resources.MideTecResources.NoDataInInterval, global::Resources.MideTecResources.ChangeInterval, global::Resources.MideTecResources.BackToList);
 		}
 
 	}

@@ -38,13 +38,10 @@ namespace MideTec.Views
 
             if (profile != null)
             {
-                var username = profile.Username;
-                var password = profile.Password;
-
                 return new LoginRequestModel
                 {
-                    Username = username,
-                    Password = password,
+                    Username = profile.Username,
+                    Password = profile.Password,
                     DeviceType = "",
                     RegistrationId = ""
                 };

@@ -270,7 +270,7 @@ namespace MideTec.Views
             return color;
         }
 
-        private void fg()
+        private void AlertConnectionError()
         {
             AlertHelper.ConnectionErrorAlert(this);
         }
