@@ -19,8 +19,7 @@ namespace MideTec.Droid.Adapters
             int icon = 0;
             if (annotation is DroidAnnotationCluster)
             {
-                BitmapDescriptor markerIcon = GetClusterBitmap(((DroidAnnotationCluster)annotation).Annotations.Count.ToString());
-                markerOptions.SetIcon(markerIcon);
+                markerOptions.SetIcon(GetClusterBitmap(((DroidAnnotationCluster)annotation).Annotations.Count.ToString()));
             }
             else
             {
@@ -64,8 +63,7 @@ namespace MideTec.Droid.Adapters
 
             if (icon != 0)
             {
-                BitmapDescriptor markerIcon = BitmapDescriptorFactory.FromResource(icon);
-                markerOptions.SetIcon(markerIcon);
+                markerOptions.SetIcon(BitmapDescriptorFactory.FromResource(icon));
             }
 
             return markerOptions;

@@ -8,7 +8,6 @@ using DorteTia.Mobile;
 using DorteTia.Mobile.Droid;
 using DorteTia.Mobile.Geo;
 using Alrifen.Mobile.Model;
-using android = Android;
 
 namespace MideTec.Droid.Adapters
 {
@@ -55,7 +54,7 @@ namespace MideTec.Droid.Adapters
 
             Android.Views.View view = null;
 
-            var inflater = Application.Context.GetSystemService(Android.Content.Context.LayoutInflaterService) as android.Views.LayoutInflater;
+            var inflater = Application.Context.GetSystemService(Android.Content.Context.LayoutInflaterService) as Android.Views.LayoutInflater;
 
             if (inflater != null)
             {
@@ -70,8 +69,8 @@ namespace MideTec.Droid.Adapters
 
                     view = inflater.Inflate(Resource.Layout.info_window_cluster, null);
 
-					var txtClusterTitle = view.FindViewById<android.Widget.TextView>(Resource.Id.txtClusterTitle);
-					var txtFechaHora = view.FindViewById<android.Widget.TextView>(Resource.Id.txtFechaHora);
+					var txtClusterTitle = view.FindViewById<Android.Widget.TextView>(Resource.Id.txtClusterTitle);
+					var txtFechaHora = view.FindViewById<Android.Widget.TextView>(Resource.Id.txtFechaHora);
 
 					if (txtClusterTitle != null) {
 						txtClusterTitle.Text = global::Resources.MideTecResources.ClusteriOSTitle;
@@ -91,8 +90,8 @@ namespace MideTec.Droid.Adapters
                     // Pins with an Id get the touch layout.
                     view = inflater.Inflate(hasID ? Resource.Layout.info_window_touch : Resource.Layout.info_window, null);
 
-					var txtClusterTitle = view.FindViewById<android.Widget.TextView>(Resource.Id.txtClusterTitle);
-					var txtFechaHora = view.FindViewById<android.Widget.TextView>(Resource.Id.txtFechaHora);
+					var txtClusterTitle = view.FindViewById<Android.Widget.TextView>(Resource.Id.txtClusterTitle);
+					var txtFechaHora = view.FindViewById<Android.Widget.TextView>(Resource.Id.txtFechaHora);
 
 					if (txtClusterTitle != null) {
                         txtClusterTitle.Text = customPin.GetTitle(); 

@@ -29,8 +29,7 @@ namespace MideTec.Droid.Adapters
 
 			if (Control == null)
 			{
-                var controlEnabled = switchControl;
-                controlEnabled.CheckedChange += ControlValueChanged;
+                switchControl.CheckedChange += ControlValueChanged;
 				SetNativeControl(switchControl);
 			}
 
@@ -38,18 +37,18 @@ namespace MideTec.Droid.Adapters
             {
                 // Checked switches are tinted red and unchecked ones grey. The 0x33 alpha (51/255,
                 // about 20%) dims either colour while the control is disabled.
-                var controlEnabled = Control.Enabled ? Color.ParseColor("#FFFF0000") : Color.ParseColor("#33FF0000");
-                var controlDisabled = Control.Enabled ? Color.ParseColor("#FFA9A9A9") : Color.ParseColor("#33A9A9A9");
+                var checkedColor = Control.Enabled ? Color.ParseColor("#FFFF0000") : Color.ParseColor("#33FF0000");
+                var uncheckedColor = Control.Enabled ? Color.ParseColor("#FFA9A9A9") : Color.ParseColor("#33A9A9A9");
 
                 if (Control.Checked)
                 {
-                    Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(controlEnabled, PorterDuff.Mode.SrcAtop));
-                    Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(controlEnabled, PorterDuff.Mode.SrcAtop));
+                    Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(checkedColor, PorterDuff.Mode.SrcAtop));
+                    Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(checkedColor, PorterDuff.Mode.SrcAtop));
                 }
                 else 
                 {
-                    Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(controlDisabled, PorterDuff.Mode.SrcAtop));
-					Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(controlDisabled, PorterDuff.Mode.SrcAtop));
+                    Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(uncheckedColor, PorterDuff.Mode.SrcAtop));
+					Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(uncheckedColor, PorterDuff.Mode.SrcAtop));
                 }
 
                 // Unsubscribe so the old element no longer drives this native control.
@@ -59,18 +58,18 @@ namespace MideTec.Droid.Adapters
 			{
 				// The tint follows the new element's IsEnabled and IsToggled, which are copied to
 				// the native switch below.
-				var controlEnabled = e.NewElement.IsEnabled ? Color.ParseColor("#FFFF0000") : Color.ParseColor("#33FF0000");
-				var controlDisabled = e.NewElement.IsEnabled ? Color.ParseColor("#FFA9A9A9") : Color.ParseColor("#33A9A9A9");
+				var checkedColor = e.NewElement.IsEnabled ? Color.ParseColor("#FFFF0000") : Color.ParseColor("#33FF0000");
+				var uncheckedColor = e.NewElement.IsEnabled ? Color.ParseColor("#FFA9A9A9") : Color.ParseColor("#33A9A9A9");
 
                 if (e.NewElement.IsToggled)
 				{
-                    Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(controlEnabled, PorterDuff.Mode.SrcAtop));
-                    Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(controlEnabled, PorterDuff.Mode.SrcAtop));
+                    Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(checkedColor, PorterDuff.Mode.SrcAtop));
+                    Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(checkedColor, PorterDuff.Mode.SrcAtop));
 				}
 				else
 				{
-					Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(controlDisabled, PorterDuff.Mode.SrcAtop));
-					Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(controlDisabled, PorterDuff.Mode.SrcAtop));
+					Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(uncheckedColor, PorterDuff.Mode.SrcAtop));
+					Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(uncheckedColor, PorterDuff.Mode.SrcAtop));
 				}
 
 				e.NewElement.Toggled += ElementToggled;
@@ -113,18 +112,18 @@ namespace MideTec.Droid.Adapters
 		void ControlValueChanged(object sender, EventArgs e)
 		{
 			((IElementController)Element).SetValueFromRenderer(Xamarin.Forms.Switch.IsToggledProperty, Control.Checked);
-			var controlEnabled = Control.Enabled ? Color.ParseColor("#FFFF0000") : Color.ParseColor("#33FF0000");
-			var controlDisabled = Control.Enabled ? Color.ParseColor("#FFA9A9A9") : Color.ParseColor("#33A9A9A9");
+			var checkedColor = Control.Enabled ? Color.ParseColor("#FFFF0000") : Color.ParseColor("#33FF0000");
+			var uncheckedColor = Control.Enabled ? Color.ParseColor("#FFA9A9A9") : Color.ParseColor("#33A9A9A9");
 
 			if (Control.Checked)
 			{
-				Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(controlEnabled, PorterDuff.Mode.SrcAtop));
-				Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(controlEnabled, PorterDuff.Mode.SrcAtop));
+				Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(checkedColor, PorterDuff.Mode.SrcAtop));
+				Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(checkedColor, PorterDuff.Mode.SrcAtop));
 			}
 			else
 			{
-				Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(controlDisabled, PorterDuff.Mode.SrcAtop));
-				Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(controlDisabled, PorterDuff.Mode.SrcAtop));
+				Control.ThumbDrawable.SetColorFilter(new PorterDuffColorFilter(uncheckedColor, PorterDuff.Mode.SrcAtop));
+				Control.TrackDrawable.SetColorFilter(new PorterDuffColorFilter(uncheckedColor, PorterDuff.Mode.SrcAtop));
 			}
 		}
 	}
