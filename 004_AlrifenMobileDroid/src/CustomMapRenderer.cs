@@ -32,7 +32,7 @@ namespace Alrifen.Mobile.Droid
 		/// Xamarin uses this constructor when it re-creates a managed peer from Java. The handle is
 		/// ignored and only the context is forwarded.
 		/// </summary>
-		public CustomMapRenderer(System.IntPtr p, JniHandleOwnership o, Context context) : this(context)
+		public CustomMapRenderer(System.IntPtr javaReference, JniHandleOwnership transfer, Context context) : this(context)
 		{
 		}
 
