@@ -592,15 +592,15 @@ namespace MideTec.Views
 
             deleteButton = new SvgDrawer { WidthRequest = 30, HeightRequest = 30, PathStr = SvgIcons.TrashBucketIcon, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center };
             deleteButton.SetColor(SKColor.Parse(Colors.PrimaryColor));
-            var TapDeleteGestureRecognizer = new TapGestureRecognizer();
-            TapDeleteGestureRecognizer.Tapped += TapDeleteGestureRecognizer_Tapped;
-            deleteButton.GestureRecognizers.Add(TapDeleteGestureRecognizer);
+            var tapDeleteGestureRecognizer = new TapGestureRecognizer();
+            tapDeleteGestureRecognizer.Tapped += TapDeleteGestureRecognizer_Tapped;
+            deleteButton.GestureRecognizers.Add(tapDeleteGestureRecognizer);
 
             completeButton = new SvgDrawer { WidthRequest = 30, HeightRequest = 30, PathStr = SvgIcons.CompleteActionIcon, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
             completeButton.SetColor(SKColor.Parse(Colors.PrimaryColor));
-            var TapCompleteGestureRecognizer = new TapGestureRecognizer();
-            TapCompleteGestureRecognizer.Tapped += TapCompleteGestureRecognizer_Tapped;
-            completeButton.GestureRecognizers.Add(TapCompleteGestureRecognizer);
+            var tapCompleteGestureRecognizer = new TapGestureRecognizer();
+            tapCompleteGestureRecognizer.Tapped += TapCompleteGestureRecognizer_Tapped;
+            completeButton.GestureRecognizers.Add(tapCompleteGestureRecognizer);
 
             saveButton = new Button
             {
@@ -1131,37 +1131,37 @@ namespace MideTec.Views
             int kmColumn = 2;
             // Every row is read, except columns 0 and 1 of row 0, which hold the fixed "notify"
             // checkbox and its label.
-            List<View> li = kmAlertOffsetLayer.Children.Where(c => Grid.GetRow(c) > kmRow || Grid.GetColumn(c) >= kmColumn).ToList();
+            List<View> kmOffsetViews = kmAlertOffsetLayer.Children.Where(c => Grid.GetRow(c) > kmRow || Grid.GetColumn(c) >= kmColumn).ToList();
 
-            string[] seperators = new string[] { " " };
+            string[] separators = new string[] { " " };
             // Children come in checkbox/label pairs in the order they were added. The loop
             // advances by two, once in the header and once by the i++ at the bottom. It relies on
-            // li having an even count, because li[i + 1] is always read.
-            for (int i = 0; i < li.Count; i++)
+            // kmOffsetViews having an even count, because kmOffsetViews[i + 1] is always read.
+            for (int i = 0; i < kmOffsetViews.Count; i++)
             {
-                CustomCheckbox cbox = (CustomCheckbox)(object)li[i];
-                Label lbl = (Label)(object)li[i + 1];
+                CustomCheckbox checkbox = (CustomCheckbox)kmOffsetViews[i];
+                Label lbl = (Label)kmOffsetViews[i + 1];
                 // The offset is taken back from the label text, up to the first space. The label
                 // is built as the value, a space, then the unit. Int32.Parse throws if that value
                 // is not a whole number, so offsets with a fractional part cannot be stored this
                 // way.
-                string[] tlbl = lbl.Text.Split(seperators, StringSplitOptions.None);
-                string x = tlbl[0];
-                int lb = Int32.Parse(x);
-                if (cbox.Checked)
+                string[] labelParts = lbl.Text.Split(separators, StringSplitOptions.None);
+                string offsetText = labelParts[0];
+                int kmOffset = Int32.Parse(offsetText);
+                if (checkbox.Checked)
                 {
                     // Offsets are added or removed only if the item already has a PreAllarmi
                     // object. When it is null, the checkbox states are dropped without being
                     // stored. Contains keeps the list free of duplicates.
-                    if (Maintenance.PreAllarmi != null && !Maintenance.PreAllarmi.KM.Contains(lb))
-                        Maintenance.PreAllarmi.KM.Add(lb);
+                    if (Maintenance.PreAllarmi != null && !Maintenance.PreAllarmi.KM.Contains(kmOffset))
+                        Maintenance.PreAllarmi.KM.Add(kmOffset);
 
 
                 }
                 else
                 {
-                    if (Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.KM.Contains(lb))
-                        Maintenance.PreAllarmi.KM.Remove(lb);
+                    if (Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.KM.Contains(kmOffset))
+                        Maintenance.PreAllarmi.KM.Remove(kmOffset);
                 }
                 i++;
             }
@@ -1169,28 +1169,28 @@ namespace MideTec.Views
             int ddColumn = 2;
             // The day offsets follow the same rule as the km offsets: every row but the notify
             // pair, checkbox/label pairs, and a whole-number value at the start of the label.
-            List<View> lo = ddAlertOffsetLayer.Children.Where(c => Grid.GetRow(c) > ddRow || Grid.GetColumn(c) >= ddColumn).ToList();
-            for (int i = 0; i < lo.Count; i++)
+            List<View> ddOffsetViews = ddAlertOffsetLayer.Children.Where(c => Grid.GetRow(c) > ddRow || Grid.GetColumn(c) >= ddColumn).ToList();
+            for (int i = 0; i < ddOffsetViews.Count; i++)
             {
 
-                Label lbl = (Label)(object)lo[i + 1];
-                string[] tlbl = lbl.Text.Split(seperators, StringSplitOptions.None);
-                string x = tlbl[0];
+                Label lbl = (Label)ddOffsetViews[i + 1];
+                string[] labelParts = lbl.Text.Split(separators, StringSplitOptions.None);
+                string offsetText = labelParts[0];
 
-                int dd = Int32.Parse(x);
+                int ddOffset = Int32.Parse(offsetText);
 
 
-                CustomCheckbox cbox = (CustomCheckbox)(object)lo[i];
+                CustomCheckbox checkbox = (CustomCheckbox)ddOffsetViews[i];
 
-                if (cbox.Checked)
+                if (checkbox.Checked)
                 {
-                    if (Maintenance.PreAllarmi != null && !Maintenance.PreAllarmi.DD.Contains(dd))
-                        Maintenance.PreAllarmi.DD.Add(dd);
+                    if (Maintenance.PreAllarmi != null && !Maintenance.PreAllarmi.DD.Contains(ddOffset))
+                        Maintenance.PreAllarmi.DD.Add(ddOffset);
                 }
                 else
                 {
-                    if (Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.DD.Contains(dd))
-                        Maintenance.PreAllarmi.DD.Remove(dd);
+                    if (Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.DD.Contains(ddOffset))
+                        Maintenance.PreAllarmi.DD.Remove(ddOffset);
                 }
                 i++;
             }
@@ -1199,8 +1199,8 @@ namespace MideTec.Views
 
         private StackLayout SetPreAlertOffsetLayout(AlertsType alertType)
         {
-            int col = 2;
-            int coloff = 2;
+            int kmColumn = 2;
+            int ddColumn = 2;
             lblBase = new Label
             {
                 Text = MideTecResources.ForewarningStr,
@@ -1240,9 +1240,9 @@ namespace MideTec.Views
                     btnShowHideDays = new SvgDrawer { WidthRequest = 30, HeightRequest = 30, PathStr = SvgIcons.BellIcon, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Center };
 
                     btnShowHideDays.SetColor(SKColor.Parse(Colors.PrimaryColor));
-                    var CollapsibleDaysLayoutTapGesture = new TapGestureRecognizer();
-                    CollapsibleDaysLayoutTapGesture.Tapped += CollapsibleDaysLayoutTapGesture_Tapped;
-                    btnShowHideDays.GestureRecognizers.Add(CollapsibleDaysLayoutTapGesture);
+                    var collapsibleDaysLayoutTapGesture = new TapGestureRecognizer();
+                    collapsibleDaysLayoutTapGesture.Tapped += CollapsibleDaysLayoutTapGesture_Tapped;
+                    btnShowHideDays.GestureRecognizers.Add(collapsibleDaysLayoutTapGesture);
 
                     daysBaseLayout = new StackLayout
                     {
@@ -1292,15 +1292,15 @@ namespace MideTec.Views
                     }, 1, currRow);
                     
 
-                    foreach (float id in ddOffsetValues)
+                    foreach (float offset in ddOffsetValues)
                     {
                         // Column positions step by two for each offset, one for the checkbox and
                         // one for the label. The first offset starts at column 2, beside the fixed
                         // "notify" pair, and positions wrap back to 0 at 4, so a row holds at most
                         // two pairs.
-                        if (coloff >= 4)
+                        if (ddColumn >= 4)
                         {
-                            coloff = 0;
+                            ddColumn = 0;
                             currRow++;
                         }
 
@@ -1309,11 +1309,11 @@ namespace MideTec.Views
                         {
                             WidthRequest = 25,
                             HeightRequest = 25,
-                            Checked = Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.DD.Contains(id),
+                            Checked = Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.DD.Contains(offset),
                             HorizontalOptions = LayoutOptions.End,
                             VerticalOptions = LayoutOptions.Center
                         }
-                        , coloff, currRow);
+                        , ddColumn, currRow);
 
                         
                       
@@ -1321,14 +1321,14 @@ namespace MideTec.Views
                         // offset in the sorted list starts checked.
                         if (NavigationController.CurrentMaintenanceState == NavigationController.MaintenanceState.New)
                         {
-                            var elem = ddAlertOffsetLayer.Children[ddAlertOffsetLayer.Children.Count - 1] as CustomCheckbox;
+                            var checkbox = ddAlertOffsetLayer.Children[ddAlertOffsetLayer.Children.Count - 1] as CustomCheckbox;
 
                             // IndexOf finds the first occurrence, so if the list held duplicates,
                             // only one position would count as the first.
-                            elem.Checked = ddOffsetValues != null && ddOffsetValues.IndexOf(id) == 0;
+                            checkbox.Checked = ddOffsetValues != null && ddOffsetValues.IndexOf(offset) == 0;
                         }
 
-                        coloff++;
+                        ddColumn++;
 
                         ddAlertOffsetLayer.Children.Add(new Label
                         {
@@ -1336,12 +1336,12 @@ namespace MideTec.Views
                             FontSize = 12,
                             LineBreakMode = LineBreakMode.NoWrap,
                             TextColor = Color.Black,
-                            Text = id + " " + MideTecResources.DaysStr,
+                            Text = offset + " " + MideTecResources.DaysStr,
                             HorizontalOptions = LayoutOptions.Start,
                             VerticalOptions = LayoutOptions.Center
-                        }, coloff, currRow);
+                        }, ddColumn, currRow);
 
-                        coloff++;
+                        ddColumn++;
                     }
 
                     //pannelli allerta aggiuntivi
@@ -1395,9 +1395,9 @@ namespace MideTec.Views
 
                     btnShowHideKms = new SvgDrawer { WidthRequest = 30, HeightRequest = 30, PathStr = SvgIcons.BellIcon, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Center };
                     btnShowHideKms.SetColor(SKColor.Parse(Colors.PrimaryColor));
-                    var CollapsibleKmsLayoutTapGesture = new TapGestureRecognizer();
-                    CollapsibleKmsLayoutTapGesture.Tapped += CollapsibleKmsLayoutTapGesture_Tapped;
-                    btnShowHideKms.GestureRecognizers.Add(CollapsibleKmsLayoutTapGesture);
+                    var collapsibleKmsLayoutTapGesture = new TapGestureRecognizer();
+                    collapsibleKmsLayoutTapGesture.Tapped += CollapsibleKmsLayoutTapGesture_Tapped;
+                    btnShowHideKms.GestureRecognizers.Add(collapsibleKmsLayoutTapGesture);
 
                     kmsBaseLayout = new StackLayout
                     {
@@ -1445,11 +1445,11 @@ namespace MideTec.Views
                     }, 1, currRow);
                     
 
-                    foreach (float id in kmOffsetValues)
+                    foreach (float offset in kmOffsetValues)
                     {
-                        if (col >= 4)
+                        if (kmColumn >= 4)
                         {
-                            col = 0;
+                            kmColumn = 0;
                             currRow++;
                         }
 
@@ -1457,23 +1457,23 @@ namespace MideTec.Views
                         {
                             WidthRequest = 25,
                             HeightRequest = 25,
-                            Checked = Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.KM.Contains(id),
+                            Checked = Maintenance.PreAllarmi != null && Maintenance.PreAllarmi.KM.Contains(offset),
                             HorizontalOptions = LayoutOptions.End,
                             VerticalOptions = LayoutOptions.Center
                         }
-                        , col, currRow);
+                        , kmColumn, currRow);
 
 
                         
                        
                         if (NavigationController.CurrentMaintenanceState == NavigationController.MaintenanceState.New)
                         {
-                            var elem = kmAlertOffsetLayer.Children[kmAlertOffsetLayer.Children.Count-1] as CustomCheckbox;
+                            var checkbox = kmAlertOffsetLayer.Children[kmAlertOffsetLayer.Children.Count-1] as CustomCheckbox;
 
-                            elem.Checked = kmOffsetValues != null && kmOffsetValues.IndexOf(id) == 0;
+                            checkbox.Checked = kmOffsetValues != null && kmOffsetValues.IndexOf(offset) == 0;
                         }
 
-                        col++;
+                        kmColumn++;
 
                         kmAlertOffsetLayer.Children.Add(new Label
                         {
@@ -1481,12 +1481,12 @@ namespace MideTec.Views
                             FontSize = 12,
                             LineBreakMode = LineBreakMode.NoWrap,
                             TextColor = Color.Black,
-                            Text = id + " " + MideTecResources.KmListItemSuffix,
+                            Text = offset + " " + MideTecResources.KmListItemSuffix,
                             HorizontalOptions = LayoutOptions.Start,
                             VerticalOptions = LayoutOptions.Center
-                        }, col, currRow);
+                        }, kmColumn, currRow);
 
-                        col++;
+                        kmColumn++;
                     }
 
                     //pannelli allerta aggiuntivi
@@ -1533,22 +1533,22 @@ namespace MideTec.Views
         /// </summary>
         private async void UpdateVehicleMaintenanceRequest(VehicleMaintenanceItem updatedMaintenance)
         {
-            Guid motID = await global::MideTec.Services.Business.MideTec.UpdateVehicleMaintenance(updatedMaintenance);
+            await global::MideTec.Services.Business.MideTec.UpdateVehicleMaintenance(updatedMaintenance);
         }
 
         private async void CreateVehicleMaintenanceRequest(VehicleMaintenanceItem updatedMaintenance)
         {
-            Guid motID = await global::MideTec.Services.Business.MideTec.CreateVehicleMaintenance(updatedMaintenance);
+            await global::MideTec.Services.Business.MideTec.CreateVehicleMaintenance(updatedMaintenance);
         }
 
         private async void DeleteVehicleMaintenanceRequest(VehicleMaintenanceItem updatedMaintenance)
         {
-            Guid motID = await global::MideTec.Services.Business.MideTec.DeleteVehicleMaintenance(updatedMaintenance);
+            await global::MideTec.Services.Business.MideTec.DeleteVehicleMaintenance(updatedMaintenance);
         }
 
         private async void CompleteVehicleMaintenanceRequest(VehicleMaintenanceItem updatedMaintenance)
         {
-            Guid motID = await global::MideTec.Services.Business.MideTec.CompleteVehicleMaintenance(updatedMaintenance);
+            await global::MideTec.Services.Business.MideTec.CompleteVehicleMaintenance(updatedMaintenance);
         }
 
         /// <summary>
@@ -1557,7 +1557,7 @@ namespace MideTec.Views
         /// </summary>
         private async void RepeatVehicleMaintenanceRequest(VehicleMaintenanceItem updatedMaintenance)
         {
-            Guid motID = await global::MideTec.Services.Business.MideTec.UpdateVehicleMaintenance(updatedMaintenance);
+            await global::MideTec.Services.Business.MideTec.UpdateVehicleMaintenance(updatedMaintenance);
         }
     }
 }
